@@ -1,0 +1,292 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Opengl;
+using Android.Views;
+using zallaLia.Mobile.Core.Data.Records;
+using zallaLia.Mobile.Core.Helpers;
+using zallaLia.Mobile.Core.ViewModels.Plans;
+using Java.Lang;
+using Java.Nio;
+using System.Threading.Tasks;
+
+namespace zallaLia.Mobile.Android.Services.OpenGLRendering
+{
+    /// <summary>
+    /// Owns every plan pin, grouped by colour and icon so each group shares one texture and draws
+    /// as one batch.
+    /// </summary>
+    public class PinManager : IManageOverlayItems<Pin>
+    {
+        private readonly PlanViewModel _viewModel;
+        private readonly Context _context;
+        public int TotalPolys { get; set; }
+
+        /// <summary>
+        /// AllGrouped and Drawable are index-aligned: Drawable[i] is the visible subset of
+        /// AllGrouped[i]. Any insert must touch both.
+        /// </summary>
+        public List<Pin[]> AllGrouped{get;set;}
+        public Pin[] All { get; set; }
+        public List<Pin[]> Drawable { get; set; }
+        private Dictionary<string, PinViewModel[]> PinsByDefinition { get; set; }
+
+        /// <summary>
+        /// Fixed pixel size divided by the initial plan size; it is infinite until InitialWidth and
+        /// InitialHeight are set.
+        /// </summary>
+        public float PinWidth
+        {
+            get { return 52.5f / InitialWidth; }
+        }
+
+        public float PinHeight
+        {
+            get { return 62.5f / InitialHeight; }
+        }
+
+        internal float InitialHeight { get; set; }
+        internal float InitialWidth { get; set; }
+
+        /// <summary>
+        /// Black and White share the clear pin image.
+        /// </summary>
+        private readonly Dictionary<RecordColor, int> _pinColors = new Dictionary<RecordColor, int>
+        {
+            {RecordColor.Black, Resource.Drawable.pin_01_clear },
+            {RecordColor.Blue, Resource.Drawable.pin_02_blue },
+            {RecordColor.Brown, Resource.Drawable.pin_03_brown },
+            {RecordColor.Cyan, Resource.Drawable.pin_04_cyan },
+            {RecordColor.Green, Resource.Drawable.pin_05_green },
+            {RecordColor.Grey, Resource.Drawable.pin_06_grey },
+            {RecordColor.Orange, Resource.Drawable.pin_07_orange },
+            {RecordColor.Pink, Resource.Drawable.pin_08_pink },
+            {RecordColor.Red, Resource.Drawable.pin_09_red },
+            {RecordColor.White, Resource.Drawable.pin_01_clear },
+            {RecordColor.Yellow, Resource.Drawable.pin_10_yellow },
+        };
+
+        /// <summary>
+        /// A RecordIcon missing here makes pin creation throw KeyNotFoundException.
+        /// </summary>
+        private readonly Dictionary<RecordIcon, int> _pinIcons = new Dictionary<RecordIcon, int>
+        {
+            {RecordIcon.NoIcon,Resource.Drawable.pin_02a_nothing},
+            {RecordIcon.Attachment,Resource.Drawable.pin_02b_attachment},
+            {RecordIcon.Bell,Resource.Drawable.pin_02c_bell},
+            {RecordIcon.Blocked,Resource.Drawable.pin_02d_blocked},
+            {RecordIcon.Built,Resource.Drawable.pin_02e_built},
+            {RecordIcon.Call,Resource.Drawable.pin_02f_call},
+            {RecordIcon.Cog,Resource.Drawable.pin_02g_cog},
+            {RecordIcon.Construct,Resource.Drawable.pin_02h_construct},
+            {RecordIcon.Email,Resource.Drawable.pin_02i_email},
+            {RecordIcon.Film,Resource.Drawable.pin_02j_film},
+            {RecordIcon.Category1,Resource.Drawable.pin_02a_nothing},
+            {RecordIcon.UserCategory1,Resource.Drawable.pin_02k_multiuser},
+            {RecordIcon.NoSign,Resource.Drawable.pin_02l_nosign},
+            {RecordIcon.Poll,Resource.Drawable.pin_02m_poll},
+            {RecordIcon.Rate,Resource.Drawable.pin_02n_rate},
+            {RecordIcon.Refresh,Resource.Drawable.pin_02o_refresh},
+            {RecordIcon.Scale,Resource.Drawable.pin_02p_scale},
+            {RecordIcon.Text,Resource.Drawable.pin_02q_text},
+        };
+
+        public PinManager(PlanViewModel viewModel, Context context)
+        {
+            _viewModel = viewModel;
+            _context = context;
+            PinsByDefinition = new Dictionary<string, PinViewModel[]>();
+            AllGrouped = new List<Pin[]>();
+            Drawable = new List<Pin[]>();
+            All = new Pin[0];
+            var pinList = new List<Pin>();
+            ArrangePinsByDefinition(viewModel.Pins);
+
+            // 36 bytes holds nine floats, enough for the eight corner values; every pin built in
+            // the constructor shares this one buffer.
+            var floatBuffer =
+            ByteBuffer.AllocateDirect(36)
+                .Order(ByteOrder.NativeOrder())
+                .AsFloatBuffer();
+
+            foreach (var definition in PinsByDefinition)
+            {
+                pinList.AddRange(AddPinsToLists(definition, floatBuffer));
+            }
+            All = pinList.ToArray();
+            // Eight floats per pin, one x,y for each of four corners.
+            SpriteBatcher.Coords = new float[All.Length*8];
+
+
+            // Buffers are resized off the calling thread, so SpriteBatcher.Fb may not exist yet
+            // when the first draw runs.
+            Task.Factory.StartNew(() =>
+            {
+                ShaderManager.SpriteBatchShader.RecaculateBuffers(All.Length);
+
+                // Four corners times four bytes per float times two values per corner.
+                SpriteBatcher.Fb = Java.Nio.ByteBuffer.AllocateDirect(All.Length * 4 * 4 * 2).Order(ByteOrder.NativeOrder())
+                    .AsFloatBuffer();
+
+            });
+        }
+
+        /// <summary>
+        /// Decodes and combines the group's bitmap once and uploads one texture through a throwaway
+        /// pin; all pins in the group reuse that handle.
+        /// </summary>
+        private IEnumerable<Pin> AddPinsToLists(KeyValuePair<string, PinViewModel[]> defintion, FloatBuffer floatBuffer)
+        {
+            var red = BitmapFactory.DecodeResource(_context.Resources, _pinColors[defintion.Value.First().DisplayColour]);
+            var black = BitmapFactory.DecodeResource(_context.Resources, _pinIcons[defintion.Value.First().DisplayIcon]);
+            var bitmap = red.Combine(black);
+            var bitmapHandle = new Pin(new PinViewModel(), bitmap, 1, this, xPosition: 1, yPosition: 1).TextureDataHandle;
+            var drawables = new List<Pin>();
+
+            foreach (var pinViewModel in defintion.Value)
+            {
+                // Each pin is given the shared buffer rewound to the start.
+                floatBuffer.Position(0);
+                var pin = new Pin(pinViewModel, floatBuffer, bitmap, bitmapHandle, this, (float)pinViewModel.XLocation, (float)pinViewModel.YLocation);
+                drawables.Add(pin);
+            }
+
+            Drawable.Add(drawables.ToArray());
+            AllGrouped.Add(drawables.ToArray());
+            return drawables;
+        }
+
+        private void ArrangePinsByDefinition(IEnumerable<PinViewModel> pins)
+        {
+            // Sorting by Y then X before grouping keeps each group's draw order top to bottom.
+            // Grouping is by colour and icon, but the dictionary key is the definition name.
+            foreach (var pinGroup in pins.OrderBy(pin => pin.YLocation).ThenBy(pin => pin.XLocation).GroupBy(pin => new { X0 = pin.DisplayColour, X1 = pin.DisplayIcon }))
+            {
+                var detailedPin = _viewModel.PlanManager.GetDetailedPins(new[] { pinGroup.First() }).FirstOrDefault();
+                if (detailedPin != null)
+                {
+                    // Dictionary.Add throws if two colour/icon groups resolve to the same
+                    // definition name. A group whose first pin has no detail is dropped.
+                    PinsByDefinition.Add(detailedPin.RecordViewModel.RecordDefinitionName, pinGroup.ToArray());
+                }
+            }
+        }
+
+        public List<IFixedRelative> GetAll()
+        {
+            return All.Select(item => (IFixedRelative)item).ToList();
+        }
+
+        /// <summary>
+        /// Rebuilds every Drawable entry in place, so AllGrouped and Drawable must have the same
+        /// count.
+        /// </summary>
+        public void UpdateVisible(IEnumerable<int> visblePinIds)
+        {
+            var allVisible = visblePinIds.ToArray();
+            foreach (var pins in AllGrouped)
+            {
+                foreach (var pin in pins)
+                {
+                    // Linear search per pin; the cost grows with pins times visible IDs.
+                    if (allVisible.Contains(pin.ViewModel.PinID))
+                    {
+                        pin.ViewModel.Visible = true;
+                    }
+                    else
+                    {
+                        pin.ViewModel.Visible = false;
+                    }
+                }
+            }
+
+            for (int i = 0; i < AllGrouped.Count; i++)
+            {
+                Drawable[i] = AllGrouped[i].Where(pin => pin.ViewModel.Visible).ToArray();
+            }
+
+        }
+
+
+        public void Draw(float alpha)
+        {
+            if (_viewModel.PinsVisible)
+            {
+                foreach (var pinList in Drawable)
+                {
+                    if (pinList.Length == 0) continue;
+                    // Each batch uses the zoom of its first pin for the whole group.
+                    SpriteBatcher.Draw(pinList, alpha, pinList[0].CurrentPinZoom, PinWidth, PinHeight);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Appends one pin at runtime and resizes every batch buffer to the new total on the
+        /// calling thread.
+        /// </summary>
+        public Pin CreatePin(PinViewModel pinViewModel)
+        {
+            var red = BitmapFactory.DecodeResource(_context.Resources, _pinColors[pinViewModel.DisplayColour]);
+            var black = BitmapFactory.DecodeResource(_context.Resources, _pinIcons[pinViewModel.DisplayIcon]);
+            var shaderToDraw = red.Combine(black);
+
+            var pin = new Pin(pinViewModel, shaderToDraw, 1, this, (float)pinViewModel.XLocation, (float)pinViewModel.YLocation);
+            var detailedPin = _viewModel.PlanManager.GetDetailedPins(new[] { pinViewModel }).FirstOrDefault();
+            // A known definition joins the first group with matching colour and icon. An unknown
+            // one starts its own single-pin group.
+            if (detailedPin != null && PinsByDefinition != null && (PinsByDefinition.Any() && PinsByDefinition.ContainsKey(detailedPin.RecordViewModel.RecordDefinitionName)))
+            {
+                // If no colour/icon group matches, the pin is added only to All and is never drawn
+                // in a batch.
+                for (int i = 0; i < AllGrouped.Count; i++)
+                {
+                    var group = AllGrouped[i];
+                    if (group.First().ViewModel.DisplayColour == pin.ViewModel.DisplayColour &&
+                        group.First().ViewModel.DisplayIcon == pin.ViewModel.DisplayIcon)
+                    {
+                        var drawableList = Drawable[i].ToList();
+                        drawableList.Add(pin);
+                        Drawable[i] = drawableList.ToArray();
+
+                        var masterList = AllGrouped[i].ToList();
+                        masterList.Add(pin);
+                        AllGrouped[i] = masterList.ToArray();
+                        break;
+                    }
+                }
+            }
+            else
+            {
+                Drawable.Add(new[] { pin });
+                AllGrouped.Add(new[] { pin });
+            }
+
+            var list = All.ToList();
+            list.Add(pin);
+            All = list.ToArray();
+
+            // Buffers are rebuilt because their size is fixed to All.Length.
+            ShaderManager.SpriteBatchShader.RecaculateBuffers(All.Length);
+            SpriteBatcher.Fb = Java.Nio.ByteBuffer.AllocateDirect(All.Length * 4 * 4 * 2).Order(ByteOrder.NativeOrder())
+                .AsFloatBuffer();
+            SpriteBatcher.Coords = new float[All.Length * 8];
+            return pin;
+        }
+
+
+        /// <summary>
+        /// Bitmap for a pin being dragged, always cyan with the film icon, whatever record it
+        /// becomes.
+        /// </summary>
+        public Bitmap RequestNewPinBitmap()
+        {
+            var red = BitmapFactory.DecodeResource(_context.Resources, _pinColors[RecordColor.Cyan]);
+            var black = BitmapFactory.DecodeResource(_context.Resources, _pinIcons[RecordIcon.Film]);
+            return red.Combine(black);
+        }
+    }
+}

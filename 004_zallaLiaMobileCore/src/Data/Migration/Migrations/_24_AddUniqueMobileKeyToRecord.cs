@@ -1,0 +1,40 @@
+using zallaLia.Mobile.Migration.Migrations;
+
+namespace zallaLia.Mobile.Core.Data.Migration.Migrations
+{
+    /// <summary>
+    /// Recreates RecordRoles from Record and gives both tables a UniqueMobileKey column.
+    /// </summary>
+    public class _24_AddUniqueMobileKeyToRecord : DatabaseMigration
+    {
+        public override string ParentMigration
+        {
+            get { return "B5A06133D3763BAF6B801076F4CD05FA"; }
+        }
+
+        public override string Hash
+        {
+            get { return "3C139400CA6ED0FA27F5E7B2E05FD951"; }
+        }
+
+        public override void ApplyMigration()
+        {
+
+            // RecordRoles is thrown away on every run, so any data it held is lost.
+            Connection.Execute("DROP TABLE IF EXISTS RecordRoles;");
+            // CREATE TABLE AS copies at most one row. The table gets Record's columns, but without
+            // constraints or a primary key.
+            Connection.Execute("CREATE TABLE RecordRoles AS SELECT Record.* FROM Record LIMIT 1");
+
+            if (!ColumnExists("Record", "UniqueMobileKey"))
+            {
+                Connection.Execute("ALTER TABLE Record ADD COLUMN UniqueMobileKey varchar(36);");
+            }
+            // The check is needed if Record already had UniqueMobileKey before the copy was made.
+            if (!ColumnExists("RecordRoles", "UniqueMobileKey"))
+            {
+                Connection.Execute("ALTER TABLE RecordRoles ADD COLUMN UniqueMobileKey varchar(36);");
+            }
+        }
+    }
+}

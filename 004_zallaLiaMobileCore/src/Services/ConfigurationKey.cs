@@ -1,0 +1,10 @@
+namespace zallaLia.Mobile.Core.Services
+{
+    /// <summary>
+    /// Keys for stored configuration values.
+    /// </summary>
+    public enum ConfigurationKey
+    {
+        DeviceToken
+    }
+}

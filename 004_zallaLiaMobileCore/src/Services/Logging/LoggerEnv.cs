@@ -1,0 +1,12 @@
+namespace zallaLia.Mobile.Core.Services.Logging
+{
+    /// <summary>
+    /// Logging environment targets.
+    /// </summary>
+    public enum LoggerEnv
+    {
+        Dev,
+        Staging,
+        Live
+    }
+}

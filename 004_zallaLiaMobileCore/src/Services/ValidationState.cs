@@ -1,0 +1,12 @@
+namespace zallaLia.Mobile.Core.Services
+{
+    /// <summary>
+    /// Reasons a URL string fails validation.
+    /// </summary>
+    public enum ValidationState
+    {
+        UrlIsMissingProtocal,
+        UrlContainsSpace,
+        EmptyString
+    }
+}

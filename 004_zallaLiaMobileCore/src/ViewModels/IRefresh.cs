@@ -1,0 +1,10 @@
+namespace zallaLia.Mobile.Core.ViewModels
+{
+    /// <summary>
+    /// Reloads the view's data.
+    /// </summary>
+    public interface IRefresh
+    {
+        void RefreshData();
+    }
+}
