@@ -77,7 +77,7 @@ namespace zallaLia.Mobile.Core
 						// 1000 image gives 1000 and 500.
 						var x = _imageDimensions.Width / 2d;
 						var y = _imageDimensions.Height / 2d;
-						var cluster = new ClusteredPoint(p, x, y, 0, isMaster: true);
+						var cluster = new ClusteredPoint(p, x, y, 0, animate: true);
 						clusteredpoints.Add(cluster);
 					}
 				}
@@ -108,7 +108,7 @@ namespace zallaLia.Mobile.Core
 						// gives 0.075.
 						var x = ((boxDimen / (double)_imageDimensions.Width) / 2);
 						var y = ((boxDimen / (double)_imageDimensions.Height) / 2);
-						var cluster = new ClusteredPoint(p, x, y, clusteringArea, isMaster: true);
+						var cluster = new ClusteredPoint(p, x, y, clusteringArea, animate: true);
 						_initialClusters.Add(cluster);
 					}
 				}

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using Cirrious.CrossCore.Converters;
 using zallaLia.Mobile.Core.Services;
-using zallaLia.Mobile.Core.Services.DataTransferObjects;
+using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.ViewModels;
 
 namespace zallaLia.Mobile.Android.Converters

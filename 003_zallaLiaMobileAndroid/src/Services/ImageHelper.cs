@@ -25,7 +25,7 @@ using FileNotFoundException = Java.IO.FileNotFoundException;
 
 namespace zallaLia.Mobile.Android.Services
 {
-	public class ImageHelper
+	public static class ImageHelper
     {
 		/// <summary>
 		/// Bitmaps passed with a context are recorded per context so RecycleImages can free them
@@ -302,7 +302,7 @@ namespace zallaLia.Mobile.Android.Services
 		        return imgIn;
 		    }
 
-		    public static Bitmap Combine(Bitmap bmp1, Bitmap bmp2)
+		    public static Bitmap Combine(this Bitmap bmp1, Bitmap bmp2)
 		    {
 		        // The result has bmp1's size and config. bmp2 is drawn at the top-left corner and
 		        // clipped to those bounds.

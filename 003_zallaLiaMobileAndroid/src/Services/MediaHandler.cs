@@ -13,7 +13,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.Core.Content;
 using zallaLia.Mobile.Core;
-using zallaLia.Mobile.Core.Models;
 using zallaLia.Mobile.Core.Utilities;
 using zallaLia.Mobile.Core.ViewModels;
 using zallaLia.Mobile.Core.ViewModels.Workflows;
@@ -22,6 +21,8 @@ using System.Diagnostics;
 using Debug = System.Diagnostics.Debug;
 using Environment = Android.OS.Environment;
 using Orientation = Android.Media.Orientation;
+using Activity = Android.App.Activity;
+using PictureIntentID = zallaLia.Mobile.Android.Services.MediaAction;
 
 namespace zallaLia.Mobile.Android.Services
 {

@@ -5,12 +5,12 @@ using Java.Lang;
 
 namespace zallaLia.Mobile.Android.Services
 {
-	public class ScreenUtilities
+	public static class ScreenUtilities
 	{
 		/// <summary>
 		/// Returns 0 when the platform defines no status_bar_height dimension.
 		/// </summary>
-		public static int GetStatusBarHeight(Activity activity)
+		public static int GetStatusBarHeight(this Activity activity)
 		{
 			var result = 0;
 
@@ -23,7 +23,7 @@ namespace zallaLia.Mobile.Android.Services
 			return result;
 		}
 
-		public static bool IsTabletDeviceAndLandscape(Context context)
+		public static bool IsTabletDeviceAndLandscape(this Context context)
 		{
 			return IsTabletDevice(context) && context.Resources.Configuration.Orientation == Orientation.Landscape;
 		}
@@ -32,7 +32,7 @@ namespace zallaLia.Mobile.Android.Services
 		/// Computes the diagonal in inches from each axis's pixels and dpi. For example, 1600x2560
 		/// at 320 dpi is 5x8 inches, about 9.4 inches, which counts as a tablet.
 		/// </summary>
-		public static bool IsTabletDevice(Context context)
+		public static bool IsTabletDevice(this Context context)
 		{
 			var displayMetrics = context.Resources.DisplayMetrics;
 			var widthInInches = displayMetrics.WidthPixels / displayMetrics.Xdpi;
@@ -52,7 +52,7 @@ namespace zallaLia.Mobile.Android.Services
 			return Math.Sqrt(Math.Pow(widthInInches, 2) + Math.Pow(heightInInches, 2)) <= 6d;
 		}
 
-		public static int GetActionBarHeight(Context context)
+		public static int GetActionBarHeight(this Context context)
 		{
 		    var tv =
 		        context.Theme.ObtainStyledAttributes(

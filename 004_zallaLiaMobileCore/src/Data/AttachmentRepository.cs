@@ -4,6 +4,7 @@ using System.Linq;
 using zallaLia.Mobile.Core.Data.Local;
 using zallaLia.Mobile.Core.Data.Plans;
 using zallaLia.Mobile.Core.Data.Records;
+using zallaLia.Mobile.Core.Database;
 using zallaLia.Mobile.Core.Network.ObjectStreaming;
 using zallaLia.Mobile.Core.Services;
 using zallaLia.Mobile.Core.ViewModels.Forms;

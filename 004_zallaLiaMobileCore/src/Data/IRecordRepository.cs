@@ -9,7 +9,7 @@ namespace zallaLia.Mobile.Core.Data
     /// </summary>
     public interface IRecordRepository : IRepository<Record>
     {
-        IEnumerable<Record> GetPendingRecords(int? projectID);
+        IEnumerable<Record> GetPendingRecords(int? projectID = null);
         void DeletePlaceholder(Record record);
         void RemoveFrames(Record record);
         void ClearUploadedFiles(Record record);

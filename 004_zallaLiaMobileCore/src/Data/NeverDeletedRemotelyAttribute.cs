@@ -3,9 +3,9 @@ namespace zallaLia.Mobile.Core.Data
     using System;
 
     /// <summary>
-    /// Marker attribute for properties; it carries no data.
+    /// Marker attribute for classes and properties; it carries no data.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Property)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property)]
     internal class NeverDeletedRemotelyAttribute : Attribute
     {
     }

@@ -134,7 +134,7 @@ namespace zallaLia.Mobile.Core.Data
 		  {
 		    foreach (FilterItem item in SelectedValues.Distinct())
 		    {
-		      hash ^= (item == null ? 0 : item.GetHashCode());
+		      hash ^= item.GetHashCode();
 		    }
 		  }
 

@@ -70,13 +70,13 @@ namespace zallaLia.Mobile.Core.Mappers
 	    private NodeType GetInitialViewType(Workflow workflow)
 	    {
             // Every workflow should have a single start node that fires on form load.
-	        var startNode = workflow.ActiveVersion.Nodes.FirstOrDefault(node => node.NodeTypeID == (int)NodeType.Start);
+	        var startNode = workflow.ActiveVersion.Nodes.FirstOrDefault(node => node.NodeTypeID == (int)NodeType.StartNode);
 	        if (startNode == null)
 	        {
 	            var error = $"Error - Start node missing for Workflow {workflow.Name}. Please fix the workflow before resyncing project.";
                 _appLoggerService?.TrackAppEventAndLeaveBreadcrumb(error, LoggerLevel.Error, "Workflow Mapper");
 	            var exception = new AppLoggerException("Workflow Mapper failed.");
-	            _appLoggerService?.TrackAppError(exception, tags: LoggerConstants.WorkflowTags, breadcrumbs: LoggerConstants.WorkflowBreadcrumbs);
+	            _appLoggerService?.TrackAppError(exception, tagData: LoggerConstants.WorkflowTags, breadcrumbGroups: LoggerConstants.WorkflowBreadcrumbs);
                 throw exception;
 	        }
 

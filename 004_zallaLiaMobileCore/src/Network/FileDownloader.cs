@@ -1,5 +1,9 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace zallaLia.Mobile.Core.Network
 {
@@ -10,8 +14,32 @@ namespace zallaLia.Mobile.Core.Network
         /// </summary>
         const int Timeout = 20;
 
+        private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(Timeout) };
+
         public FileDownloader()
         {
+        }
+
+        /// <summary>
+        /// A plain GET; a status other than 2xx throws a WebException, no response within the
+        /// timeout throws a FileDownloaderException.
+        /// </summary>
+        public Stream GetResponseStream(string url)
+        {
+            try
+            {
+                var response = Client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, CancellationToken.None).GetAwaiter().GetResult();
+                if (!response.IsSuccessStatusCode)
+                {
+                    response.Dispose();
+                    throw new WebException($"Download of {url} failed: {(int)response.StatusCode} {response.ReasonPhrase}");
+                }
+                return response.Content.ReadAsStreamAsync().GetAwaiter().GetResult();
+            }
+            catch (TaskCanceledException)
+            {
+                throw new FileDownloaderException(url, Timeout);
+            }
         }
     }
 

@@ -173,6 +173,36 @@ namespace zallaLia.Mobile.Core.Network
 				errorResponse => completeAction(HandleException<SyncResponse>(errorResponse)));
 		}
 
+		/// <summary>
+		/// Sends one file with its request as a multipart POST to /v1/SyncAttachment: the request
+		/// as JSON in the "FileRequest" part, then the file data named after FileData's file name.
+		/// Any failure is reported as an unsuccessful upload.
+		/// </summary>
+		public void SyncAttachment(Stream attachment, FileRequest requestData, Action<FileUploadResponse> completed)
+		{
+			Server = _session.CurrentProfile.ServerName;
+			var builder = new UploadStreamBuilder();
+			var fileName = JsonConvert.DeserializeObject<DebugFileData>(requestData.FileData ?? "{}")?.Filename ?? "attachment";
+
+			var request = new MvxStreamRestRequest(GetUrl("/v1/SyncAttachment"), stream =>
+			{
+				builder.WriteInfo(stream, requestData, "FileRequest");
+				builder.WriteFileData(stream, attachment, fileName);
+				builder.WriteEndBoundary(stream);
+			}, "POST")
+			{
+				ContentType = builder.ContentType
+			};
+
+			_appLoggerService?.TrackAppEventAndLeaveBreadcrumb(new List<string>
+                {
+                    $"HTTP request to server: {request?.Verb} {request?.Uri}"
+                }, LoggerLevel.Info, "System");
+
+			_restClient.MakeRequest(request, response => completed(GetFileUploadResponse(response)),
+				error => completed(new FileUploadResponse { UploadSuccessful = false, ErrorMessage = error.Message }));
+		}
+
 		private static FileUploadResponse GetFileUploadResponse(MvxStreamRestResponse response)
 		{
 			try

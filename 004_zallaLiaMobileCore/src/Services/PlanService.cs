@@ -418,7 +418,7 @@ namespace zallaLia.Mobile.Core.Services
                                                 JOIN OpenRecords ON PlanLink.RecordID = OpenRecords.ID
                                                 JOIN RecordRoles ON PlanLink.RecordID = RecordRoles.ID
                                                 WHERE PlanLink.PlanID = Plan.ID
-                                            ) AS PinCount
+                                            ) AS PinCount, 1 AS Type
 
                                 FROM
                                             Plan

@@ -1,6 +1,5 @@
 using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Data.Records;
-using zallaLia.Mobile.Core.Requests;
 using zallaLia.Mobile.Core.Extensions;
 
 namespace zallaLia.Mobile.Core.Services

@@ -8,7 +8,6 @@ namespace zallaLia.Mobile.Core.Services
     using Data.Plans;
     using Data.Records;
     using Data.Workflows;
-    using Extensions;
     using ViewModels;
     using Logging;
 

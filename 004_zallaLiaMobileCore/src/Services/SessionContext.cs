@@ -5,7 +5,6 @@ using Cirrious.MvvmCross.Plugins.Network.Reachability;
 using Gravity.DomainEvents;
 using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Data.Local;
-using zallaLia.Mobile.Core.DomainEvents.Configuration;
 using zallaLia.Mobile.Core.DomainEvents.User;
 using zallaLia.Mobile.Core.Errors;
 using zallaLia.Mobile.Core.ViewModels;

@@ -16,6 +16,7 @@ using Cirrious.CrossCore.IoC;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Views;
 using zallaLia.Mobile.Core.Data.Plans;
+using WorkflowViewModel = zallaLia.Mobile.Core.ViewModels.Forms.WorkflowViewModel;
 
 namespace zallaLia.Mobile.Core.Services
 {

@@ -4,6 +4,7 @@ using Cirrious.CrossCore;
 using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.ViewModels;
+using zallaLia.Mobile.Core.ViewModels.Forms;
 using zallaLia.Mobile.Core.Extensions;
 
 namespace zallaLia.Mobile.Core.Services

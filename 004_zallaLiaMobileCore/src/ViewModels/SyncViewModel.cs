@@ -7,6 +7,7 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
 using zallaLia.Mobile.Core.Network.Uploading;
 using zallaLia.Mobile.Core.Data;
+using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.Services;
 using zallaLia.Mobile.Core.Services.Logging;
 using zallaLia.Mobile.Core.UI;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Util;
-using zallaLia.Mobile.Android.Services.Resources.Animations.v0002;
 using zallaLia.Mobile.Android.ViewModels;
 using zallaLia.Mobile.Android.Views._Utilities;
 using zallaLia.Mobile.Core.Services;

@@ -14,8 +14,6 @@ using System.Linq;
 using zallaLia.Mobile.Android.Services.Adapters;
 using zallaLia.Mobile.Core.Services;
 using zallaLia.Mobile.Core.ViewModels;
-using zallaLia.Mobile.Core.ViewModels.Projects;
-using zallaLia.Mobile.Core.Constants;
 using zallaLia.Mobile.Core.Data.Local;
 using zallaLia.Mobile.Core.Data;
 

@@ -7,7 +7,6 @@ using Android.Graphics;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using zallaLia.Mobile.Android.Controls;
 using zallaLia.Mobile.Android.Services;
 using zallaLia.Mobile.Core.ViewModels.Calendars;
 

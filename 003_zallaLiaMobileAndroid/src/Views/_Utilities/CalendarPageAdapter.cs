@@ -7,8 +7,6 @@ using Android.Widget;
 using AndroidX.ViewPager.Widget;
 using zallaLia.Mobile.Android.Views.Project;
 using zallaLia.Mobile.Core.ViewModels.Calendars;
-using zallaLia.Mobile.Core.ViewModels.Common;
-using zallaLia.Mobile.Core.ViewModels.Project;
 
 namespace zallaLia.Mobile.Android.Views._Utilities
 {

@@ -7,7 +7,6 @@ using Android.Widget;
 using Java.IO;
 using zallaLia.Mobile.Android.Extensions;
 using zallaLia.Mobile.Android.Services.Drawing;
-using zallaLia.Mobile.Core.Models.Dispatch;
 using Environment = Android.OS.Environment;
 using File = System.IO.File;
 using Path = Android.Graphics.Path;

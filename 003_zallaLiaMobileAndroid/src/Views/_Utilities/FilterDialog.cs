@@ -6,7 +6,6 @@ using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using zallaLia.Mobile.Android.Views._Filters;
 using zallaLia.Mobile.Core.UI;
 using zallaLia.Mobile.Core.ViewModels;
 using zallaLia.Mobile.Core.ViewModels.Filtering;

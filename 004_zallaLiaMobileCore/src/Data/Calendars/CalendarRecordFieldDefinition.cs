@@ -1,11 +1,6 @@
 using SQLite;
 using zallaLia.Mobile.Core.Data.Local;
-using zallaLia.Mobile.Core.Data.ViewModels.Tasks;
 using zallaLia.Mobile.Core.Data.Records;
-using zallaLia.Mobile.Core.Data.ViewModels.Field;
-using zallaLia.Mobile.Core.Data.ViewModels.ParametisedQuery;
-using zallaLia.Mobile.Core.Data.Storage;
-using zallaLia.Mobile.Core.Data.FieldDefinitionObjects;
 
 namespace zallaLia.Mobile.Core.Data.Calendars
 {

@@ -7,7 +7,7 @@ namespace zallaLia.Mobile.Core.Data.Plans
     /// <summary>
     /// Many-to-many link row between a plan and an option group value.
     /// </summary>
-    public class PlanOptionGroupValueMapping : IOptionGroupValueMapping
+    public class PlanOptionGroupValueMapping : IRecord, ISyncObject, IOptionGroupValueMapping
     {
         [Indexed, ForeignKey(typeof(Plan)), SyncForeignKey(typeof(Plan))]
         public int PlanID { get; set; }
@@ -18,9 +18,9 @@ namespace zallaLia.Mobile.Core.Data.Plans
         /// Both navigation properties load on access and are kept out of the table by Ignore.
         /// </summary>
         [Ignore]
-        public OptionGroupValue OptionGroupValue => LazyLoader.Getter(this, mapping => mapping.OptionGroupValueID);
+        public OptionGroupValue OptionGroupValue => LazyLoader.Getter<PlanOptionGroupValueMapping, OptionGroupValue>(this, mapping => mapping.OptionGroupValueID);
         [Ignore]
-        public Plan Plan => LazyLoader.Getter(this, model => model.PlanID);
+        public Plan Plan => LazyLoader.Getter<PlanOptionGroupValueMapping, Plan>(this, model => model.PlanID);
 
         #region Standard Fields
         [PrimaryKey, AutoIncrement]

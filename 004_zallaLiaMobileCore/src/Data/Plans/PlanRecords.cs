@@ -29,7 +29,7 @@ namespace zallaLia.Mobile.Core.Data.Plans
     /// One corner of a hotspot outline, stored as a fraction of the image size.
     /// </summary>
     [IgnoreServerProperty("HotspotID")]
-    public class PlanHotspotPathPoint : IRecord, ICoordinateStore, IComplexObjectChild
+    public class PlanHotspotPathPoint : IRecord, ISyncObject, ICoordinateStore, IComplexObjectChild
     {
         [PrimaryKey, AutoIncrement]
         public int ID { get; set; }
@@ -55,7 +55,7 @@ namespace zallaLia.Mobile.Core.Data.Plans
     /// <summary>
     /// Marked area on a plan; Points and mappings are not columns and must be loaded separately.
     /// </summary>
-    public class PlanHotspot : IRecord, IComplexObject
+    public class PlanHotspot : IRecord, ISyncObject, IComplexObject
     {
         [PrimaryKey, AutoIncrement] public int ID { get; set; }
 

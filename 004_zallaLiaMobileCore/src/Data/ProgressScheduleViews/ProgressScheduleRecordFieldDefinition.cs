@@ -54,7 +54,7 @@ namespace zallaLia.Mobile.Core.Data.ProgressScheduleViews
         [Ignore]
         public RecordFieldDefinition RecordFieldDefinition 
         {
-            get { return LazyLoader.Getter(this, psrfd => (int?)psrfd.RecordFieldDefinitionID); }
+            get { return LazyLoader.Getter<ProgressScheduleRecordFieldDefinition, RecordFieldDefinition>(this, psrfd => (int?)psrfd.RecordFieldDefinitionID); }
         }
 
         [Indexed, ForeignKey(typeof(ProgressScheduleView)), SyncForeignKey(typeof(ProgressScheduleView))]
@@ -63,7 +63,7 @@ namespace zallaLia.Mobile.Core.Data.ProgressScheduleViews
         [Ignore]
         public ProgressScheduleView ProgressScheduleView 
         {
-            get { return LazyLoader.Getter(this, psrfd => (int?)psrfd.ProgressScheduleViewID); }
+            get { return LazyLoader.Getter<ProgressScheduleRecordFieldDefinition, ProgressScheduleView>(this, psrfd => (int?)psrfd.ProgressScheduleViewID); }
         }
 
         [Indexed, MaxLength(36)]

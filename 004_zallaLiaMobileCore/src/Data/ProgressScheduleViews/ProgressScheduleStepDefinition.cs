@@ -28,7 +28,7 @@ namespace zallaLia.Mobile.Core.Data.ProgressScheduleViews
 		[Ignore]
 		public StepLink StepLink 
 		{
-			get { return LazyLoader.Getter(this, pssd => (int?)pssd.StepLinkID); }
+			get { return LazyLoader.Getter<ProgressScheduleStepDefinition, StepLink>(this, pssd => (int?)pssd.StepLinkID); }
 		}
 
 		[Indexed, ForeignKey(typeof(ProgressScheduleView)), SyncForeignKey(typeof(ProgressScheduleView))]
@@ -37,7 +37,7 @@ namespace zallaLia.Mobile.Core.Data.ProgressScheduleViews
 		[Ignore]
 		public ProgressScheduleView ProgressScheduleView 
 		{
-			get { return LazyLoader.Getter(this, pssd => (int?)pssd.ProgressScheduleViewID); }
+			get { return LazyLoader.Getter<ProgressScheduleStepDefinition, ProgressScheduleView>(this, pssd => (int?)pssd.ProgressScheduleViewID); }
 		}
 		[Indexed, MaxLength(36)]
 		public string SyncGuid { get; set; }

@@ -57,7 +57,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         {
             get
             {
-                return LazyLoader.Getter(this, (model) => model.ProjectID);
+                return LazyLoader.Getter<OptionGroup, Project>(this, (model) => model.ProjectID);
             }
         }
     }

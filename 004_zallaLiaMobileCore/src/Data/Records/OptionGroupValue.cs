@@ -3,7 +3,6 @@ using zallaLia.Mobile.Core.Data.Local;
 using zallaLia.Mobile.Core.Data.Roles;
 using zallaLia.Mobile.Core.Data.Plans;
 using zallaLia.Mobile.Core.Data.Tasks;
-using zallaLia.Mobile.Core.Messages;
 using zallaLia.Mobile.Core.Network.ObjectStreaming;
 using Newtonsoft.Json.Linq;
 using SQLite;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using zallaLia.Mobile.Core.Services;
 
 namespace zallaLia.Mobile.Core.Data.Records
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using zallaLia.Mobile.Core.Data.Local;
 using zallaLia.Mobile.Core.ViewModels;
+using zallaLia.Mobile.Core.Services;
 
 namespace zallaLia.Mobile.Core.Data.Records
 {

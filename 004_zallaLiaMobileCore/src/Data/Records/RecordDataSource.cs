@@ -1,4 +1,5 @@
 using System.Linq;
+using zallaLia.Mobile.Core.Services;
 
 namespace zallaLia.Mobile.Core.Data.Records
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using zallaLia.Mobile.Core.Data.Local;
 using zallaLia.Mobile.Core.Data.Tasks;
-using zallaLia.Mobile.Core.Data.Tasks.ThreeState;
 using zallaLia.Mobile.Core.Network.ObjectStreaming;
 using SQLite;
 
@@ -30,7 +29,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         {
             get
             {
-                return LazyLoader.Getter(this, (rdci) => rdci.RecordDefinitionID);
+                return LazyLoader.Getter<RecordDefinitionCompletionInformation, RecordDefinition>(this, (rdci) => rdci.RecordDefinitionID);
             }
         }
 
@@ -44,7 +43,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         {
             get
             {
-                return LazyLoader.Getter(this, (rdci) => rdci.CompletionFieldID);
+                return LazyLoader.Getter<RecordDefinitionCompletionInformation, RecordFieldDefinition>(this, (rdci) => rdci.CompletionFieldID);
             }
         }
 

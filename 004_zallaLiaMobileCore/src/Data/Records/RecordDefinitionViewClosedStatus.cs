@@ -19,7 +19,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         {
             // The cast to int? lets the shared lazy getter take the key; the related view is only
             // fetched when read.
-            get { return LazyLoader.Getter(this, model => (int?)model.ViewID); }
+            get { return LazyLoader.Getter<RecordDefinitionViewClosedStatus, RecordDefinitionView>(this, model => (int?)model.ViewID); }
         }
 
         [Indexed, SyncForeignKey(typeof(OptionGroupValue))]
@@ -28,7 +28,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public OptionGroupValue OptionGroupValue
         {
-            get { return LazyLoader.Getter(this, model => (int?)model.OptionGroupValueID); }
+            get { return LazyLoader.Getter<RecordDefinitionViewClosedStatus, OptionGroupValue>(this, model => (int?)model.OptionGroupValueID); }
         }
 
         /// <summary>

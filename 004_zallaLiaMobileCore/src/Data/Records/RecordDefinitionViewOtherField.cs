@@ -34,7 +34,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public RecordFieldDefinition RecordFieldDefinition
         {
-            get { return LazyLoader.Getter(this, model => (int?)model.RecordFieldDefinitionID); }
+            get { return LazyLoader.Getter<RecordDefinitionViewOtherField, RecordFieldDefinition>(this, model => (int?)model.RecordFieldDefinitionID); }
         }
 
         [Indexed, MaxLength(36)]

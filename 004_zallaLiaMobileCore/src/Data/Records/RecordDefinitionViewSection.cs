@@ -20,7 +20,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public RecordDefinitionView RecordDefinitionView
         {
-            get { return LazyLoader.Getter(this, model => (int?) model.RecordDefinitionViewID); }
+            get { return LazyLoader.Getter<RecordDefinitionViewSection, RecordDefinitionView>(this, model => (int?) model.RecordDefinitionViewID); }
         }
 
         public string Title { get; set; }

@@ -20,7 +20,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public RecordDefinitionViewSection RecordDefinitionViewSection
         {
-            get { return LazyLoader.Getter(this, model => (int?) model.RecordDefinitionViewSectionID); }
+            get { return LazyLoader.Getter<RecordDefinitionViewSectionField, RecordDefinitionViewSection>(this, model => (int?) model.RecordDefinitionViewSectionID); }
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         public RecordFieldDefinition RecordFieldDefinition
         {
             // Resolves the definition only on first read, by the stored RecordFieldDefinitionID.
-            get { return LazyLoader.Getter(this, model => (int?) model.RecordFieldDefinitionID); }
+            get { return LazyLoader.Getter<RecordDefinitionViewSectionField, RecordFieldDefinition>(this, model => (int?) model.RecordFieldDefinitionID); }
         }
 
         public int SortOrder { get; set; }

@@ -21,7 +21,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public Record Record
         {
-            get { return LazyLoader.Getter(this, model => (int?)model.RecordID); }
+            get { return LazyLoader.Getter<RecordField, Record>(this, model => (int?)model.RecordID); }
         }
 
 		[Ignore, IgnoreIndexConvention]
@@ -32,7 +32,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         {
             // Reads RecordFieldDefinitionID, which is not declared here, so it comes from the
             // Field base class.
-            get { return LazyLoader.Getter(this, model => (int?)model.RecordFieldDefinitionID); }
+            get { return LazyLoader.Getter<RecordField, RecordFieldDefinition>(this, model => (int?)model.RecordFieldDefinitionID); }
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         {
             get
             {
-                return LazyLoader.Getter(this, (model) => model.RecordID);
+                return LazyLoader.Getter<RecordFieldAssociatedRecord, Record>(this, (model) => model.RecordID);
             }
         }
 
@@ -33,7 +33,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         {
             get
             {
-				return LazyLoader.Getter(this, (model) => model.RecordFieldID);
+				return LazyLoader.Getter<RecordFieldAssociatedRecord, RecordField>(this, (model) => model.RecordFieldID);
             }
         }
 

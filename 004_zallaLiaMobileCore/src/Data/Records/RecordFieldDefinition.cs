@@ -37,13 +37,13 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public OptionGroup OptionGroup
         {
-            get { return LazyLoader.Getter(this, model => (int?)model.OptionGroupID); }
+            get { return LazyLoader.Getter<RecordFieldDefinition, OptionGroup>(this, model => (int?)model.OptionGroupID); }
         }
 
         [Ignore]
         public RecordDefinition RecordDefinition
         {
-            get { return LazyLoader.Getter(this, model => (int?)model.RecordDefinitionID); }
+            get { return LazyLoader.Getter<RecordFieldDefinition, RecordDefinition>(this, model => (int?)model.RecordDefinitionID); }
         }
 
 		/// <summary>

@@ -21,7 +21,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public RecordField Field
         {
-            get { return LazyLoader.Getter(this, model => (int?)model.RecordFieldID); }
+            get { return LazyLoader.Getter<RecordFieldOptionValue, RecordField>(this, model => (int?)model.RecordFieldID); }
         }
 
         [Indexed, ForeignKey(typeof(RecordField)), SyncForeignKey(typeof(RecordField))]

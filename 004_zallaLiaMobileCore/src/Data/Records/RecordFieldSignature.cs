@@ -54,7 +54,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public RecordField RecordField
         {
-            get { return LazyLoader.Getter(this, model => (int?)model.FieldID); }
+            get { return LazyLoader.Getter<RecordFieldSignature, RecordField>(this, model => (int?)model.FieldID); }
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
         public WorkflowFormField WorkflowFormField 
         {
-            get { return LazyLoader.Getter(this, model => model.FormFieldID); }
+            get { return LazyLoader.Getter<RecordFrameValue, WorkflowFormField>(this, model => model.FormFieldID); }
         }
 
         [Ignore]

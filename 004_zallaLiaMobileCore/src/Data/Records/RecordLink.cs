@@ -21,7 +21,7 @@ namespace zallaLia.Mobile.Core.Data.Records
         [Ignore]
 		public Record LinkedFromRecord
 		{
-			get { return LazyLoader.Getter(this, model => (int?)model.LinkedFromRecordID); }
+			get { return LazyLoader.Getter<RecordLink, Record>(this, model => (int?)model.LinkedFromRecordID); }
 		}
 
 		[Indexed, ForeignKey(typeof(Record)), SyncForeignKey(typeof(Record), Name = "LinkedToRecord")]
@@ -32,7 +32,7 @@ namespace zallaLia.Mobile.Core.Data.Records
 		[Ignore]
         public Record LinkedToRecord
 		{
-			get { return LazyLoader.Getter(this, model => (int?)model.LinkedToRecordID); }
+			get { return LazyLoader.Getter<RecordLink, Record>(this, model => (int?)model.LinkedToRecordID); }
 		}
 
 		[Indexed, MaxLength(36)]

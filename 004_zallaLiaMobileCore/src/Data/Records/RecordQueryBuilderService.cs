@@ -1,4 +1,5 @@
 using zallaLia.Mobile.Core.Data.Local;
+using zallaLia.Mobile.Core.Services;
 
 namespace zallaLia.Mobile.Core.Data.Records
 {

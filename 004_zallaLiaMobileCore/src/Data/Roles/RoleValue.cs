@@ -1,6 +1,5 @@
 using SQLite;
 using zallaLia.Mobile.Core.Data.Local;
-using zallaLia.Mobile.Core.Data.ObjectModel;
 using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.Data.Workflows;
 namespace zallaLia.Mobile.Core.Data.Roles

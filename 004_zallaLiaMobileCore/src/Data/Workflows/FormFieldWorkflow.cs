@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using SQLite;
 using zallaLia.Mobile.Core.Data.Local;
 using zallaLia.Mobile.Core.Data.Records;
-using zallaLia.Mobile.Core.Data.ViewModels.Field;
 
 namespace zallaLia.Mobile.Core.Data.Workflows
 {

@@ -3,7 +3,6 @@ using SQLite;
 using zallaLia.Mobile.Core.Data.Local;
 using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.Data.Roles;
-using zallaLia.Mobile.Core.Data.ViewModels.Field;
 
 namespace zallaLia.Mobile.Core.Data.Workflows
 {

@@ -7,7 +7,6 @@ using Gravity.DomainEvents;
 using zallaLia.Mobile.Core.Data.Repositories;
 using zallaLia.Mobile.Core.DomainEvents.FileSystem;
 using zallaLia.Mobile.Core.Network.Shared;
-using zallaLia.Mobile.Core.Network.Shared.Events;
 
 namespace zallaLia.Mobile.Core.Network.ObjectStreaming
 {

@@ -21,7 +21,6 @@ using zallaLia.Mobile.Core.Utilities;
 using zallaLia.Mobile.Core.Data.Plans;
 using zallaLia.Mobile.Core.Data.Records;
 using Project = zallaLia.Mobile.Core.Data.Local.Project;
-using Profile = zallaLia.Mobile.Core.Data.Local.Profile;
 
 namespace zallaLia.Mobile.Core.Network.ObjectStreaming
 {

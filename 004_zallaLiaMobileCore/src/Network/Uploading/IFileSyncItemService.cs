@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using zallaLia.Mobile.Core.RemoteApi.Uploading;
 using zallaLia.Mobile.Core.RemoteApi.Uploading.Deprecated;
 using zallaLia.Mobile.Core.Services.Sync;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.Helpers;
-using zallaLia.Mobile.Core.ViewModels.DesignByContract;
 
 namespace zallaLia.Mobile.Core.ViewModels.Filtering
 {

@@ -5,7 +5,6 @@ using Cirrious.MvvmCross.ViewModels;
 using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.Services;
-using zallaLia.Mobile.Core.Messaging;
 
 namespace zallaLia.Mobile.Core.ViewModels.Forms
 {

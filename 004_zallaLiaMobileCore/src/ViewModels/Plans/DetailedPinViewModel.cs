@@ -1,7 +1,6 @@
 using Cirrious.MvvmCross.ViewModels;
 using zallaLia.Mobile.Core.Data.Plans;
 using zallaLia.Mobile.Core.Data.Records;
-using zallaLia.Mobile.Core.Data.OptionGroups;
 
 namespace zallaLia.Mobile.Core.ViewModels.Plans
 {

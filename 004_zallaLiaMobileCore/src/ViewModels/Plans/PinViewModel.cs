@@ -2,7 +2,6 @@ using System;
 using Cirrious.MvvmCross.ViewModels;
 using zallaLia.Mobile.Core.Data.Records;
 using System.Windows.Input;
-using zallaLia.Mobile.Core.Data.OptionGroups;
 using System.Collections.Generic;
 
 namespace zallaLia.Mobile.Core.ViewModels.Plans

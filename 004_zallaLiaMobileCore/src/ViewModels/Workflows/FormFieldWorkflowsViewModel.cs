@@ -12,15 +12,15 @@ namespace zallaLia.Mobile.Core.ViewModels.Workflows
     /// </summary>
     public class FormFieldWorkflowsViewModel : ViewModel
     {
-        public ObservableCollection<WorkflowViewModel> AvailableWorkflows { get; set; }
+        public ObservableCollection<Forms.WorkflowViewModel> AvailableWorkflows { get; set; }
 
-        MvxCommand<WorkflowViewModel> _itemSelectedCommand;
+        MvxCommand<Forms.WorkflowViewModel> _itemSelectedCommand;
         private readonly IAppLoggerService _appLoggerService;
         public ICommand ItemSelectedCommand
         {
             get
             {
-                _itemSelectedCommand = _itemSelectedCommand ?? new MvxCommand<WorkflowViewModel>(DoSelectItem);
+                _itemSelectedCommand = _itemSelectedCommand ?? new MvxCommand<Forms.WorkflowViewModel>(DoSelectItem);
                 return _itemSelectedCommand;
             }
         }
@@ -29,7 +29,7 @@ namespace zallaLia.Mobile.Core.ViewModels.Workflows
         {
             // Filled once at construction; later workflow changes do not show until a new instance
             // is created.
-            AvailableWorkflows = new ObservableCollection<WorkflowViewModel>(workflowService.GetAvailableFormFieldWorkflows());
+            AvailableWorkflows = new ObservableCollection<Forms.WorkflowViewModel>(workflowService.GetAvailableFormFieldWorkflows());
             _appLoggerService = appLoggerService;
         }
 
@@ -48,7 +48,7 @@ namespace zallaLia.Mobile.Core.ViewModels.Workflows
             _appLoggerService?.TrackAppEventAndLeaveBreadcrumb("Form Field Workflow View - Hide", LoggerLevel.Info, "System");
         }
 
-        private void DoSelectItem(WorkflowViewModel item)
+        private void DoSelectItem(Forms.WorkflowViewModel item)
         {
             // The item's tap command does the work; a null item would throw here.
             item.ItemTappedCommand.Execute(null);

@@ -120,13 +120,13 @@ namespace zallaLia.Mobile.Android.Services.Logging.Raygun
             return false;
         }
 
-        public override bool TrackEvent(string eventData, LoggerLevel loggerLevel = LoggerLevel.Information)
+        public override bool TrackEvent(string eventData, LoggerLevel loggerLevel = LoggerLevel.Info)
         {
             var eventMessages = new List<string> { eventData };
             return TrackEvent(eventMessages, loggerLevel);
         }
 
-        public override bool TrackEvent(List<string> eventData, LoggerLevel loggerLevel = LoggerLevel.Information)
+        public override bool TrackEvent(List<string> eventData, LoggerLevel loggerLevel = LoggerLevel.Info)
         {
             if (eventData != null && eventData.Any())
             {
@@ -151,13 +151,13 @@ namespace zallaLia.Mobile.Android.Services.Logging.Raygun
             return false;
         }
 
-        public override bool TrackMetric(string metricData, LoggerLevel loggerLevel = LoggerLevel.Information)
+        public override bool TrackMetric(string metricData, LoggerLevel loggerLevel = LoggerLevel.Info)
         {
             var eventMessages = new List<string> { metricData };
             return TrackMetric(eventMessages, loggerLevel);
         }
 
-        public override bool TrackMetric(List<string> metricData, LoggerLevel loggerLevel = LoggerLevel.Information)
+        public override bool TrackMetric(List<string> metricData, LoggerLevel loggerLevel = LoggerLevel.Info)
         {
             if (metricData != null && metricData.Any())
             {

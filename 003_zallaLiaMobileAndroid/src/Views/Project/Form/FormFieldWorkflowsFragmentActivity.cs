@@ -5,7 +5,6 @@ using Cirrious.MvvmCross.Binding.Droid.BindingContext;
 using Cirrious.MvvmCross.Droid.FullFragging.Fragments;
 using zallaLia.Mobile.Android.Views._Utilities;
 using zallaLia.Mobile.Core.ViewModels;
-using zallaLia.Mobile.Core.ViewModels.Fieldworkers;
 using zallaLia.Mobile.Core.ViewModels.Workflows;
 using zallaLia.Mobile.Android;
 using Cirrious.CrossCore.Exceptions;
@@ -22,16 +21,10 @@ namespace zallaLia.Mobile.Android.Views.Project.Form
 
     using Cirrious.CrossCore;
 
-    using zallaLia.Mobile.Android.zallaLiaCustomWidgets;
     using zallaLia.Mobile.Android.Services;
     using zallaLia.Mobile.Core;
-    using zallaLia.Mobile.Core.Models;
-    using zallaLia.Mobile.Core.Models.Datalogger;
-    using zallaLia.Mobile.Core.Models.Forms;
     using zallaLia.Mobile.Core.Services;
-    using zallaLia.Mobile.Core.ViewModels.Installations;
     using zallaLia.Mobile.Core.ViewModels.Forms;
-    using zallaLia.Mobile.Core.ViewModels.Prefabs;
         
     [Activity]
     public class FormFieldWorkflowsFragmentActivity : BaseMvxFragmentActivity

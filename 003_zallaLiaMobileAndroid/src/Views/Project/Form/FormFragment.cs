@@ -8,7 +8,6 @@ using Cirrious.MvvmCross.Binding.Droid.BindingContext;
 using Cirrious.MvvmCross.Droid.Fragging.Fragments;
 using Java.Util;
 using zallaLia.Mobile.Android.Services;
-using zallaLia.Mobile.Core.Models.Forms;
 using zallaLia.Mobile.Core.Services;
 
 namespace zallaLia.Mobile.Android.Views.Project.Form

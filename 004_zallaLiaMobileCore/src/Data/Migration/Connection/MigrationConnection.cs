@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using zallaLia.Mobile.Core.Database;
 using zallaLia.Mobile.Migration.Database.Connections;
-using zallaLia.Mobile.Migration.Database.QueryDefinitions;
 
 namespace zallaLia.Mobile.Core.Data.Migration.Connection
 {

@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.File;
+using Gravity.DomainEvents;
+using Xunit;
+using zallaLia.Mobile.Core.Data;
+using zallaLia.Mobile.Core.Data.Connections;
+using zallaLia.Mobile.Core.Data.Local;
+using zallaLia.Mobile.Core.Data.Migration;
+using zallaLia.Mobile.Core.Data.Repositories;
+using zallaLia.Mobile.Core.Database;
+using zallaLia.Mobile.Core.DomainEvents.Database;
+using zallaLia.Mobile.Core.IO;
+using zallaLia.Mobile.Core.Utilities;
+using zallaLia.Mobile.Migration.Migrations;
+using zallaLia.Mobile.Migration.Services;
+
+namespace zallaLia.Tests.Core
+{
+    /// <summary>
+    /// The configuration database and a user database set up through DataContext and the
+    /// database managers, registered the way the app joins them, in a data folder of their own.
+    /// </summary>
+    [Collection("Mvx")]
+    public class DatabaseSetupTests : IDisposable
+    {
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "zallaLia-core-" + Guid.NewGuid().ToString("N"));
+        private readonly List<DatabaseConnectionOpened> _opened = new List<DatabaseConnectionOpened>();
+        private readonly DataContext _dataContext;
+
+        public DatabaseSetupTests()
+        {
+            MvxFileStore.BasePath = _dataFolder;
+            Mvx.ClearAll();
+            Mvx.RegisterSingleton<IMvxFileStore>(new MvxFileStore());
+            Mvx.RegisterSingleton<IBaseStoragePathProvider>(new StoragePaths(_dataFolder));
+            Mvx.LazyConstructAndRegisterSingleton<IDomeSqliteConnectionFactory, DomeSqliteConnectionFactory>();
+            Mvx.RegisterSingleton<IEventDispatcher>(new DomainEventDispatcher(registration =>
+            {
+                registration.ConstructHandlersUsing(type => new OpenedRecorder(_opened));
+                registration.Register<OpenedRecorder, DatabaseConnectionOpened>();
+            }));
+            Mvx.LazyConstructAndRegisterSingleton<IMigrationLocator, MigrationLocator>();
+            Mvx.LazyConstructAndRegisterSingleton<IMigrateDatabase, SQLiteDatabaseMigrationService>();
+            Mvx.LazyConstructAndRegisterSingleton<IZipUtility, ZipUtility>();
+            Mvx.LazyConstructAndRegisterSingleton<IBinaryCacheRepository, BinaryCacheRepository>();
+            Mvx.LazyConstructAndRegisterSingleton<IConfigurationDatabaseManager, ConfigurationDatabaseManager>();
+            Mvx.LazyConstructAndRegisterSingleton<IUserDatabaseManager, UserDatabaseManager>();
+            Mvx.LazyConstructAndRegisterSingleton<IOldDatabaseImporter, OldDatabaseImporter>();
+            Mvx.LazyConstructAndRegisterSingleton<ISystemMigrationService, SystemMigrationService>();
+            _dataContext = Mvx.IocConstruct<DataContext>();
+            Mvx.RegisterSingleton<IDataContext>(_dataContext);
+            Mvx.RegisterSingleton<ISystemMigrator>(_dataContext);
+            _dataContext.Init();
+        }
+
+        public void Dispose()
+        {
+            Mvx.Resolve<IUserDatabaseManager>().CloseUserDatabaseConnection();
+            Mvx.Resolve<IConfigurationDatabaseManager>().CloseConnection();
+            Mvx.ClearAll();
+            try { Directory.Delete(_dataFolder, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void SystemMigrationCreatesAndSetsUpTheConfigurationDatabase()
+        {
+            // The manager opens (and so creates) the file when it is built; the system migration sets it up.
+            var path = Path.Combine(_dataFolder, DatabaseConstants.ConfigurationDatabaseName);
+            var connection = _dataContext.ConfigurationDatabaseConnection;
+            Assert.True(File.Exists(path));
+            Assert.Equal(0, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master"));
+
+            Mvx.Resolve<ISystemMigrator>().RunSystemMigrations();
+
+            Assert.Equal(path, connection.DatabasePath);
+            Assert.Equal(new[] { "ConfigurationVariable", "UserProfile" },
+                connection.Query<NameRow>("SELECT name AS Name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' ORDER BY name").Select(row => row.Name));
+            Assert.Equal(1, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'index' AND name = 'ConfigurationVariable_Key'"));
+            Assert.Contains(_opened, e => e.DatabaseType == DatabaseType.Configuration && e.DatabaseKey == DatabaseConstants.ConfigurationDatabaseName);
+
+            // The repositories DataContext.Init registered write to it, and a second run leaves it as it is.
+            Mvx.Resolve<IRepository<ConfigurationVariable>>().Save(new ConfigurationVariable { Key = "DeviceToken", Value = "abc" });
+            Mvx.Resolve<ISystemMigrator>().RunSystemMigrations();
+            Assert.Equal("abc", Mvx.Resolve<IRepository<ConfigurationVariable>>().Get("Key", "DeviceToken").Value);
+        }
+
+        [Fact]
+        public void UserDatabaseGetsEveryMigrationOfTheChainInOrder()
+        {
+            Mvx.Resolve<ISystemMigrator>().RunSystemMigrations();
+            var profiles = Mvx.Resolve<IRepository<UserProfile>>();
+            var profile = new UserProfile { FirstName = "Ann", LastName = "Lee", EmailAddress = "ann@example.org", ServerName = "127.0.0.1", Pin = "1234" };
+            profiles.Save(profile);
+            Assert.NotEqual(0, profile.ID);
+
+            _dataContext.SetActiveUserDatabaseConnection(profile);
+            var manager = Mvx.Resolve<IUserDatabaseManager>();
+            manager.MigrateUserDatabaseIfRequired();
+
+            var path = Path.Combine(_dataFolder, profile.GetDatabaseKey);
+            Assert.True(File.Exists(path));
+            Assert.Equal(profile.GetDatabaseKey, manager.DatabaseName);
+            Assert.Contains(_opened, e => e.DatabaseType == DatabaseType.User && e.DatabaseKey == profile.GetDatabaseKey);
+
+            // The chain as the locator links it, from the empty hash to the last migration.
+            var locator = Mvx.Resolve<IMigrationLocator>();
+            var chain = new List<DatabaseMigration>();
+            for (var hash = ""; locator.AdditionalMigrationExists(hash); hash = chain.Last().Hash)
+                chain.Add(locator.GetNextMigrationToApply(hash));
+            Assert.Equal(37, chain.Count);
+            Assert.Equal(locator.GetAllMigrations().Count(), chain.Count);
+            Assert.Equal("InitialMigration", chain.First().GetType().Name);
+            Assert.Equal("0C9DED5D4A172AFE47E705EDE0922741", chain.Last().Hash);
+
+            var applied = _dataContext.UserDatabaseConnection.Query<AppliedRow>("SELECT ID, Hash FROM AppliedMigrations ORDER BY ID");
+            Assert.Equal(chain.Select(migration => migration.Hash), applied.Select(row => row.Hash));
+
+            // What the migrations built: tables of the first and of later migrations, a column added late.
+            var connection = _dataContext.UserDatabaseConnection;
+            foreach (var table in new[] { "Record", "RecordField", "Workflow", "MobileDashboard", "RecordLink", "PlanUser", "PlanGroup", "ProgressScheduleView" })
+                Assert.Equal(1, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = ?", table));
+            Assert.Contains(connection.Query<ColumnRow>("PRAGMA table_info(OptionGroupValue)"), column => column.Name == "RedirectOptionGroupValueID");
+            Assert.Equal(0, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'PlanTile'"));
+
+            // Up to date: a second pass applies nothing.
+            manager.MigrateUserDatabaseIfRequired();
+            Assert.Equal(37, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM AppliedMigrations"));
+        }
+
+        private class StoragePaths : IBaseStoragePathProvider
+        {
+            private readonly string _root;
+
+            public StoragePaths(string root)
+            {
+                _root = root;
+            }
+
+            public string GetBaseStoragePath() => _root;
+            public string GetCommonStoragePath() => Path.Combine(_root, "sdcard");
+            public string GetSideLoadStoragePath() => Path.Combine(GetCommonStoragePath(), "zallalia-sideload");
+        }
+
+        private class OpenedRecorder : IDomainEventHandler<DatabaseConnectionOpened>
+        {
+            private readonly List<DatabaseConnectionOpened> _opened;
+
+            public OpenedRecorder(List<DatabaseConnectionOpened> opened)
+            {
+                _opened = opened;
+            }
+
+            public void HandleEvent(DatabaseConnectionOpened anEvent) => _opened.Add(anEvent);
+        }
+
+        private class NameRow
+        {
+            public string Name { get; set; }
+        }
+
+        private class AppliedRow
+        {
+            public int ID { get; set; }
+            public string Hash { get; set; }
+        }
+
+        private class ColumnRow
+        {
+            public string Name { get; set; }
+        }
+    }
+}
