@@ -111,10 +111,10 @@ namespace zallaLia.Tests.Core
             var chain = new List<DatabaseMigration>();
             for (var hash = ""; locator.AdditionalMigrationExists(hash); hash = chain.Last().Hash)
                 chain.Add(locator.GetNextMigrationToApply(hash));
-            Assert.Equal(37, chain.Count);
+            Assert.Equal(38, chain.Count);
             Assert.Equal(locator.GetAllMigrations().Count(), chain.Count);
             Assert.Equal("InitialMigration", chain.First().GetType().Name);
-            Assert.Equal("0C9DED5D4A172AFE47E705EDE0922741", chain.Last().Hash);
+            Assert.Equal("EE1FF006A6E00F943773A56D6BB7BB64", chain.Last().Hash);
 
             var applied = _dataContext.UserDatabaseConnection.Query<AppliedRow>("SELECT ID, Hash FROM AppliedMigrations ORDER BY ID");
             Assert.Equal(chain.Select(migration => migration.Hash), applied.Select(row => row.Hash));
@@ -124,11 +124,12 @@ namespace zallaLia.Tests.Core
             foreach (var table in new[] { "Record", "RecordField", "Workflow", "MobileDashboard", "RecordLink", "PlanUser", "PlanGroup", "ProgressScheduleView" })
                 Assert.Equal(1, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = ?", table));
             Assert.Contains(connection.Query<ColumnRow>("PRAGMA table_info(OptionGroupValue)"), column => column.Name == "RedirectOptionGroupValueID");
+            Assert.Contains(connection.Query<ColumnRow>("PRAGMA table_info(Workflow)"), column => column.Name == "SyncID");
             Assert.Equal(0, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'PlanTile'"));
 
             // Up to date: a second pass applies nothing.
             manager.MigrateUserDatabaseIfRequired();
-            Assert.Equal(37, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM AppliedMigrations"));
+            Assert.Equal(38, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM AppliedMigrations"));
         }
 
         private class StoragePaths : IBaseStoragePathProvider
