@@ -9,6 +9,7 @@ using AndroidX.Core.Content;
 using AndroidX.Core.App;
 
 using Cirrious.MvvmCross.Droid.Views;
+using Manifest = Android.Manifest;
 
 namespace zallaLia.Mobile.Android
 {

@@ -10,7 +10,7 @@ namespace zallaLia.Mobile.Android.Converters
 		protected override string Convert(RecordSyncState value, Type targetType, object parameter, CultureInfo culture)
 		{
 			// Only a synced record hides the view; every other state shows it.
-			return value == RecordSyncState.Synced ? "gone" : "visible";
+			return value == RecordSyncState.Normal ? "gone" : "visible";
 		}
 	}
 }

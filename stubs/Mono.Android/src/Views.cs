@@ -52,6 +52,12 @@ namespace Android.Views
         AdjustResize = 16
     }
 
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        KeepScreenOn = 128
+    }
+
     public enum MotionEventActions
     {
         Down = 0,
@@ -369,6 +375,11 @@ namespace Android.Views
         }
 
         public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
+
+        /// <summary>Stand-in: the window flags set (Attributes.Flags on a device).</summary>
+        public WindowManagerFlags Flags { get; private set; }
+        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
 
         /// <summary>Lays the decor view out over the screen (or the size set with SetLayout); a layout asked for meanwhile runs after.</summary>
         internal void Layout()

@@ -27,14 +27,13 @@ namespace zallaLia.Mobile.Android.Services.Adapters
 		private static readonly Dictionary<FieldType, int> FieldViews = new Dictionary<FieldType, int>()
 		{
 			{FieldType.Date, Resource.Layout.FormDateRowView },
-			{FieldType.List, Resource.Layout.FormListRowView },
-			{FieldType.Text, Resource.Layout.FormTextRowView },
-			{FieldType.Number, Resource.Layout.FormNumberRowView },
-			{FieldType.FileStorage, Resource.Layout.FormFileRowView },
-			{FieldType.Hyperlink, Resource.Layout.FormHyperlinkRowView },
-			{FieldType.Static, Resource.Layout.FormStaticRowView },
-			{FieldType.Url, Resource.Layout.FormUrlRowView },
-			{FieldType.Memo, Resource.Layout.FormMemoRowView }
+			{FieldType.Option, Resource.Layout.FormListRowView },
+			{FieldType.String, Resource.Layout.FormTextRowView },
+			{FieldType.Integer, Resource.Layout.FormNumberRowView },
+			{FieldType.Signature, Resource.Layout.FormFileRowView },
+			{FieldType.DateTime, Resource.Layout.FormDateRowView },
+			{FieldType.Hyperlink, Resource.Layout.FormUrlRowView },
+			{FieldType.Time, Resource.Layout.FormDateRowView }
 		};
 
 		private readonly ISessionContext _sessionContext;

@@ -195,14 +195,14 @@ namespace zallaLia.Mobile.Android.Services.Adapters
 						// The photo and its latest markup are rotated and saved together so the
 						// overlay stays aligned with the photo. Both files are overwritten in
 						// storage, not just on screen.
-						bitmap1 = bitmap1.Rotate(AttachmentRotationDirection.Clockwise);
+						bitmap1 = bitmap1.Rotate(AttachmentRotationDirection.Right);
 						ImageHelper.SaveImage(_files[position].StorageKey, bitmap1);
 
 						var drawables = new List<Drawable> { new BitmapDrawable(bitmap1) };
 
 						if (bitmap2 != null)
 						{
-							bitmap2 = bitmap2.Rotate(AttachmentRotationDirection.Clockwise);
+							bitmap2 = bitmap2.Rotate(AttachmentRotationDirection.Right);
 							// This targets the same markup that CreateScaledLayer put in layer 1:
 							// the last one by DateAdded.
 							ImageHelper.SaveImage(_files[position].Markups.OrderBy(mu => mu.DateAdded).Last().StorageKey, bitmap2);

@@ -52,21 +52,20 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
         internal float InitialWidth { get; set; }
 
         /// <summary>
-        /// Black and White share the clear pin image.
+        /// Colours without a pin image of their own use the nearest: violet blue, grass green, purple pink.
         /// </summary>
         private readonly Dictionary<RecordColor, int> _pinColors = new Dictionary<RecordColor, int>
         {
-            {RecordColor.Black, Resource.Drawable.pin_01_clear },
-            {RecordColor.Blue, Resource.Drawable.pin_02_blue },
-            {RecordColor.Brown, Resource.Drawable.pin_03_brown },
-            {RecordColor.Cyan, Resource.Drawable.pin_04_cyan },
-            {RecordColor.Green, Resource.Drawable.pin_05_green },
-            {RecordColor.Grey, Resource.Drawable.pin_06_grey },
-            {RecordColor.Orange, Resource.Drawable.pin_07_orange },
-            {RecordColor.Pink, Resource.Drawable.pin_08_pink },
-            {RecordColor.Red, Resource.Drawable.pin_09_red },
-            {RecordColor.White, Resource.Drawable.pin_01_clear },
-            {RecordColor.Yellow, Resource.Drawable.pin_10_yellow },
+            {RecordColor.black, Resource.Drawable.pin_01_clear },
+            {RecordColor.blue, Resource.Drawable.pin_02_blue },
+            {RecordColor.violet, Resource.Drawable.pin_02_blue },
+            {RecordColor.bluegradient, Resource.Drawable.pin_04_cyan },
+            {RecordColor.green, Resource.Drawable.pin_05_green },
+            {RecordColor.grass, Resource.Drawable.pin_05_green },
+            {RecordColor.orange, Resource.Drawable.pin_07_orange },
+            {RecordColor.pink, Resource.Drawable.pin_08_pink },
+            {RecordColor.red, Resource.Drawable.pin_09_red },
+            {RecordColor.purple, Resource.Drawable.pin_08_pink },
         };
 
         /// <summary>
@@ -74,24 +73,23 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
         /// </summary>
         private readonly Dictionary<RecordIcon, int> _pinIcons = new Dictionary<RecordIcon, int>
         {
-            {RecordIcon.NoIcon,Resource.Drawable.pin_02a_nothing},
-            {RecordIcon.Attachment,Resource.Drawable.pin_02b_attachment},
-            {RecordIcon.Bell,Resource.Drawable.pin_02c_bell},
-            {RecordIcon.Blocked,Resource.Drawable.pin_02d_blocked},
-            {RecordIcon.Built,Resource.Drawable.pin_02e_built},
-            {RecordIcon.Call,Resource.Drawable.pin_02f_call},
-            {RecordIcon.Cog,Resource.Drawable.pin_02g_cog},
-            {RecordIcon.Construct,Resource.Drawable.pin_02h_construct},
-            {RecordIcon.Email,Resource.Drawable.pin_02i_email},
-            {RecordIcon.Film,Resource.Drawable.pin_02j_film},
-            {RecordIcon.Category1,Resource.Drawable.pin_02a_nothing},
-            {RecordIcon.UserCategory1,Resource.Drawable.pin_02k_multiuser},
-            {RecordIcon.NoSign,Resource.Drawable.pin_02l_nosign},
-            {RecordIcon.Poll,Resource.Drawable.pin_02m_poll},
-            {RecordIcon.Rate,Resource.Drawable.pin_02n_rate},
-            {RecordIcon.Refresh,Resource.Drawable.pin_02o_refresh},
-            {RecordIcon.Scale,Resource.Drawable.pin_02p_scale},
-            {RecordIcon.Text,Resource.Drawable.pin_02q_text},
+            {RecordIcon.ico_Square,Resource.Drawable.pin_02a_nothing},
+            {RecordIcon.ico_Permit,Resource.Drawable.pin_02b_attachment},
+            {RecordIcon.ico_Risk,Resource.Drawable.pin_02c_bell},
+            {RecordIcon.ico_Snag,Resource.Drawable.pin_02d_blocked},
+            {RecordIcon.ico_Hammer,Resource.Drawable.pin_02e_built},
+            {RecordIcon.ico_TechQuery,Resource.Drawable.pin_02f_call},
+            {RecordIcon.ico_Wrench,Resource.Drawable.pin_02g_cog},
+            {RecordIcon.ico_PaintBrush,Resource.Drawable.pin_02h_construct},
+            {RecordIcon.ico_Electrical,Resource.Drawable.pin_02i_email},
+            {RecordIcon.ico_Observation,Resource.Drawable.pin_02j_film},
+            {RecordIcon.ico_Damage,Resource.Drawable.pin_02k_multiuser},
+            {RecordIcon.ico_VoidClosure,Resource.Drawable.pin_02l_nosign},
+            {RecordIcon.ico_Fire,Resource.Drawable.pin_02m_poll},
+            {RecordIcon.ico_Star,Resource.Drawable.pin_02n_rate},
+            {RecordIcon.ico_WaterWork,Resource.Drawable.pin_02o_refresh},
+            {RecordIcon.ico_Triangle,Resource.Drawable.pin_02p_scale},
+            {RecordIcon.ico_Cross,Resource.Drawable.pin_02q_text},
         };
 
         public PinManager(PlanViewModel viewModel, Context context)
@@ -279,13 +277,13 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
 
 
         /// <summary>
-        /// Bitmap for a pin being dragged, always cyan with the film icon, whatever record it
+        /// Bitmap for a pin being dragged, always cyan (bluegradient) with the film (observation) icon, whatever record it
         /// becomes.
         /// </summary>
         public Bitmap RequestNewPinBitmap()
         {
-            var red = BitmapFactory.DecodeResource(_context.Resources, _pinColors[RecordColor.Cyan]);
-            var black = BitmapFactory.DecodeResource(_context.Resources, _pinIcons[RecordIcon.Film]);
+            var red = BitmapFactory.DecodeResource(_context.Resources, _pinColors[RecordColor.bluegradient]);
+            var black = BitmapFactory.DecodeResource(_context.Resources, _pinIcons[RecordIcon.ico_Observation]);
             return red.Combine(black);
         }
     }

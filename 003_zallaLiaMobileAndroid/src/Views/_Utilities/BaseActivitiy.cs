@@ -55,9 +55,9 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                     builder.SetMessage(prompt.Message ?? "");
 
                     global::Android.Widget.EditText textInput = null;
-                    // Simple, OK and DeleteUserProfile prompts show only the message, and
+                    // Alert, Confirm and AccountManagment prompts show only the message, and
                     // textInput stays null for them.
-                    if (prompt.Type != PromptType.Simple && prompt.Type != PromptType.OK && prompt.Type != PromptType.DeleteUserProfile)
+                    if (prompt.Type != PromptType.Alert && prompt.Type != PromptType.Confirm && prompt.Type != PromptType.AccountManagment)
                     {
                         textInput = new global::Android.Widget.EditText(_activity);
                         textInput.EditorAction += (sender, args) =>
@@ -67,14 +67,14 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                                 SubmitPrompt(prompt, textInput);
                             }
                         };
-                        if (prompt.Type == PromptType.Password)
+                        if (prompt.Type == PromptType.PasswordInput)
                         {
                             textInput.InputType = global::Android.Text.InputTypes.TextVariationPassword |
                                                   global::Android.Text.InputTypes.ClassText;
                         }
                         // Numeric input with the password variation masks the digits as they are
                         // typed.
-                        if (prompt.Type == PromptType.Number)
+                        if (prompt.Type == PromptType.PinInput)
                         {
                             textInput.InputType = global::Android.Text.InputTypes.ClassNumber |
                                                   global::Android.Text.InputTypes.NumberVariationPassword;
@@ -83,9 +83,9 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                     }
 
                     DialogBuilder dialogBuilder = builder;
-                    // For DeleteUserProfile, "Reset Pin" is reported through CancelledAction with
+                    // For AccountManagment, "Reset Pin" is reported through CancelledAction with
                     // cancelled set to true, not as a submission.
-                    if (prompt.Type == PromptType.DeleteUserProfile)
+                    if (prompt.Type == PromptType.AccountManagment)
                     {
                         dialogBuilder.SetPositiveButton("Delete Profile", (sender, args) => SubmitPrompt(prompt, textInput));
                         dialogBuilder.SetNegativeButton("Reset Pin", (sender, args) =>
@@ -112,9 +112,9 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                         dialogBuilder.SetPositiveButton(text, (sender, args) => SubmitPrompt(prompt, textInput));
                     }
                     
-                    // OK prompts also get a Cancel button here. Simple prompts have only the
-                    // positive button, and DeleteUserProfile already has its own negative one.
-                    if (prompt.Type != PromptType.Simple && prompt.Type != PromptType.DeleteUserProfile)
+                    // Confirm prompts also get a Cancel button here. Alert prompts have only the
+                    // positive button, and AccountManagment already has its own negative one.
+                    if (prompt.Type != PromptType.Alert && prompt.Type != PromptType.AccountManagment)
                     {
                         var text = "Cancel";
                         if (!string.IsNullOrEmpty(prompt?.CancelActionButtonText))

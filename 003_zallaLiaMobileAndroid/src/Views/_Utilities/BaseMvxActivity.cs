@@ -76,15 +76,15 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                 alertBuilder.SetMessage(prompt.Message ?? "");
 
                 EditText textInput = null;
-                // Normal and YesNo prompts have no input box, so textInput stays null and OK
+                // Alert and Confirm prompts have no input box, so textInput stays null and OK
                 // reports a null result.
-                if (prompt.Type != PromptType.Normal &&
-                    prompt.Type != PromptType.YesNo)
+                if (prompt.Type != PromptType.Alert &&
+                    prompt.Type != PromptType.Confirm)
                 {
                     textInput = new EditText(this);
-                    if (prompt.Type == PromptType.Numeric)
+                    if (prompt.Type == PromptType.PinInput)
                         textInput.InputType = InputTypes.NumberVariationPassword | InputTypes.ClassNumber;
-                    if (prompt.Type == PromptType.Password)
+                    if (prompt.Type == PromptType.PasswordInput)
                         textInput.InputType = InputTypes.TextVariationPassword | InputTypes.ClassText;
                     alertBuilder.SetView(textInput);
                 }
@@ -93,10 +93,10 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                 {
                     if (prompt.SubmittedAction != null)
                     {
-                        // Text is read before the keyboard is hidden; Normal and YesNo prompts
+                        // Text is read before the keyboard is hidden; Alert and Confirm prompts
                         // pass null.
                         string result = textInput != null ? textInput.Text : null;
-                        prompt.SubmittedAction(new PromptResult(prompt, result));
+                        prompt.SubmittedAction(new PromptResult(prompt, result, false));
                     }
                     if (textInput != null)
                     {
@@ -104,8 +104,8 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                         r.HideSoftInputFromWindow(textInput.WindowToken, 0);
                     }
                 });
-                // Normal prompts get only OK; every other type, YesNo included, also gets Cancel.
-                if (prompt.Type != PromptType.Normal)
+                // Alert prompts get only OK; every other type, Confirm included, also gets Cancel.
+                if (prompt.Type != PromptType.Alert)
                 {
                     alertBuilder.SetNegativeButton("Cancel", (sender, args) =>
                     {

@@ -269,7 +269,7 @@ namespace zallaLia.Mobile.Android.Views._Utilities
             {
                 var workflow =
                     _planViewModel.AllAvailableWorkflows.FirstOrDefault(
-                        x => x.InitialViewType == NodeType.RecordForm);
+                        x => x.InitialViewType == NodeType.FormNode);
                 if (workflow != null)
                 {
                     newPin.WorkflowID = workflow.ObjectID;

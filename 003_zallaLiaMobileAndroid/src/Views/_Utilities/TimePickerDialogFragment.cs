@@ -14,6 +14,7 @@ using Cirrious.MvvmCross.Views;
 using FragmentTransaction = AndroidX.Fragment.App.FragmentTransaction;
 using Object = Java.Lang.Object;
 using Java.Util;
+using Calendar = Java.Util.Calendar;
 
 namespace zallaLia.Mobile.Android.Views._Utilities
 {

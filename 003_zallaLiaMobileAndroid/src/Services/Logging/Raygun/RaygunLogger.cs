@@ -21,7 +21,7 @@ namespace zallaLia.Mobile.Android.Services.Logging.Raygun
         public RaygunLogger(IAppLoggerService appLoggerService) : base(appLoggerService)
         {
             // The base logger is told that only the Raygun report applies.
-            LoggerSetup.Reports = new List<LoggerReport>() { LoggerReport.RaygunLogger };
+            LoggerSetup.Reports = new List<LoggerReport>() { LoggerReport.Crash, LoggerReport.Analytics };
         }
 
         public override void SetLoggerUserInfo(UserProfile userProfile)
@@ -135,7 +135,7 @@ namespace zallaLia.Mobile.Android.Services.Logging.Raygun
                 {
                     Details = new RaygunMessageDetails
                     {
-                        Tags = new List<string> { LoggerReportType.GeneralInformation.ToString() },
+                        Tags = new List<string> { LoggerReportType.Event.ToString() },
                         UserCustomData = new Dictionary<string, object>
                         {
                             { DateTime.UtcNow.ToString(LoggerConstants.LogDateTimeFormat), $"{loggerLevel} : {message}" }

@@ -161,7 +161,7 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
                 this._menuItems.Add(trashButton, () => ViewModel.DisplayDeleteFilesConfirmation.Execute(null));
             }
 
-            if (ViewModel.SyncState == RecordSyncState.Clean && ViewModel.CanContinueWorkflow)
+            if (ViewModel.SyncState == RecordSyncState.Normal && ViewModel.CanContinueWorkflow)
             {
                 var actionItem = menu.Add("Continue Workflow");
                 actionItem.SetShowAsAction(ShowAsAction.Never);
@@ -175,7 +175,7 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 
             // Offered only when the record has no plan links yet, is clean, and can continue its
             // workflow.
-            if (!(ViewModel?.PlanLinks?.Any() == true) && ViewModel.SyncState == RecordSyncState.Clean && ViewModel.CanContinueWorkflow)
+            if (!(ViewModel?.PlanLinks?.Any() == true) && ViewModel.SyncState == RecordSyncState.Normal && ViewModel.CanContinueWorkflow)
             {
                 var workflowService = Mvx.Resolve<IWorkflowService>();
 
@@ -185,7 +185,7 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
                     // must exist, or the pin option is not shown.
                     var pinWorkflow = workflowService.GetAvailableWorkflows(false)
                         .FirstOrDefault(x => x.RecordDefinitionID == ViewModel.GetRecord().RecordDefinitionID);
-                    var planWorkflow = workflowService.GetAvailableWorkflows(true).FirstOrDefault(x => x.InitialViewType == NodeType.Plan);
+                    var planWorkflow = workflowService.GetAvailableWorkflows(true).FirstOrDefault(x => x.PlanApplicable);
 
                     if (pinWorkflow != null && planWorkflow != null)
                     {
@@ -201,7 +201,7 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
             }
 
             // Rollback is offered only while changes are waiting to sync.
-            if (ViewModel.SyncState == RecordSyncState.ChangesWaitingSync)
+            if (ViewModel.SyncState == RecordSyncState.PendingChanges)
             {
                 IMenuItem rollbackButton = menu.Add("Rollback Changes");
                 rollbackButton.SetShowAsAction(ShowAsAction.Never);
