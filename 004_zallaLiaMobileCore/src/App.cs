@@ -12,6 +12,7 @@ using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.Data.Repositories;
 using zallaLia.Mobile.Core.Data.Resolvers;
 using zallaLia.Mobile.Core.Database;
+using zallaLia.Mobile.Core.DomainEvents;
 using zallaLia.Mobile.Core.DomainEvents.Handlers;
 using zallaLia.Mobile.Core.DomainEvents.User;
 using zallaLia.Mobile.Core.Errors;
@@ -33,7 +34,7 @@ namespace zallaLia.Mobile.Core
 {
     /// <summary>
     /// Registers the core's services and starts on the system database upgrade. The platform
-    /// (error handler, thumbnails, storage paths, loggers, idle timer, plugins) is the Setup's.
+    /// (error handler, thumbnails, storage paths, loggers, idle timer, plugins, its own domain event handlers) is the Setup's.
     /// </summary>
     public class App : MvxApplication
     {
@@ -50,6 +51,8 @@ namespace zallaLia.Mobile.Core
                 registration.ConstructHandlersUsing(Mvx.IocConstruct);
                 registration.Register<UserLoginHandler, UserLoggedIn>();
                 registration.Register<UserLogoutHandler, UserLoggedOut>();
+                if (Mvx.CanResolve<IRegisterPlatformDomainEventHandlers>())
+                    Mvx.Resolve<IRegisterPlatformDomainEventHandlers>().RegisterAllPlatformDomainEventHandlers(registration);
             }));
             Mvx.LazyConstructAndRegisterSingleton<IMigrationLocator, MigrationLocator>();
             Mvx.LazyConstructAndRegisterSingleton<IMigrateDatabase, SQLiteDatabaseMigrationService>();
@@ -133,7 +136,8 @@ namespace zallaLia.Mobile.Core
             Mvx.RegisterType<IComplexObjectWriter, ComplexObjectWriter>();
             Mvx.RegisterType<ISyncObjectWriter, SyncObjectWriter>();
             Mvx.RegisterType<IFileUploadRequestMapper, FileUploadRequestMapper>();
-            Mvx.LazyConstructAndRegisterSingleton<ISyncController, SyncController>();
+            // One sync controller per user (initial sync, upload, resync): each listens only to its own syncs.
+            Mvx.RegisterType<ISyncController, SyncController>();
             Mvx.LazyConstructAndRegisterSingleton<IUploadController, UploadController>();
             Mvx.LazyConstructAndRegisterSingleton<IAttachmentSynchroniser, AttachmentSynchroniser>();
             Mvx.RegisterType<IProjectResynchroniser, ProjectResynchroniser>();

@@ -82,6 +82,7 @@ namespace zallaLia.Mobile.Core
         public ICommand DisplayDeleteFilesConfirmation => new MvxCommand(() => Confirm("Remove the files of this record that are not synced yet?", () =>
         {
             Mvx.Resolve<IRecordService>().DeleteAllAssociatedFilesForRecord(GetRecord());
+            UpdateAfterAction();
             Updated?.Invoke(this, EventArgs.Empty);
         }));
 

@@ -122,9 +122,12 @@ namespace SyncServer
                 });
             }
             var frames = Json.List(request, "Frames").OrderBy(f => Json.Int(f, "Order")).ToList();
+            // Bypassed frames (a pin added to a record) change neither the values nor the record's node.
             if (!_bypass && !Json.Bool(request, "BypassFrames"))
+            {
                 foreach (var f in frames) ApplyValues(record, f);
-            MoveThroughWorkflow(record, version, frames);
+                MoveThroughWorkflow(record, version, frames);
+            }
             record.D["Revision"] = (revision + 1).ToString(CultureInfo.InvariantCulture);
             record.D["LastUpdated"] = Store.Now;
             _store.Touch(record);

@@ -19,6 +19,11 @@ namespace zallaLia.Mobile.Android.Views
         /// </summary>
         public new ServiceMenuViewModel ViewModel => (ServiceMenuViewModel)base.ViewModel;
 
+        protected override void OnViewModelSet()
+        {
+            SetContentView(Resource.Layout.ServiceMenuView);
+        }
+
         protected override void OnResume()
         {
             base.OnResume();

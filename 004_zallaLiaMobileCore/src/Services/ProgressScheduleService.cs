@@ -77,9 +77,10 @@ namespace zallaLia.Mobile.Core.Services
             var stepRecordsDictionary = new Dictionary<int, List<Record>>(rowRecords.Count);
             foreach (var rr in rowRecords)
             {
-                // An indexer lookup is used, so every row record must have at least one step
-                // association, or this throws KeyNotFoundException.
-                stepRecordsDictionary[rr.ID] = _progressScheduleRepository.GetRecords(stepAssociationsDictionary[rr.ID].Select(sa => sa.StepRecordID).ToList());
+                // A row record with no step association yet has no step records.
+                stepRecordsDictionary[rr.ID] = stepAssociationsDictionary.ContainsKey(rr.ID)
+                    ? _progressScheduleRepository.GetRecords(stepAssociationsDictionary[rr.ID].Select(sa => sa.StepRecordID).ToList())
+                    : new List<Record>();
             }
 
             var stepRecords = stepRecordsDictionary.Values.SelectMany(srl => srl).ToList();

@@ -26,9 +26,11 @@ namespace zallaLia.Mobile.Core.Threading
             {
                 throw new ArgumentNullException("action");
             }
+            // Enqueued before Start (the sync queues its plan downloads first), it waits for the loop.
             if (!IsRunning)
             {
-                throw new Exception("Thread still trying to execute after being stopped.");
+                base.Enqueue(action);
+                return;
             }
             ExecuteAction(action);
         }

@@ -21,15 +21,14 @@ namespace zallaLia.Mobile.Core.Utilities
         }
 
         /// <summary>
-        /// Expects colon-separated appName:version:projectId:syncId. Fewer than two parts throws
-        /// ArgumentException. A non-numeric field throws FormatException. Two or three parts throw
-        /// IndexOutOfRangeException.
+        /// Expects colon-separated appName:version:projectId:syncId. Fewer than four parts or a
+        /// non-numeric field throw FormatException.
         /// </summary>
         public static QrScanResult FromString(string scannedString)
         {
             var parts = scannedString.Split(':');
-            if (parts.Count() < 2)
-                throw new ArgumentException("Unknown QR Code format \"" + scannedString + "\"");
+            if (parts.Count() < 4)
+                throw new FormatException("Unknown QR Code format \"" + scannedString + "\"");
             
             var appName = parts[0];
             var version = Convert.ToInt32(parts[1]);

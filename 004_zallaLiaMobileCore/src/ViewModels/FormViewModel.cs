@@ -98,6 +98,12 @@ namespace zallaLia.Mobile.Core.ViewModels
                 mapper.Map(record, this);
             if (record.RecordFiles != null)
                 SetRecordFiles(record.RecordFiles);
+            // The option popups offer a field's option group values, selected as the field holds them.
+            foreach (var field in Sections.SelectMany(section => section.Fields).Where(field => field.OptionGroupViewModel != null))
+            {
+                field.OptionGroupViewModel.RefreshData();
+                field.AvailableOptionValues = new ObservableCollection<OptionGroupValueViewModel>(field.OptionGroupViewModel.Values);
+            }
 
             RecordId = record.ID;
             var definition = record.RecordDefinition;

@@ -73,8 +73,8 @@ namespace zallaLia.Mobile.Core.ViewModels
             IsRefreshing = true;
             _userDatabaseService.UpdateAvailableProjectsAsync(success =>
             {
-                IsRefreshing = false;
                 LoadProjects();
+                IsRefreshing = false;
                 if (!success)
                     _alertDispatcher.DisplayAlert("The project list could not be refreshed from the server.", "Projects");
             });

@@ -106,6 +106,7 @@ namespace zallaLia.Mobile.Core.ViewModels
         private void OnFinished(object sender, SyncFinishedEventArgs args)
         {
             EndResync();
+            PercentageComplete = 100m;
             ShowViewModel<CacheConstructionViewModel>();
         }
 

@@ -61,7 +61,7 @@ namespace zallaLia.Mobile.Core.ViewModels
                 new DataSourceDisplayOptions {DisplayType = CurrentDisplayType, OrderByField = OrderByField.LastModifiedDate});
             // The filter is applied right after construction so the first load honours the filter
             // view model's initial state.
-            _dataSource.UpdateFilter(FilterViewModel.ToRecordFilter());
+            UpdateDataSource();
 
             SortOptions = new List<KeyValuePair<string, Action>>
             {
@@ -95,12 +95,14 @@ namespace zallaLia.Mobile.Core.ViewModels
         {
             base.InitFromBundle(parameters);
             // When opened for an option group value, RecordIDs holds the records linked to that
-            // value; the key's spelling must match what the caller puts in the bundle.
+            // value and the list shows only them; the key's spelling must match what the caller
+            // puts in the bundle.
             if (parameters.Data.ContainsKey(ViewModelLocator.OptinGroupValue))
             {
                 var optinGroupValueId = Convert.ToInt32(parameters.Data[ViewModelLocator.OptinGroupValue]);
                 var records = RecordService.GetRecordForOptionGroupValue(optinGroupValueId);
                 RecordIDs = records;
+                UpdateDataSource(null, new RecordSearchOptions { IDs = RecordIDs });
             }
         }
 
@@ -133,6 +135,7 @@ namespace zallaLia.Mobile.Core.ViewModels
             _dataSource.UpdateDisplayOptions(displayOptions);
             _dataSource.UpdateRecordServiceOptions(dataOptions);
             _dataSource.UpdateFilter(FilterViewModel.ToRecordFilter());
+            RecordCountMessage = string.Format("{0} RECORDS", _dataSource.GetCount());
 
             DataSourceUpdated?.Invoke();
         }
@@ -140,12 +143,12 @@ namespace zallaLia.Mobile.Core.ViewModels
         public FilterViewModel FilterViewModel { get; }
 
         /// <summary>
-        /// Only copies the filter into the filter view model; the data source sees it on the next
-        /// UpdateDataSource call.
+        /// Copies the filter into the filter view model and applies it to the data source.
         /// </summary>
         public void UpdateFilter(RecordFilter filter)
         {
             FilterViewModel.CopyFromRecordFilter(filter);            
+            UpdateDataSource();
         }
 
         public IListDataSource<RecordViewModel> DataSource => _dataSource;

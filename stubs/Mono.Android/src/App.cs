@@ -88,6 +88,8 @@ namespace Android.App
         static readonly List<Activity> RunningActivities = new List<Activity>();
         static readonly Queue<Action> Pending = new Queue<Action>();
         static int _depth;
+        /// <summary>Activities asked for but not yet started (the host runs a UI queue).</summary>
+        static int _launching;
 
         State _state;
         bool _stopped;
@@ -220,7 +222,19 @@ namespace Android.App
         {
             if (Application.StartActivityHook?.Invoke(from, intent, requestCode) == true) return;
             var type = intent.Component?.Type ?? throw new ActivityNotFoundException("No Activity found to handle " + intent);
-            Run(() => Launch(type, intent, from as Activity, requestCode));
+            if (Application.UiThreadHook == null)
+            {
+                Run(() => Launch(type, intent, from as Activity, requestCode));
+                return;
+            }
+            // As on Android, the new activity starts after the UI thread's current message: the caller may still finish itself
+            // first (a form that opened the next step and then closes), and the activity below it is then not resumed.
+            System.Threading.Interlocked.Increment(ref _launching);
+            Application.UiThreadHook(() => Run(() =>
+            {
+                System.Threading.Interlocked.Decrement(ref _launching);
+                Launch(type, intent, from as Activity, requestCode);
+            }));
         }
 
         /// <summary>Runs stack changes one after another, as Android's main loop would: one asked for inside another runs after it.</summary>
@@ -286,7 +300,7 @@ namespace Android.App
             RunningActivities.RemoveAt(index);
             if (activity._caller != null && activity._requestCode >= 0)
                 activity._caller._results.Add((activity._requestCode, activity._resultCode, activity._resultData));
-            if (resumeNext && index == RunningActivities.Count && index > 0)
+            if (resumeNext && _launching == 0 && index == RunningActivities.Count && index > 0)
             {
                 var next = RunningActivities[index - 1];
                 next.PerformStart();
@@ -304,7 +318,11 @@ namespace Android.App
         void PerformStart()
         {
             if (_state != State.Created) return;
-            if (_stopped) OnRestart();
+            if (_stopped)
+            {
+                OnRestart();
+                Window.DecorView?.DispatchWindowVisibilityChanged(ViewStates.Visible);
+            }
             _state = State.Started;
             OnStart();
         }
@@ -346,6 +364,7 @@ namespace Android.App
             _state = State.Created;
             _stopped = true;
             OnStop();
+            Window.DecorView?.DispatchWindowVisibilityChanged(ViewStates.Gone);
         }
     }
 

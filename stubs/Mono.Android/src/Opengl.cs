@@ -153,6 +153,18 @@ namespace Android.Opengl
         }
 
         event Action Pending;
+        bool _surfaceLost;
+
+        /// <summary>As on a device, a stopped activity's surface goes; when it is back (laid out again) OnSurfaceChanged runs anew.</summary>
+        protected override void OnWindowVisibilityChanged(ViewStates visibility) => _surfaceLost |= visibility == ViewStates.Gone && _created;
+
+        protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
+            if (!_surfaceLost || Width <= 0 || Height <= 0) return;
+            _surfaceLost = false;
+            lock (_gl) _renderer?.OnSurfaceChanged(null, Width, Height);
+            RequestRender();
+        }
 
         protected override void OnSizeChanged(int w, int h, int oldw, int oldh)
         {

@@ -221,6 +221,9 @@ namespace Android.Views
         protected virtual void OnDraw(Canvas canvas) { }
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
+        /// <summary>The window went out of sight (its activity stopped) or came back.</summary>
+        protected virtual void OnWindowVisibilityChanged(ViewStates visibility) { }
+        internal virtual void DispatchWindowVisibilityChanged(ViewStates visibility) => OnWindowVisibilityChanged(visibility);
 
         public void Layout(int l, int t, int r, int b)
         {
@@ -319,6 +322,12 @@ namespace Android.Views
 
         protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
         protected virtual LayoutParams GenerateLayoutParams(LayoutParams p) => p;
+
+        internal override void DispatchWindowVisibilityChanged(ViewStates visibility)
+        {
+            base.DispatchWindowVisibilityChanged(visibility);
+            foreach (var child in _children.ToList()) child.DispatchWindowVisibilityChanged(visibility);
+        }
 
         internal override View Find(int id)
         {

@@ -9,61 +9,38 @@ using Xunit;
 using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Data.Connections;
 using zallaLia.Mobile.Core.Data.Local;
-using zallaLia.Mobile.Core.Data.Migration;
-using zallaLia.Mobile.Core.Data.Repositories;
 using zallaLia.Mobile.Core.Database;
+using zallaLia.Mobile.Core.DomainEvents;
 using zallaLia.Mobile.Core.DomainEvents.Database;
-using zallaLia.Mobile.Core.IO;
-using zallaLia.Mobile.Core.Utilities;
 using zallaLia.Mobile.Migration.Migrations;
-using zallaLia.Mobile.Migration.Services;
 
 namespace zallaLia.Tests.Core
 {
     /// <summary>
     /// The configuration database and a user database set up through DataContext and the
-    /// database managers, registered the way the app joins them, in a data folder of their own.
+    /// database managers as App.Initialize registers them, in a data folder of their own.
     /// </summary>
     [Collection("Mvx")]
     public class DatabaseSetupTests : IDisposable
     {
-        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "zallaLia-core-" + Guid.NewGuid().ToString("N"));
         private readonly List<DatabaseConnectionOpened> _opened = new List<DatabaseConnectionOpened>();
+        private readonly AppHarness _app;
         private readonly DataContext _dataContext;
+        private readonly string _dataFolder;
 
         public DatabaseSetupTests()
         {
-            MvxFileStore.BasePath = _dataFolder;
-            Mvx.ClearAll();
-            Mvx.RegisterSingleton<IMvxFileStore>(new MvxFileStore());
-            Mvx.RegisterSingleton<IBaseStoragePathProvider>(new StoragePaths(_dataFolder));
-            Mvx.LazyConstructAndRegisterSingleton<IDomeSqliteConnectionFactory, DomeSqliteConnectionFactory>();
-            Mvx.RegisterSingleton<IEventDispatcher>(new DomainEventDispatcher(registration =>
+            // The opened databases are watched through the platform's domain event handlers.
+            _app = new AppHarness(() =>
             {
-                registration.ConstructHandlersUsing(type => new OpenedRecorder(_opened));
-                registration.Register<OpenedRecorder, DatabaseConnectionOpened>();
-            }));
-            Mvx.LazyConstructAndRegisterSingleton<IMigrationLocator, MigrationLocator>();
-            Mvx.LazyConstructAndRegisterSingleton<IMigrateDatabase, SQLiteDatabaseMigrationService>();
-            Mvx.LazyConstructAndRegisterSingleton<IZipUtility, ZipUtility>();
-            Mvx.LazyConstructAndRegisterSingleton<IBinaryCacheRepository, BinaryCacheRepository>();
-            Mvx.LazyConstructAndRegisterSingleton<IConfigurationDatabaseManager, ConfigurationDatabaseManager>();
-            Mvx.LazyConstructAndRegisterSingleton<IUserDatabaseManager, UserDatabaseManager>();
-            Mvx.LazyConstructAndRegisterSingleton<IOldDatabaseImporter, OldDatabaseImporter>();
-            Mvx.LazyConstructAndRegisterSingleton<ISystemMigrationService, SystemMigrationService>();
-            _dataContext = Mvx.IocConstruct<DataContext>();
-            Mvx.RegisterSingleton<IDataContext>(_dataContext);
-            Mvx.RegisterSingleton<ISystemMigrator>(_dataContext);
-            _dataContext.Init();
+                Mvx.RegisterSingleton(_opened);
+                Mvx.RegisterSingleton<IRegisterPlatformDomainEventHandlers>(new OpenedRecording());
+            });
+            _dataFolder = MvxFileStore.BasePath;
+            _dataContext = (DataContext)Mvx.Resolve<IDataContext>();
         }
 
-        public void Dispose()
-        {
-            Mvx.Resolve<IUserDatabaseManager>().CloseUserDatabaseConnection();
-            Mvx.Resolve<IConfigurationDatabaseManager>().CloseConnection();
-            Mvx.ClearAll();
-            try { Directory.Delete(_dataFolder, true); } catch (IOException) { }
-        }
+        public void Dispose() => _app.Dispose();
 
         [Fact]
         public void SystemMigrationCreatesAndSetsUpTheConfigurationDatabase()
@@ -132,18 +109,9 @@ namespace zallaLia.Tests.Core
             Assert.Equal(38, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM AppliedMigrations"));
         }
 
-        private class StoragePaths : IBaseStoragePathProvider
+        private class OpenedRecording : IRegisterPlatformDomainEventHandlers
         {
-            private readonly string _root;
-
-            public StoragePaths(string root)
-            {
-                _root = root;
-            }
-
-            public string GetBaseStoragePath() => _root;
-            public string GetCommonStoragePath() => Path.Combine(_root, "sdcard");
-            public string GetSideLoadStoragePath() => Path.Combine(GetCommonStoragePath(), "zallalia-sideload");
+            public void RegisterAllPlatformDomainEventHandlers(IEventRegistration register) => register.Register<OpenedRecorder, DatabaseConnectionOpened>();
         }
 
         private class OpenedRecorder : IDomainEventHandler<DatabaseConnectionOpened>

@@ -52,7 +52,8 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
         /// </summary>
         public static void Scroll(float xDistance, float yDistance)
         {
-            if (Lock)
+            // A layer not sized yet (zero width, as TileLayer's first Scale has it) gives no distance to move by.
+            if (Lock || !float.IsFinite(xDistance) || !float.IsFinite(yDistance))
                 return;
 
             XLocation -= xDistance;

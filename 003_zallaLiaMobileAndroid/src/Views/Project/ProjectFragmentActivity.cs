@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.Content.PM;
+using Android.Views;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;
 using Cirrious.MvvmCross.Droid.Fragging.Fragments;
@@ -143,6 +145,31 @@ namespace zallaLia.Mobile.Android.Views.Project
                     Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelInstanceRequest(ViewModel.PlanListViewModel));
                     break;
             }
+        }
+
+        private readonly Dictionary<IMenuItem, Action> _menuItems = new Dictionary<IMenuItem, Action>();
+
+        /// <summary>
+        /// Sync shows the project's own sync view model, the one that follows the uploads;
+        /// Download Attachments lists the files not on the device yet.
+        /// </summary>
+        public override bool OnCreateOptionsMenu(IMenu menu)
+        {
+            _menuItems.Add(menu.Add("Sync"), () => Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelInstanceRequest(ViewModel.SyncViewModel)));
+            _menuItems.Add(menu.Add("Download Attachments"), () => ViewModel.ShowAttachmentSyncView.Execute(null));
+            _menuItems.Add(menu.Add("New Record"), () => ViewModel.NewRecordCommand.Execute(null));
+            _menuItems.Add(menu.Add("Service Menu"), () => Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(MvxViewModelRequest.GetDefaultRequest(typeof(ServiceMenuViewModel))));
+            return base.OnCreateOptionsMenu(menu);
+        }
+
+        public override bool OnMenuItemSelected(int featureId, IMenuItem item)
+        {
+            if (_menuItems.TryGetValue(item, out var action))
+            {
+                action();
+                return true;
+            }
+            return base.OnMenuItemSelected(featureId, item);
         }
 
         protected override void OnResume()

@@ -158,9 +158,8 @@ namespace zallaLia.Mobile.Core.Data.Plans
         private IEnumerable<DetailedPinViewModel> GetPinsForHotspot(PlanHotspotViewModel hotspot)
         {
             var hotspotPolygon = new Polygon(hotspot.Points.Select(Point.FromCoordinateStore));
-            // Unlike tap lookups, this ignores pin visibility, so filtered-out pins inside the
-            // hotspot are included.
-            var selectedPins = ViewModel.Pins.Where(pin => hotspotPolygon.IsPointInside(pin.XLocation, pin.YLocation));
+            // As with tap lookups, pins the filter hides are left out.
+            var selectedPins = ViewModel.Pins.Where(pin => pin.Visible && hotspotPolygon.IsPointInside(pin.XLocation, pin.YLocation));
 
             return _planService.GetDetailedPins(selectedPins);
         }
@@ -208,8 +207,10 @@ namespace zallaLia.Mobile.Core.Data.Plans
 
         public IEnumerable<DetailedPinViewModel> GetPinsForTap(Tap tap, ImageDimensions imageDimensions)
         {
-            // If the tap is off the image pin is null and GetPolygonForTap throws on it.
+            // A tap off the image has no pins under it.
             var pin = GetNewPinFromTouchLocation(tap, imageDimensions, ViewModel);
+            if (pin == null)
+                return Enumerable.Empty<DetailedPinViewModel>();
             var polygon = GetPolygonForTap(tap, imageDimensions, pin);
 
             // Only the bounding box is tested, and hidden pins are skipped.

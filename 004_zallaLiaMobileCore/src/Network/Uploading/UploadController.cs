@@ -263,7 +263,8 @@ namespace zallaLia.Mobile.Core.Network.Uploading
                 // later re-runs the distinct step over the same source.
                 _currentFileRequests = fileRequests.DistinctBy(request => request.StorageKey);
 
-                _planLinkPlaceholderIDs = GetAllPlanLinkIdForRequest(_currentFrameRequest);
+                // The local IDs of the placeholder pins sent (the request holds only the plans' server IDs).
+                _planLinkPlaceholderIDs = CurrentRecord.PlanLinks.Where(link => link.IsPlaceholder).Select(link => link.ID).ToList();
 
                 //Call the API
                 this._remoteApi.UploadSyncItems(result =>

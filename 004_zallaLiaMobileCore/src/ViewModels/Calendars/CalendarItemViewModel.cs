@@ -51,8 +51,7 @@ namespace zallaLia.Mobile.Core.ViewModels.Calendars
 
 
         /// <summary>
-        /// Fetches the month if it is not cached. The day match is exact, so a date that carries a
-        /// time of day finds no day and Single throws.
+        /// Fetches the month if it is not cached. A time of day in the date is ignored.
         /// </summary>
         public CalendarDayViewModel GetDay(DateTime date)
         {
@@ -63,7 +62,7 @@ namespace zallaLia.Mobile.Core.ViewModels.Calendars
             }
 
             return Months.Single(month => month.Date == new DateTime(date.Year, date.Month, 1))
-                .Days.Single(d => d.Date == date);
+                .Days.Single(d => d.Date == date.Date);
         }
 
         public string GetSubtextForDay(DateTime date)
@@ -93,13 +92,13 @@ namespace zallaLia.Mobile.Core.ViewModels.Calendars
         }
 
         /// <summary>
-        /// Steps day by day from the day after lastSelectedDay, checking up to 366 days, and
-        /// reports whether the day it stopped on has records.
+        /// Steps day by day from the day after lastSelectedDay, checking up to 365 days as
+        /// GetDayWithinYear does, and reports whether the day it stopped on has records.
         /// </summary>
         private bool CheckForRecords(DateTime lastSelectedDay, int daysToMoveBy)
         {
             var day = lastSelectedDay.AddDays(daysToMoveBy);
-            for (int i = 1; !HasRecordsOnDay(day) && i <= 365; day = day.AddDays(daysToMoveBy), i++)
+            for (int i = 1; !HasRecordsOnDay(day) && i != 365; day = day.AddDays(daysToMoveBy), i++)
             {}
 
             return HasRecordsOnDay(day);

@@ -19,14 +19,16 @@ namespace zallaLia.Mobile.Core.ViewModels.Plans
         }
 
         /// <summary>
-        /// Returns true only on Android when the result needs handling by the platform; every other
-        /// path navigates here and returns false.
+        /// Returns true when nothing was opened and the platform tells the user the code is not
+        /// assigned: a value this project does not have, or on Android a value with no record or
+        /// plan; every other path navigates here and returns false.
         /// </summary>
         public bool ProcessOptionGroupValueId(int optionGroupValueID, bool isForAndroid)
         {
             var syncedId = _planService.GetOptionGroupValueIdFromSyncedId(optionGroupValueID);
 
-            // Assumes the synced ID lookup found a value; Value throws on null.
+            if (!syncedId.HasValue)
+                return true;
             var planCount = _planService.GetPlansByOptionGroupValueCount(syncedId.Value);
 
             switch (planCount)
@@ -55,7 +57,6 @@ namespace zallaLia.Mobile.Core.ViewModels.Plans
                 // Exactly one plan opens it directly, passing the option value so the plan view
                 // knows it came from a scan.
                 case 1:
-                    if (isForAndroid) return true;
                     var planID = _planService.GetPlansByOptionGroupValue(syncedId.Value).First().PlanID;
                     ShowViewModel<PlanViewModel>(new Dictionary<string, string>()
                         {{ViewModelLocator.ObjectID, planID.ToString()}, {"OptionGroupValueIdFromQrCode", syncedId.Value.ToString()}});
@@ -63,7 +64,6 @@ namespace zallaLia.Mobile.Core.ViewModels.Plans
 
                 // Several plans show a list filtered by the option value.
                 default:
-                    if (isForAndroid) return true;
                     ShowViewModel<PlanListViewModel>(new MvxBundle(new Dictionary<string, string>()
                         {{"OptionGroupValueId", syncedId.Value.ToString() }}));
                     break;

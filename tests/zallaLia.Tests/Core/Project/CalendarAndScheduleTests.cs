@@ -1,0 +1,88 @@
+// Job 17 (calendars; progress schedules) from the project home against the sync server, and the rules they rest on.
+using System;
+using System.Linq;
+using Cirrious.CrossCore;
+using Xunit;
+using zallaLia.Mobile.Core;
+using zallaLia.Mobile.Core.Data;
+using zallaLia.Mobile.Core.Services;
+using zallaLia.Mobile.Core.ViewModels;
+using zallaLia.Mobile.Core.ViewModels.ProgressSchedules;
+
+namespace zallaLia.Tests.Core.Project
+{
+    [Collection("Mvx")]
+    public class CalendarAndScheduleTests : IDisposable
+    {
+        private readonly AppHarness _app = new AppHarness();
+
+        public void Dispose() => _app.Dispose();
+
+        [Fact]
+        public void TheCalendarListsTheRecordsOfEachDayAndStepsToTheNextDayWithRecords()
+        {
+            var calendar = _app.OpenProject().CalendarViewModel.ActiveCalendar;
+
+            Assert.Equal("Inspections and targets", calendar.Name);
+            var march = calendar.GetMonthViewModel(new DateTime(2025, 3, 20));
+            Assert.Equal(31, march.Days.Count);
+            Assert.Equal(new[] { (5, "5"), (6, "6"), (14, "2 10"), (28, "12") },
+                march.Days.Where(day => day.Records.Any()).Select(day => (day.Date.Day, string.Join(" ", day.Records.Select(record => record.ObjectID).OrderBy(id => id)))));
+            Assert.Equal("2", calendar.GetSubtextForDay(new DateTime(2025, 3, 14)));
+            Assert.Equal(new DateTime(2025, 3, 5), calendar.GetNextDayWithRecords(new DateTime(2025, 2, 28)));
+            Assert.Equal(new DateTime(2025, 3, 6), calendar.GetPreviousDayWithRecords(new DateTime(2025, 3, 14)));
+            Assert.False(calendar.AreRecordsWithinNextYear(new DateTime(2025, 3, 28)));
+        }
+
+        [Fact]
+        public void TheNextAndPreviousDaysWithRecordsAreSoughtWithinAYearAndATimeOfDayIsIgnored()
+        {
+            var calendar = _app.OpenProject().CalendarViewModel.ActiveCalendar;
+
+            // The first record is on 21 February 2025, 366 days after 21 February 2024; the last on 28 March 2025.
+            Assert.True(calendar.AreRecordsWithinNextYear(new DateTime(2024, 2, 22)));
+            Assert.Equal(new DateTime(2025, 2, 21), calendar.GetNextDayWithRecords(new DateTime(2024, 2, 22)));
+            Assert.False(calendar.AreRecordsWithinNextYear(new DateTime(2024, 2, 21)));
+            Assert.Throws<Exception>(() => calendar.GetNextDayWithRecords(new DateTime(2024, 2, 21)));
+            Assert.True(calendar.AreRecordsWithinLastYear(new DateTime(2026, 3, 28)));
+            Assert.Equal(new DateTime(2025, 3, 28), calendar.GetPreviousDayWithRecords(new DateTime(2026, 3, 28)));
+            Assert.False(calendar.AreRecordsWithinLastYear(new DateTime(2026, 3, 29)));
+
+            Assert.Equal(new[] { 2, 10 }, calendar.GetDay(new DateTime(2025, 3, 14, 17, 0, 0)).Records.Select(record => record.ObjectID).OrderBy(id => id));
+            Assert.True(calendar.HasRecordsOnDay(new DateTime(2025, 3, 5, 9, 30, 0)));
+        }
+
+        [Fact]
+        public void AProgressScheduleShowsItsGridInColoursAndOpensARecord()
+        {
+            var home = _app.OpenProject();
+            home.SelectMenuItemCommand.Execute(new MenuSelectorViewModel { ProjectSideBarSections = ProjectSideBarSections.ProgressSchedules });
+            var item = Assert.Single(_app.WaitFor<ProgressScheduleListViewModel>().ProgressSchedules);
+            Assert.Equal("Fit-out programme", item.Name);
+            item.GoToProgressSchedule();
+            var schedule = _app.WaitFor<ProgressScheduleViewModel>();
+
+            Assert.Equal(new[] { "Record ID", "Unit", "Floor" }, schedule.InfoColumns.Select(column => column.Name));
+            Assert.Equal(new[] { "First fix electrics", "Tiling" }, schedule.StepColumns.Select(column => column.Name));
+            Assert.Equal(new[] { "UNIT-1 Apartment 101 1: 100 Green, 40 Orange", "UNIT-2 Apartment 102 1: 60 Orange, 0 Grey" },
+                schedule.Rows.Select(row => string.Join(" ", row.InfoCells.Select(cell => cell.Value)) + ": "
+                    + string.Join(", ", row.StepCells.Select(cell => cell.CompletionStatus + " " + cell.CompletionColour))));
+            Assert.Equal("14/03/2025", schedule.Rows[0].StepCells[1].PlannedFinishDate);
+
+            schedule.NavigateToRecord(schedule.Rows[0].StepCells[1].StepRecordId);
+            Assert.Equal(schedule.Rows[0].StepCells[1].StepRecordId, _app.WaitFor<DetailedRecordViewModel>().ObjectID);
+        }
+
+        [Fact]
+        public void AUnitWithoutStepRecordsYetHasARowOfEmptySteps()
+        {
+            _app.OpenProject();
+            Mvx.Resolve<IDataContext>().UserDatabaseConnection.Execute("DELETE FROM StepAssociation WHERE RowRecordID = 8");
+
+            var rows = Mvx.Resolve<IProgressScheduleService>().Get(1).Rows;
+
+            Assert.Equal(new[] { 2, 2 }, rows.Select(row => row.StepCells.Count));
+            Assert.Equal(new[] { "UNIT-2" }, rows.Where(row => row.StepCells.All(cell => cell == null)).Select(row => row.InfoCells[0].Value));
+        }
+    }
+}
