@@ -27,14 +27,14 @@ namespace AndroidHost
             public CommandException(string message) : base(message) { }
         }
 
-        const string Help = "commands: tap <id|text|class> [n], long <id|text> [n], row <listId> <n>, longrow <listId> <n>, type <id> <text>, "
+        const string Help = "commands: tap <id|text|class> [n], long <id|text|class> [n], row <listId> <n>, longrow <listId> <n>, type <id> <text>, "
             + "menu <itemId|title|home>, tab <title>, popup <n|title>, dialog <button text|n>, item <n>, touch <id|text|class> <x> <y> [<x2> <y2>], hold <id|text|class> <x> <y>, back, camera <file>, cancel, qr <text>, wait <activity|id|text>, screen, quit";
 
         static readonly BlockingCollection<Action> UiQueue = new BlockingCollection<Action>();
         static TextWriter _out;
         static string _lastScreen;
         static Activity _lastActivity;
-        static int _toastsSeen;
+        static int _toastsSeen, _reportsSeen, _hitsSeen;
         static (Activity From, Intent Intent, int Code)? _pendingIntent;
 
         public static int Main(string[] args)
@@ -310,7 +310,8 @@ namespace AndroidHost
                 from.DispatchActivityResult(code, Result.Ok, null);
                 return;
             }
-            from.DispatchActivityResult(code, Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(file))));
+            // Pickers hand back a content URI, as a device's gallery and document providers do.
+            from.DispatchActivityResult(code, Result.Ok, new Intent().SetData(Android.Net.Uri.Parse("content://com.android.providers.media.documents/root" + file)));
         }
 
         static void RunOnUi(Action action) => UiQueue.Add(action);
@@ -391,6 +392,14 @@ namespace AndroidHost
             var toasts = Toast.Shown;
             for (; _toastsSeen < toasts.Count; _toastsSeen++)
                 text.AppendLine("toast: \"" + toasts[_toastsSeen] + "\"");
+            // What the error reporter and the analytics would send leaves the device: shown as it goes.
+            var reports = Mindscape.Raygun4Net.RaygunClient.Current.Sent;
+            for (; _reportsSeen < reports.Count; _reportsSeen++)
+                if (reports[_reportsSeen].Details?.Error is { } error)
+                    text.AppendLine($"error report: [{string.Join(", ", reports[_reportsSeen].Details.Tags ?? new List<string>())}] {error.ClassName} {error.Message}".Replace("  ", " "));
+            var hits = Android.Gms.Analytics.GoogleAnalytics.Hits;
+            for (; _hitsSeen < hits.Count; _hitsSeen++)
+                text.AppendLine("analytics: " + string.Join(" ", hits[_hitsSeen].Where(p => p.Key != "&tid" && p.Key != "&cid").Select(p => p.Key.TrimStart('&') + "=" + p.Value)));
             var screen = text.ToString();
             if (screen == _lastScreen && !always)
                 return;
@@ -425,6 +434,8 @@ namespace AndroidHost
                 line.Append(compound.Checked ? " checked" : " unchecked");
             if (view is ImageView image && image.ImageResource != 0)
                 line.Append(" @").Append(IdName(image.ImageResource));
+            else if (view is ImageView picture && picture.Drawable != null)
+                line.Append(" image=").Append(Picture(picture.Drawable));
             if (view is ProgressBar progress)
                 line.Append(" progress=").Append(progress.Progress);
             if (!view.Enabled)
@@ -443,10 +454,19 @@ namespace AndroidHost
             for (var i = 0; i < group.ChildCount; i++)
             {
                 if (view is AdapterView)
-                    text.Append(' ', childDepth * 2).AppendLine("- row " + i);
+                    text.Append(' ', childDepth * 2).AppendLine("- row " + i + (view is AbsListView choice && choice.ChoiceMode != ChoiceMode.None
+                        ? (choice.IsItemChecked(i) ? " checked" : " unchecked") : ""));
                 Describe(group.GetChildAt(i), view is AdapterView ? childDepth + 1 : childDepth, text);
             }
         }
+
+        /// <summary>What an image view shows: the bitmap's size, each layer's for a layered picture (a photo and its markup).</summary>
+        static string Picture(Android.Graphics.Drawables.Drawable drawable) => drawable switch
+        {
+            Android.Graphics.Drawables.LayerDrawable layers => string.Join("+", Enumerable.Range(0, layers.NumberOfLayers).Select(i => Picture(layers.GetDrawable(i)))),
+            Android.Graphics.Drawables.BitmapDrawable bitmap when bitmap.Bitmap != null => $"{bitmap.Bitmap.Width}x{bitmap.Bitmap.Height}",
+            _ => drawable.GetType().Name
+        };
 
         static string IdName(int id)
         {

@@ -52,8 +52,8 @@ namespace zallaLia.Mobile.Android.Services
 		public void Track_App_Page(string pageNameToTrack)
 		{
 			_gaTracker.SetScreenName(_sessionContext.CurrentProject.Name + " - " + pageNameToTrack);
-			new HitBuilders.ScreenViewBuilder().SetCustomDimension(1, _sessionContext.CurrentUser.CompanyName);
-			new HitBuilders.ScreenViewBuilder().SetCustomDimension(2, _sessionContext.CurrentProject.Name);
+			_gaTracker.Send(new HitBuilders.ScreenViewBuilder().SetCustomDimension(1, _sessionContext.CurrentUser.CompanyName)
+				.SetCustomDimension(2, _sessionContext.CurrentProject.Name).Build());
 		}
 
 		/// <summary>

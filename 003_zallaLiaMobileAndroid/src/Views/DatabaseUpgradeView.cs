@@ -21,10 +21,6 @@ namespace zallaLia.Mobile.Android.Views
             base.OnPause();
 
             ViewModel?.OnViewDidDisappear();
-
-            // Unsubscribed on pause to pair with the subscription in OnViewModelSet, so the
-            // handler does not outlive this activity.
-            Mvx.Resolve<IAlertDispatcher>().PromptDisplayed -= OnPromptDisplayed;
         }
 
         public new DatabaseUpgradeViewModel ViewModel => (DatabaseUpgradeViewModel)DataContext;
@@ -34,7 +30,6 @@ namespace zallaLia.Mobile.Android.Views
             ViewModel?.OnViewDidLoad();
             base.OnViewModelSet();
             SetContentView(Resource.Layout.DatabaseUpgradeView);
-            Mvx.Resolve<IAlertDispatcher>().PromptDisplayed += OnPromptDisplayed;
         }
 
         protected override void OnResume()

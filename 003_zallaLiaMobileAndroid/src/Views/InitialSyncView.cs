@@ -36,7 +36,6 @@ namespace zallaLia.Mobile.Android.Views
             // Every later resolve of IThreadQueue anywhere gets this type until SyncFinished
             // fires.
             Mvx.RegisterType<IThreadQueue, SynchronousThreadQueue>();
-            Mvx.Resolve<IAlertDispatcher>().PromptDisplayed += OnPromptDisplayed;
 
             ProgressBar progressBar = FindViewById<ProgressBar>(Resource.Id.simpleProgressBar);
             TextView accuracyLost = FindViewById<TextView>(Resource.Id.accuracyLost);
@@ -82,7 +81,6 @@ namespace zallaLia.Mobile.Android.Views
             {
                 ViewModel.OnViewDidDisappear();
             }
-            Mvx.Resolve<IAlertDispatcher>().PromptDisplayed -= OnPromptDisplayed;
         }
 
         /// <summary>

@@ -20,7 +20,6 @@ namespace zallaLia.Mobile.Android.Views
         protected override void OnPause()
         {
             base.OnPause();
-            Mvx.Resolve<IAlertDispatcher>().PromptDisplayed -= OnPromptDisplayed;
         }
 
         public new UserDatabaseUpgradeViewModel ViewModel
@@ -32,7 +31,6 @@ namespace zallaLia.Mobile.Android.Views
         {
             base.OnViewModelSet();
             SetContentView(Resource.Layout.UserDatabaseUpgradeView);
-            Mvx.Resolve<IAlertDispatcher>().PromptDisplayed += OnPromptDisplayed;
         }
 
         protected override void OnResume()

@@ -475,6 +475,18 @@ namespace AndroidX.ViewPager.Widget
 
         protected virtual bool CanScroll(View v, bool checkV, int dx, int x, int y) => false;
 
+        float _downX;
+
+        /// <summary>A swipe across a quarter of the pager's width turns to the next page (leftwards) or the previous one.</summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (e.Action == MotionEventActions.Down)
+                _downX = e.GetX();
+            else if (e.Action == MotionEventActions.Up && Math.Abs(e.GetX() - _downX) > Width / 4f)
+                SetCurrentItem(_current + (e.GetX() < _downX ? 1 : -1), true);
+            return true;
+        }
+
         void DataSetChanged()
         {
             _adapter.StartUpdate(this);

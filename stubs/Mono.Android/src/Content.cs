@@ -304,10 +304,11 @@ namespace Android.Content.Res
             return Files(entry.Type).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), entry.Name, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>Stand-in: "12dp", "12sp", "12px", "match_parent", "wrap_content" in pixels (-1 and -2 for the last two).</summary>
+        /// <summary>Stand-in: "12dp", "12sp", "12px", "@dimen/name", "match_parent", "wrap_content" in pixels (-1 and -2 for the last two).</summary>
         public static float ParseDimension(string value)
         {
             value = value.Trim();
+            if (value.StartsWith("@dimen/")) return System.GetDimension(System.GetIdentifier(value.Substring(7), "dimen", null));
             if (value == "match_parent" || value == "fill_parent") return -1;
             if (value == "wrap_content") return -2;
             var unit = new string(value.SkipWhile(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());

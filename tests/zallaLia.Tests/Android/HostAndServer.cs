@@ -69,6 +69,16 @@ namespace zallaLia.Tests.Android
         /// <summary>The server's address as a user types it.</summary>
         public string Server { get; }
 
+        /// <summary>The server's data folder (uploads, debug uploads, patches).</summary>
+        public string Folder => _folder;
+
+        /// <summary>Stops the server (it stays down): the app's calls to it then fail.</summary>
+        public void StopServer()
+        {
+            _server.Kill(true);
+            _server.WaitForExit();
+        }
+
         /// <summary>Runs the app from the launcher with these commands and returns all the host printed; the app must not crash.</summary>
         public string Run(params string[] commands)
         {

@@ -15,12 +15,15 @@ namespace zallaLia.Tests.Android
         [Fact]
         public void AddingAProfileShowsEachRefusalThenTheNewProfile()
         {
-            string[] Add(string pin, string confirm) => new[] { "type pin " + pin, "type confirmPin " + confirm, "tap add" };
-            var output = _device.Run(new[] { "tap addProfile", "type email sam.field@example.com", "type password not-the-password", "type server {server}", "tap add" }
-                .Concat(new[] { "dialog OK" }).Concat(Add("123", "123")).Concat(new[] { "dialog OK" }).Concat(Add("1234", "1243"))
-                .Concat(new[] { "dialog OK", "back", "tap online", "tap addProfile", "type email sam.field@example.com", "type server {server}" })
-                .Concat(Add("1234", "1234")).Concat(new[] { "dialog OK", "back", "tap online", "tap addProfile", "type email sam.field@example.com", "type password not-the-password", "type server {server}" })
-                .Concat(Add("1234", "1234")).Concat(new[] { "wait Button1", "dialog OK", "type password fieldwork1", "tap add", "wait fullNameTextView" }).ToArray());
+            var output = _device.Run(
+                "tap addProfile", "type email sam.field@example.com", "type password not-the-password", "type server {server}", "tap add", "dialog OK",
+                "type pin 123", "type confirmPin 123", "tap add", "dialog OK",
+                "type pin 1234", "type confirmPin 1243", "tap add", "dialog OK",
+                // Offline (the profile list's switch), then online again with a new form.
+                "back", "tap online", "tap addProfile", "type email sam.field@example.com", "type server {server}", "type pin 1234", "type confirmPin 1234", "tap add", "dialog OK",
+                "back", "tap online", "tap addProfile", "type email sam.field@example.com", "type password not-the-password", "type server {server}",
+                "type pin 1234", "type confirmPin 1234", "tap add", "wait Button1", "dialog OK",
+                "type password fieldwork1", "tap add", "wait fullNameTextView");
 
             Assert.Equal(new[]
             {

@@ -18,7 +18,7 @@ namespace zallaLia.Tests.Android
         {
             var output = _device.Run(HostAndServer.OpenProject.Concat(new[]
             {
-                "row projectMenu 1", "back", "row projectMenu 2", "back", "row projectMenu 3", "row projectMenu 5", "row projectMenu 0",
+                "row projectMenu 1", "back", "row projectMenu 2", "back", "row projectMenu 3", "row projectMenu 4", "row projectMenu 5", "row projectMenu 0",
                 "row projectMenu 6", "back", "row projectMenu 7", "back", "row projectMenu 8", "wait Harbour View Apartments", "row projectList 0", "wait DashboardPages"
             }).ToArray());
 
@@ -34,6 +34,7 @@ namespace zallaLia.Tests.Android
             Assert.Contains("== RecordListView \"Records\"", output.After("row projectMenu 1"));
             Assert.Contains("== ProgressScheduleListView", output.After("row projectMenu 2"));
             Assert.Contains("TextView \"Level plans\"", output.After("row projectMenu 3"));
+            Assert.Contains("#calendarMonthHeader TextView \"" + DateTime.Today.ToString("MMMM yyyy"), output.After("row projectMenu 4"));
             Assert.Contains("#ButtonScanCode Button", output.After("row projectMenu 5"));
             Assert.Contains("#DashboardPages ViewPager", output.After("row projectMenu 0"));
             Assert.Contains("== ProjectResyncView \"Project Resync\"", output.After("row projectMenu 6"));

@@ -10,9 +10,6 @@ using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Data.Plans;
 using zallaLia.Mobile.Core.Services;
 using zallaLia.Mobile.Core.ViewModels;
-using zallaLia.Mobile.Core.ViewModels.Calendars;
-using zallaLia.Mobile.Core.ViewModels.Plans;
-using zallaLia.Mobile.Core.ViewModels.ProgressSchedules;
 
 namespace zallaLia.Tests.Core
 {
@@ -75,25 +72,6 @@ namespace zallaLia.Tests.Core
             _app.WaitUntil(() => _app.Alerts.Any());
             Assert.Equal("The project list could not be refreshed from the server.", Assert.Single(_app.Alerts));
             Assert.Single(_app.WaitFor<ProjectListViewModel>().Projects);
-        }
-
-        [Fact]
-        public void EachSideMenuSectionShowsItsScreen()
-        {
-            var home = _app.OpenProject();
-            var sections = new[]
-            {
-                (ProjectSideBarSections.Dashboards, typeof(DashboardViewModel)), (ProjectSideBarSections.Records, typeof(RecordListViewModel)),
-                (ProjectSideBarSections.ProgressSchedules, typeof(ProgressScheduleListViewModel)), (ProjectSideBarSections.Plans, typeof(PlanGroupViewModel)),
-                (ProjectSideBarSections.Calendars, typeof(CalendarViewModel)), (ProjectSideBarSections.QrCode, typeof(QrScanViewModel)),
-                (ProjectSideBarSections.ProjectResync, typeof(ProjectResyncViewModel)), (ProjectSideBarSections.SwitchUser, typeof(UserProfileListViewModel)),
-                (ProjectSideBarSections.ProjectList, typeof(ProjectListViewModel))
-            };
-            foreach (var (section, screen) in sections)
-            {
-                home.SelectMenuItemCommand.Execute(new MenuSelectorViewModel { ProjectSideBarSections = section });
-                Assert.IsType(screen, _app.Shown.Last());
-            }
         }
     }
 }

@@ -48,6 +48,9 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
                 _countOffset += 8;
             }
 
+            // PinManager sizes Fb for its pins off the calling thread; until then the frame leaves the pins out.
+            if (Fb == null || Fb.Capacity() < Coords.Length)
+                return;
             Fb.Position(0);
             _vertexBuffer = Fb;
             _vertexBuffer.Put(Coords);

@@ -9,6 +9,7 @@ using Cirrious.CrossCore.Core;
 using Cirrious.MvvmCross.Droid.Fragging.Fragments;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Views;
+using zallaLia.Mobile.Android.Services;
 using zallaLia.Mobile.Android.Views._Utilities;
 using zallaLia.Mobile.Android.Views.Project.Plan;
 using zallaLia.Mobile.Core.ViewModels;
@@ -49,6 +50,7 @@ namespace zallaLia.Mobile.Android.Views.Project
                 AddMenuItems();
             }
             this.SetContentView(Resource.Layout.ProjectView);
+            Analytics.GetGasInstance().Initialize(this);
             this.ActionBar.Title = ViewModel.ProjectName;
 
             // The presenter hands requests for the fragment sections to this activity.
@@ -124,6 +126,7 @@ namespace zallaLia.Mobile.Android.Views.Project
             }
 
             SupportFragmentManager.BeginTransaction().Replace(Resource.Id.projectContent, fragment).Commit();
+            Analytics.GetGasInstance().Track_App_Page(fragment.GetType().Name);
             return true;
         }
 

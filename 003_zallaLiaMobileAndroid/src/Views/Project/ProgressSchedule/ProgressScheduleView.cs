@@ -23,14 +23,14 @@ namespace zallaLia.Mobile.Android.Views.Project.ProgressSchedule
             Title = ViewModel.Name;
 
             var grid = FindViewById<LinearLayout>(Resource.Id.progressScheduleGrid);
-            var header = NewLine(grid);
+            var header = NewLine(grid, Resource.Id.progressScheduleHeader);
             foreach (var name in ViewModel.InfoColumns.Select(column => column.Name).Concat(ViewModel.StepColumns.Select(column => column.Name)))
             {
                 header.AddView(new TextView(this) { Text = name });
             }
             foreach (var row in ViewModel.Rows)
             {
-                var line = NewLine(grid);
+                var line = NewLine(grid, Resource.Id.progressScheduleRow);
                 foreach (var cell in row.InfoCells)
                 {
                     line.AddView(new TextView(this) { Text = cell.Value });
@@ -49,9 +49,9 @@ namespace zallaLia.Mobile.Android.Views.Project.ProgressSchedule
             }
         }
 
-        private LinearLayout NewLine(ViewGroup grid)
+        private LinearLayout NewLine(ViewGroup grid, int id)
         {
-            var line = new LinearLayout(this);
+            var line = new LinearLayout(this) { Id = id };
             grid.AddView(line);
             return line;
         }

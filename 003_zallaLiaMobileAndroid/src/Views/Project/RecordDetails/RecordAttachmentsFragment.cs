@@ -40,6 +40,8 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 
 		public bool IsEditMode { get; set; }
 
+		private EventHandler<AdapterView.ItemClickEventArgs> _documentClick;
+
 		/// <summary>
 		/// Creates the fragment view.
 		/// </summary>
@@ -92,7 +94,9 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 			// Makes sure the shared folder exists before any item is tapped; the click handler
 			// calls it again before it writes.
 			CreateOrGetSharedDownloadDirectory();
-			listView.ItemClick += (sender, args) =>
+			// The list view stays while the pagers are rebuilt on each resume, so the handler set last time goes first.
+			listView.ItemClick -= _documentClick;
+			listView.ItemClick += _documentClick = (sender, args) =>
 			{
 				// The tapped position indexes the view model's current list, so this list and the
 				// adapter's copy must stay in the same order.
