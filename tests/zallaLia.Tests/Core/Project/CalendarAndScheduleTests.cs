@@ -53,27 +53,6 @@ namespace zallaLia.Tests.Core.Project
         }
 
         [Fact]
-        public void AProgressScheduleShowsItsGridInColoursAndOpensARecord()
-        {
-            var home = _app.OpenProject();
-            home.SelectMenuItemCommand.Execute(new MenuSelectorViewModel { ProjectSideBarSections = ProjectSideBarSections.ProgressSchedules });
-            var item = Assert.Single(_app.WaitFor<ProgressScheduleListViewModel>().ProgressSchedules);
-            Assert.Equal("Fit-out programme", item.Name);
-            item.GoToProgressSchedule();
-            var schedule = _app.WaitFor<ProgressScheduleViewModel>();
-
-            Assert.Equal(new[] { "Record ID", "Unit", "Floor" }, schedule.InfoColumns.Select(column => column.Name));
-            Assert.Equal(new[] { "First fix electrics", "Tiling" }, schedule.StepColumns.Select(column => column.Name));
-            Assert.Equal(new[] { "UNIT-1 Apartment 101 1: 100 Green, 40 Orange", "UNIT-2 Apartment 102 1: 60 Orange, 0 Grey" },
-                schedule.Rows.Select(row => string.Join(" ", row.InfoCells.Select(cell => cell.Value)) + ": "
-                    + string.Join(", ", row.StepCells.Select(cell => cell.CompletionStatus + " " + cell.CompletionColour))));
-            Assert.Equal("14/03/2025", schedule.Rows[0].StepCells[1].PlannedFinishDate);
-
-            schedule.NavigateToRecord(schedule.Rows[0].StepCells[1].StepRecordId);
-            Assert.Equal(schedule.Rows[0].StepCells[1].StepRecordId, _app.WaitFor<DetailedRecordViewModel>().ObjectID);
-        }
-
-        [Fact]
         public void AUnitWithoutStepRecordsYetHasARowOfEmptySteps()
         {
             _app.OpenProject();

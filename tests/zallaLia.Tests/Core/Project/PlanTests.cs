@@ -38,43 +38,6 @@ namespace zallaLia.Tests.Core.Project
         }
 
         [Fact]
-        public void APlanShowsItsPinsAndHotspotsAndATappedPinOpensItsRecord()
-        {
-            var plan = OpenLevel1();
-
-            Assert.Equal("Level 1", plan.Name);
-            Assert.Equal(new[] { 1, 4, 5 }, plan.Pins.Select(pin => pin.RecordID).OrderBy(id => id));
-            Assert.Equal(new[] { 1, 2 }, plan.Hotspots.Select(hotspot => hotspot.ID));
-
-            // Clustering is on: the tap hits the cluster of pin 1, one pin per cluster here.
-            plan.PlanManager.SetSelectedDataOnViewModel(TapAt(0.55, 0.3), PlanSize, plan, plan.Pins.Select(pin => new ClusteredPoint(pin, 0.01, 0.01, 0)).ToList());
-            Assert.Equal((1, true), (plan.SelectedPin.RecordID, plan.IsDuplicatePinMenuToDisplay));
-            plan.ViewPinTapped(plan.SelectedPin);
-            Assert.Equal(1, _app.WaitFor<DetailedRecordViewModel>().ObjectID);
-
-            // The pin filter: only inspections stay visible.
-            plan.FilterViewModel.ToggleSelection(plan.FilterViewModel.Items.Single(definition => definition.Name == "Inspection"));
-            plan.FilterViewModel.CommitPending();
-            plan.ApplyFilter();
-            Assert.Equal(new[] { 5 }, plan.Pins.Where(pin => pin.Visible).Select(pin => pin.RecordID));
-
-            // A long press in the lobby hotspot starts a defect there.
-            var newPin = plan.PlanManager.GetNewPinFromTouchLocation(TapAt(0.1, 0.2), PlanSize, plan);
-            newPin.WorkflowID = plan.AvailableWorkflowsForPinCreation.Single(workflow => workflow.Name == "Report a defect").ObjectID;
-            plan.CreatePinAt(newPin);
-            var form = _app.WaitFor<FormViewModel>();
-            Assert.Equal("Defect details", form.Title);
-            Assert.Equal((plan.ObjectID, 1, 0.1, 0.2), (form.PlanID, form.AssociatedHotspot, Math.Round(form.XCoordinate.Value, 3), Math.Round(form.YCoordinate.Value, 3)));
-
-            // A duplicated pin starts its record's workflow at the new place, from the copied link.
-            var source = plan.Pins.Single(pin => pin.RecordID == 4);
-            plan.PinDuplicated(source, plan.PlanManager.GetNewPinFromTouchLocation(TapAt(0.5, 0.3), PlanSize, plan));
-            var copy = _app.WaitFor<FormViewModel>();
-            Assert.NotSame(form, copy);
-            Assert.Equal(("Defect details", source.PinID, 2), (copy.Title, copy.PlanLinkToDuplicate, copy.AssociatedHotspot));
-        }
-
-        [Fact]
         public void ARecordPinnedFromItsDetailsGetsAPlanLinkWithoutAForm()
         {
             var level1 = OpenLevel1();

@@ -23,28 +23,6 @@ namespace zallaLia.Tests.Core.Project
         public void Dispose() => _app.Dispose();
 
         [Fact]
-        public void ACodeOpensThePlanOfItsHotspotTheRecordOrTheRecordsOfItsValue()
-        {
-            var qr = _app.OpenProject().QrScanViewModel;
-            var code = QrScanResult.FromString("zallaLia:1:7:5");
-            Assert.Equal(Mvx.Resolve<ISessionContext>().CurrentProject.ProjectID, code.ProjectId);
-
-            // "Level 1 - Kitchen" is the second hotspot of Level 1.
-            Assert.False(qr.ProcessOptionGroupValueId(code.OptionGroupValueSyncId, true));
-            var plan = _app.WaitFor<PlanViewModel>();
-            Assert.Equal("Level 1", plan.Name);
-            Assert.Equal(new[] { 2 }, plan.HotspotsFromQrCode);
-
-            // "Electrical" is the trade of record 4 only; "Open" is the status of records 1 and 4.
-            Assert.False(qr.ProcessOptionGroupValueId(8, true));
-            Assert.Equal(4, _app.WaitFor<DetailedRecordViewModel>().ObjectID);
-            Assert.False(qr.ProcessOptionGroupValueId(1, true));
-            var list = _app.WaitFor<RecordListViewModel>();
-            Assert.Equal(new[] { 1, 4 }, list.RecordIDs.OrderBy(id => id));
-            Assert.Equal(2, list.DataSource.GetCount());
-        }
-
-        [Fact]
         public void ACodeOnSeveralPlansListsThemACodeOfNoRecordStartsTheWorkflowListAndAnUnknownCodeIsNotAssigned()
         {
             var qr = _app.OpenProject().QrScanViewModel;

@@ -1,4 +1,5 @@
-// Job 18 (service menu) in the open project against the sync server: the debug state, the debug data upload, refresh parent.
+// Job 18 (service menu) in the open project against the sync server: a profile the server no longer knows (the working menu is
+// tested on the screens, Android/OtherScreenTests).
 using System;
 using System.IO;
 using System.Linq;
@@ -24,31 +25,6 @@ namespace zallaLia.Tests.Core.Project
         {
             Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(MvxViewModelRequest.GetDefaultRequest(typeof(ServiceMenuViewModel)));
             return _app.WaitFor<ServiceMenuViewModel>();
-        }
-
-        [Fact]
-        public void TheServiceMenuShowsTheServersPatchesAndUploadsTheDatabase()
-        {
-            _app.OpenProject();
-            var patches = Directory.CreateDirectory(Path.Combine(_app.Folder, "server", "patches"));
-            File.WriteAllText(Path.Combine(patches.FullName, "fix-1.sql"), "UPDATE Plan SET Name = Name;");
-            var menu = ShowServiceMenu();
-            _app.WaitUntil(() => menu.AvailableFiles.Any());
-
-            Assert.True(menu.ServiceMenuEnabled);
-            var patch = menu.AvailableFiles.Single();
-            Assert.Equal(("fix-1.sql", 28), (patch.Filename, patch.FileSize));
-
-            menu.UploadDebugDataCommand.Execute(null);
-            _app.WaitUntil(() => _app.Alerts.Any());
-            Assert.Equal("Debug data uploaded.", _app.Alerts.Single());
-            var upload = Assert.Single(Directory.GetFiles(Path.Combine(_app.Folder, "server", "debug-uploads")));
-            Assert.EndsWith("-user12-" + Path.GetFileName(Mvx.Resolve<IDataContext>().UserDatabaseConnection.DatabasePath), upload);
-
-            var refreshes = 0;
-            using (Mvx.Resolve<IMvxMessenger>().Subscribe<ServiceMenuMessage>(message => refreshes += message.RefreshParent ? 1 : 0))
-                menu.RefreshParent();
-            Assert.Equal(1, refreshes);
         }
 
         [Fact]

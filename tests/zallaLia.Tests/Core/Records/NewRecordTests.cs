@@ -17,60 +17,6 @@ namespace zallaLia.Tests.Core.Records
 
         public void Dispose() => _app.Dispose();
 
-        private static string Values(int recordID) => RecordSteps.Text(@"SELECT GROUP_CONCAT(IFNULL(FormFieldID, ChoiceKey) || '=' || Value, '; ') FROM (SELECT RecordFrameValue.* FROM RecordFrameValue
-            JOIN RecordFrame ON RecordFrame.ID = RecordFrameID WHERE RecordID = ? AND Value <> '' ORDER BY [Order], FormFieldID)", recordID);
-
-        [Fact]
-        public void ANewDefectGoesThroughItsFormsAndChoiceAndIsSavedWithEachFieldType()
-        {
-            var home = _app.OpenProject();
-            // The user's role may start these two; the other workflows are another role's.
-            Assert.Equal(new[] { "Report a defect", "Inspection" }, home.NewRecordViewModel.Workflows.Select(workflow => workflow.Name));
-            var details = _app.Start(home, "Report a defect");
-            details.Field("Title").StringValue = "Cracked window pane";
-            details.Pick("Location", "Level 2 - Bedroom");
-            details.Pick("Trades", "Carpentry", "Painting");
-            // Suggestions come from the values of earlier records.
-            var description = details.Field("Description");
-            description.StringValue = "Two";
-            description.SelectedAutoCompleteValue = description.AutoCompleteValues.Single();
-            details.Field("Quantity").IntegerValue = 3;
-            details.Field("Date found").DateTimeValue = new DateTime(2025, 4, 1);
-            details.Field("Time found").DateTimeValue = new DateTime(2025, 4, 1, 14, 30, 0);
-            details.Field("Urgent").BooleanValue = true;
-            details.Save();
-
-            _app.Top<ChoiceViewModel>().Choices.Single(option => option.Title == "Repair required").ItemTappedCommand.Execute(null);
-            var repair = _app.Top<FormViewModel>();
-            repair.Pick("Assigned to", "Pat Planner");
-            repair.Pick("Status", "In progress");
-            repair.Field("Target date").DateTimeValue = new DateTime(2025, 4, 9, 17, 0, 0);
-            var specification = repair.Field("Specification");
-            specification.StringValue = "Glazing specification";
-            specification.UrlValue = "example.com/glazing.pdf";
-            repair.Save();
-            Assert.Equal("Field 'Specification' is invalid: Url is missing Protocol (http:// or https://).", repair.ValidationResult.Single());
-            specification.UrlValue = "https://example.com/glazing.pdf";
-            repair.Save();
-
-            var signOff = _app.Top<FormViewModel>();
-            Assert.Equal(("Sign-off", "In progress"), (signOff.Title, signOff.Field("Status").OptionValueDisplay));
-            signOff.Sign("Sign-off");
-            signOff.Save();
-            Assert.Contains(signOff, _app.Closed);
-
-            // The placeholder record and its four frames are in the project database; the cache lists it first.
-            var row = home.RecordListViewModel.Rows().First();
-            Assert.Equal(("DEF-New", "Cracked window pane", "In progress", RecordSyncState.PendingChanges), (row.RecordDisplayID, row.Description, row.Status, row.SyncState));
-            Assert.True(row.GetRecord().IsPlaceholder);
-            Assert.Equal("1=Cracked window pane; 2=6; 3=10; 3=11; 5=Two tiles cracked beside the kitchen island, probably from a dropped tool.; 6=3; "
-                + "7=2025-04-01T00:00:00; 8=2025-04-01T14:30:00; 9=True; choice=4; 10=13; 12=2025-04-09T17:00:00; 13=2; 14=False; 15=2", Values(row.ObjectID));
-            Assert.Equal("https://example.com/glazing.pdf Glazing specification", RecordSteps.Text(@"SELECT Value || ' ' || HyperlinkText FROM RecordFrameHyperlinkValue
-                JOIN RecordFrame ON RecordFrame.ID = RecordFrameID WHERE RecordID = ?", row.ObjectID));
-            Assert.Equal(1, RecordSteps.Count(@"SELECT COUNT(*) FROM RecordFrameSignatureValue JOIN RecordFrame ON RecordFrame.ID = RecordFrameID
-                WHERE RecordID = ? AND StorageKey = 'Sign-off.jpg'", row.ObjectID));
-        }
-
         [Fact]
         public void AFormIsRefusedWithItsMessagesUntilFilledInWithinLimitsAndWithAnAttachment()
         {

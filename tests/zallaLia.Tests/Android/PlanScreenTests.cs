@@ -1,0 +1,81 @@
+// Job 15 on the app's screens through stubs/AndroidHost against stubs/SyncServer: plan groups, plans, the plan viewer (tiles
+// from the .pak, pins and hotspots placed; GL draws nothing), a tapped pin, the pin filter, a long press for a new pinned
+// record, the list of pins tapped together and a duplicated pin. Level 1 fills the 1080 px wide screen: a plan point (x, y)
+// is at (1080 x, 810 y); a long-pressed pin is lifted 202 px above the finger.
+using System;
+using System.Linq;
+using Xunit;
+
+namespace zallaLia.Tests.Android
+{
+    [Collection("Mvx")]
+    public class PlanScreenTests : IDisposable
+    {
+        private static readonly string[] OpenLevel1 = HostAndServer.OpenProject.Concat(new[] { "row projectMenu 3", "tap Level plans", "tap Level 1" }).ToArray();
+
+        private readonly DeviceSession _session = new DeviceSession();
+
+        public void Dispose() => _session.Dispose();
+
+        [Fact]
+        public void ATappedPinOpensItsRecordAndTheFilterKeepsTheChosenRecordTypes()
+        {
+            var output = _session.Run(OpenLevel1.Concat(new[]
+            {
+                "touch PlanSurfaceView 594 260", "item 0", "back",
+                "menu Filter", "item 2", "tap Done", "touch PlanSurfaceView 594 260", "touch PlanSurfaceView 324 140"
+            }).ToArray());
+
+            Assert.Contains("#projectContent FrameLayout\n  MvxListView\n    - row 0\n      TextView \"Level plans\"\n      TextView \"2\"", output.After("row projectMenu 3"));
+            Assert.Contains("== PlanListActivity \"Plans\"\nMvxListView\n  - row 0\n    TextView \"Level 1\"\n    TextView \"4\"\n  - row 1\n    TextView \"Level 2\"\n    TextView \"2\"",
+                output.After("tap Level plans"));
+            Assert.Contains("== PlanFragmentActivity \"Level 1\"\nmenu: #0 \"Filter\", #1 \"Toggle Pins\", #2 \"Toggle Hotspots\"\nPlanSurfaceView", output.After("tap Level 1"));
+            // Pin 1 at (0.55, 0.3).
+            Assert.Contains("-- dialog\n  TextView \"Defect: Cracked floor tile\"\n  ListView\n    - row 0\n      TextView \"Go To Details\"\n    - row 1\n      TextView \"Duplicate Record\"",
+                output.After("touch PlanSurfaceView 594 260", 0));
+            Assert.Contains("== RecordFragmentActivity \"Defect: DEF-1\"", output.After("item 0"));
+            Assert.Contains("TextView \"Record Defintion\"\n  ListView\n    - row 0 unchecked\n      TextView \"Defect\"", output.After("menu Filter"));
+            Assert.Contains("- row 2 checked\n      TextView \"Inspection\"", output.After("item 2"));
+            // Only inspections show: the defect's pin no longer answers, the lobby inspection's (0.3, 0.15) does.
+            Assert.Equal("", output.After("touch PlanSurfaceView 594 260", 1));
+            Assert.Contains("-- dialog\n  TextView \"Inspection: Lobby finishes checked; all good.\"", output.After("touch PlanSurfaceView 324 140"));
+        }
+
+        [Fact]
+        public void ALongPressStartsAPinnedRecordAndPinsTappedTogetherAreListedAndDuplicated()
+        {
+            var output = _session.Run(OpenLevel1.Concat(new[]
+            {
+                "hold PlanSurfaceView 335 332", "item 1", "tap #17", "dialog OK", "tap #19", "item 2", "tap #20", "item 1", "menu Save",
+                "touch PlanSurfaceView 329 162", "tap #13", "item 1", "touch PlanSurfaceView 648 405", "dialog Ok"
+            }).ToArray());
+
+            Assert.Contains("-- dialog\n  TextView \"Choose Workflow\"\n  ListView\n    - row 0\n      TextView \"Report defect\"\n    - row 1\n      TextView \"Start inspection\"",
+                output.After("hold PlanSurfaceView 335 332"));
+            // The pin went into the lobby hotspot: its location is set from it.
+            Assert.Contains("TextView \"Location\"\n      TextView \"Required\"\n      TextView \"\"\n      TextView \"\"\n      TextView \"\"\n      TextView \"Level 1 - Lobby\"",
+                output.After("item 1", 0));
+            Assert.Contains("== PlanFragmentActivity \"Level 1\"", output.After("menu Save").LastScreen());
+            // The new pin at (0.31, 0.16) and the lobby inspection's are under the finger together.
+            Assert.Contains("-- dialog\n  MvxListView\n    - row 0\n      #5 LinearLayout\n        TextView \"INS-1\"\n        TextView \"Inspection\"\n"
+                + "        TextView \"Lobby finishes checked; all good.\"\n    - row 1\n      #13 LinearLayout\n        TextView \"INS-New\"", output.After("touch PlanSurfaceView 329 162"));
+            Assert.Contains("-- dialog\n  TextView \"Inspection: \"\n  ListView\n    - row 0\n      TextView \"Go To Details\"\n    - row 1\n      TextView \"Duplicate Record\"",
+                output.After("tap #13"));
+            Assert.Contains("-- dialog\n  TextView \"Duplicate pin?\"", output.After("touch PlanSurfaceView 648 405"));
+            var copy = output.After("dialog Ok");
+            Assert.Contains("== FormFragmentActivity \"New Record\"", copy);
+            Assert.Contains("#20 TextView \"Fail\"", copy);
+
+            using var database = _session.Database();
+            var link = database.Query<Link>("SELECT XLocation, YLocation, IsPlaceholder FROM PlanLink WHERE RecordID = 13").Single();
+            Assert.Equal((0.31, 0.16, true), (Math.Round(link.XLocation, 2), Math.Round(link.YLocation, 2), link.IsPlaceholder));
+        }
+
+        private class Link
+        {
+            public double XLocation { get; set; }
+            public double YLocation { get; set; }
+            public bool IsPlaceholder { get; set; }
+        }
+    }
+}
