@@ -1,7 +1,7 @@
 // Job 15 on the app's screens through stubs/AndroidHost against stubs/SyncServer: plan groups, plans, the plan viewer (tiles
 // from the .pak, pins and hotspots placed; GL draws nothing), a tapped pin, the pin filter, a long press for a new pinned
-// record, the list of pins tapped together and a duplicated pin. Level 1 fills the 1080 px wide screen: a plan point (x, y)
-// is at (1080 x, 810 y); a long-pressed pin is lifted 202 px above the finger.
+// record, the list of pins tapped together, a duplicated pin and a pin added from a record's details. Level 1 fills the
+// 1080 px wide screen: a plan point (x, y) is at (1080 x, 810 y); a long-pressed pin is lifted 202 px above the finger.
 using System;
 using System.Linq;
 using Xunit;
@@ -69,6 +69,29 @@ namespace zallaLia.Tests.Android
             using var database = _session.Database();
             var link = database.Query<Link>("SELECT XLocation, YLocation, IsPlaceholder FROM PlanLink WHERE RecordID = 13").Single();
             Assert.Equal((0.31, 0.16, true), (Math.Round(link.XLocation, 2), Math.Round(link.YLocation, 2), link.IsPlaceholder));
+        }
+
+        [Fact]
+        public void AddPinToPlanPinsARecordThatHasNone()
+        {
+            // A device whose pin for DEF-1 was never placed: the project synced, then its plan link taken out.
+            _session.Run(HostAndServer.OpenProject);
+            using (var database = _session.Database())
+                database.Execute("DELETE FROM PlanLink WHERE RecordID = ?", 1);
+            var output = _session.Run(HostAndServer.SignIn.Concat(new[]
+            {
+                "row projectList 0", "wait DashboardPages", "row projectMenu 1", "tap DEF-1", "menu Add Pin to Plan", "tap Level plans", "tap Level 1", "hold PlanSurfaceView 756 688"
+            }).ToArray());
+
+            Assert.Contains("menu: #0 \"Continue Workflow\", #0 \"Add Pin to Plan\"", output.After("tap DEF-1"));
+            Assert.Contains("== PlanGroupListActivity \"PlanGroups\"", output.After("menu Add Pin to Plan"));
+            // No workflow to choose: the pin at (0.7, 0.6) goes straight to the record, and the project's home is back.
+            Assert.StartsWith("== ProjectFragmentActivity \"Dashboards\"", output.After("hold PlanSurfaceView 756 688"));
+            using (var database = _session.Database())
+            {
+                var link = database.Query<Link>("SELECT XLocation, YLocation, IsPlaceholder FROM PlanLink WHERE RecordID = 1").Single();
+                Assert.Equal((0.7, 0.6, true), (Math.Round(link.XLocation, 2), Math.Round(link.YLocation, 2), link.IsPlaceholder));
+            }
         }
 
         private class Link
