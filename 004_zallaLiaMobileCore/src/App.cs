@@ -136,9 +136,9 @@ namespace zallaLia.Mobile.Core
             Mvx.RegisterType<IComplexObjectWriter, ComplexObjectWriter>();
             Mvx.RegisterType<ISyncObjectWriter, SyncObjectWriter>();
             Mvx.RegisterType<IFileUploadRequestMapper, FileUploadRequestMapper>();
-            // One sync controller per user (initial sync, upload, resync): each listens only to its own syncs.
+            // One sync controller per user (initial sync, upload, resync) and one upload controller per sync screen: each listens only to its own syncs.
             Mvx.RegisterType<ISyncController, SyncController>();
-            Mvx.LazyConstructAndRegisterSingleton<IUploadController, UploadController>();
+            Mvx.RegisterType<IUploadController, UploadController>();
             Mvx.LazyConstructAndRegisterSingleton<IAttachmentSynchroniser, AttachmentSynchroniser>();
             Mvx.RegisterType<IProjectResynchroniser, ProjectResynchroniser>();
 

@@ -177,7 +177,7 @@ app.MapPost(V1 + "SubmitFramesAndFiles", async (HttpContext c) =>
         return Check(info, true, out var u, out var p) ?? Ok(new Upload(store, p, u).Apply(info, parts));
 });
 
-// Patches the service menu may fetch: the files in the data folder's "patches" folder.
+// Patches the service menu may fetch: the files in the data folder's "patches" folder, for a user with the service menu.
 app.MapPost(V1 + "GetDebugState", async (HttpContext c) =>
 {
     var request = await Body(c);
@@ -186,7 +186,7 @@ app.MapPost(V1 + "GetDebugState", async (HttpContext c) =>
         var denied = Check(request, false, out var user, out _);
         if (denied != null) return denied;
         var patches = new DirectoryInfo(Path.Combine(dataDir, "patches"));
-        var files = patches.Exists ? patches.GetFiles().OrderBy(f => f.Name).ToList() : new List<FileInfo>();
+        var files = user.ServiceMenu && patches.Exists ? patches.GetFiles().OrderBy(f => f.Name).ToList() : new List<FileInfo>();
         return Ok(new
         {
             ServiceMenuEnabled = store.Users.Any(u => u.UserID == user.UserID && u.ServiceMenu),
@@ -199,7 +199,7 @@ app.MapPost(V1 + "GetDebugState", async (HttpContext c) =>
 });
 
 // The debug data upload (the app's IRemoteApi.SyncAttachment): a "FileRequest" part {Credentials, UploadType,
-// FileData, ProjectID}, then the file; kept in the data folder's "debug-uploads" folder.
+// FileData, ProjectID}, then the file; kept in the data folder's "debug-uploads" folder, for a user with the service menu.
 app.MapPost(V1 + "SyncAttachment", async (HttpContext c) =>
 {
     var parts = await Parts(c);
@@ -209,6 +209,8 @@ app.MapPost(V1 + "SyncAttachment", async (HttpContext c) =>
     {
         if (Check(info, false, out var user, out _) != null)
             return Ok(new { UploadSuccessful = false, ErrorMessage = "Unknown authentication token." });
+        if (!user.ServiceMenu)
+            return Ok(new { UploadSuccessful = false, ErrorMessage = "The service menu is not enabled for this user." });
         if (file == null)
             return Ok(new { UploadSuccessful = false, ErrorMessage = "No file was sent." });
         var name = Path.GetFileName(Json.Str(Json.Parse(Json.Str(info, "FileData")), "Filename") ?? file.FileName);

@@ -16,6 +16,7 @@ namespace zallaLia.Mobile.Android.Views
 {
     [Activity(
         Label = "Cache Construction",
+        NoHistory = true,
         ConfigurationChanges = ConfigChanges.Orientation
     )]
     public class CacheConstructionView : BaseMvxActivity

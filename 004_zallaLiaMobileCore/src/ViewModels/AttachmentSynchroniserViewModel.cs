@@ -47,14 +47,8 @@ namespace zallaLia.Mobile.Core.ViewModels
             {
                 _recordsToSync = value;
                 RaisePropertyChanged(() => RecordsToSync);
-                RaisePropertyChanged(() => TotalSize);
             }
         }
-
-        /// <summary>
-        /// Bytes still to download.
-        /// </summary>
-        public long TotalSize => RecordsToSync.Sum(record => record.SyncFileSize);
 
         public bool IsProcessing => _synchroniser.IsProcessing;
 

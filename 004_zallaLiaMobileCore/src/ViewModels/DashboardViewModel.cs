@@ -6,21 +6,16 @@ using zallaLia.Mobile.Core.Services;
 namespace zallaLia.Mobile.Core.ViewModels
 {
     /// <summary>
-    /// The dashboards of the current project. They are loaded when first shown and again once
-    /// they may be stale: after a sync changed the project, or after a widget opened the records.
-    /// A widget's filter is passed on through FilterUpdated.
+    /// The dashboards of the current project, loaded again each time they are shown, so their
+    /// counts follow the records on the device. A widget's filter is passed on through FilterUpdated.
     /// </summary>
     public class DashboardViewModel : ViewModel
     {
         private readonly IDashboardService _dashboardService;
-        private readonly ISessionContext _session;
-        private bool _isDirty = true;
-        private int _loadedSyncDelta;
 
-        public DashboardViewModel(IDashboardService dashboardService, ISessionContext session)
+        public DashboardViewModel(IDashboardService dashboardService)
         {
             _dashboardService = dashboardService;
-            _session = session;
             AllDashboards = new List<DashboardItemViewModel>();
         }
 
@@ -32,12 +27,6 @@ namespace zallaLia.Mobile.Core.ViewModels
 
         public void RefreshDataIfDirty()
         {
-            var syncDelta = _session.CurrentProject.SyncDelta;
-            if (!_isDirty && syncDelta == _loadedSyncDelta)
-                return;
-
-            _isDirty = false;
-            _loadedSyncDelta = syncDelta;
             AllDashboards = _dashboardService.GetDashboardsForCurrentProject().ToList();
             foreach (var dashboard in AllDashboards)
                 dashboard.FilterSelected += OnFilterSelected;
@@ -56,7 +45,6 @@ namespace zallaLia.Mobile.Core.ViewModels
 
         private void OnFilterSelected(RecordFilter filter)
         {
-            _isDirty = true;
             FilterUpdated?.Invoke(filter);
         }
     }

@@ -70,7 +70,7 @@ namespace zallaLia.Mobile.Core.ViewModels
         }
 
         /// <summary>
-        /// A failed request leaves the menu disabled with no files.
+        /// A failed request leaves the menu disabled with no files; a disabled menu offers no files.
         /// </summary>
         public void LoadDebugState()
         {
@@ -78,7 +78,7 @@ namespace zallaLia.Mobile.Core.ViewModels
             {
                 var state = result.ConnectionState == ConnectionState.Success ? result.Response : null;
                 ServiceMenuEnabled = state?.ServiceMenuEnabled ?? false;
-                AvailableFiles = state?.AvailableFiles ?? new List<DebugPatchFile>();
+                AvailableFiles = (ServiceMenuEnabled ? state.AvailableFiles : null) ?? new List<DebugPatchFile>();
             });
         }
 

@@ -64,8 +64,8 @@ namespace zallaLia.Mobile.Core.ViewModels
             this._session            = session;
             this._appLoggerService   = appLoggerService;
 
-            // Subscribed in the constructor and never removed, so the controller keeps this view
-            // model alive for as long as the controller lives.
+            // Subscribed in the constructor and never removed: the controller is this view model's
+            // own, so only this view model shows its results.
             this._uploadController.ErrorEncountered += ErrorEncountered;
             this._uploadController.RecordProgress   += UploadControllerOnSyncProgress;
             this._uploadController.Finished         += UploadFinished;

@@ -436,6 +436,8 @@ namespace AndroidX.ViewPager.Widget
 
         public event EventHandler<PageSelectedEventArgs> PageSelected;
 
+        internal override bool WrapsImages => false;
+
         public PagerAdapter Adapter
         {
             get => _adapter;

@@ -340,15 +340,20 @@ namespace Android.Views
             return null;
         }
 
-        /// <summary>Stand-in layout: each child gets its fixed size, or else the size of this group.</summary>
+        /// <summary>Stand-in layout: each child gets its fixed size, its image's size when it is an image view that wraps its content, or else the size of this group.</summary>
         protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
         {
             foreach (var child in _children.ToList().Where(c => c.Visibility != ViewStates.Gone))
             {
                 var p = child.LayoutParameters;
-                child.Layout(0, 0, p != null && p.Width >= 0 ? p.Width : Width, p != null && p.Height >= 0 ? p.Height : Height);
+                var image = (child as Android.Widget.ImageView)?.Drawable is BitmapDrawable { Bitmap: { } bitmap } && WrapsImages ? bitmap : null;
+                child.Layout(0, 0, p != null && p.Width >= 0 ? p.Width : image != null && p?.Width == LayoutParams.WrapContent ? image.Width : Width,
+                    p != null && p.Height >= 0 ? p.Height : image != null && p?.Height == LayoutParams.WrapContent ? image.Height : Height);
             }
         }
+
+        /// <summary>False where the group sizes its children itself (a pager's pages fill it).</summary>
+        internal virtual bool WrapsImages => true;
     }
 
     public class Window : Java.Lang.Object

@@ -26,7 +26,7 @@ namespace zallaLia.Tests.Android
                 "type #1 Cracked window pane", "tap #2", "item 4", "tap #3", "item 0", "item 2", "dialog Ok",
                 "type #5 Two", "item 0", "type #6 3",
                 "tap #7", "type DatePicker 2025-04-01", "dialog OK",
-                "tap #8", "type DatePicker 2025-04-01", "dialog OK", "tap #8 1", "type TimePicker 14:30", "dialog OK", "tap #9",
+                "tap #8", "type TimePicker 14:30", "dialog OK", "tap #9",
                 "menu Save", "tap Repair required",
                 "tap #10", "item 1", "tap #13", "item 2", "type hyperlinkText Glazing specification", "type #11 example.com/glazing.pdf",
                 "tap #12", "type DatePicker 2025-04-09", "dialog OK", "tap #12 1", "type TimePicker 17:00", "dialog OK",
@@ -35,7 +35,7 @@ namespace zallaLia.Tests.Android
                 "tap #17", "dialog OK", "tap #18", "item 4", "tap #19", "item 2", "tap #20", "item 1", "type #21 Door frame binds", "menu Save",
                 "tap Linked records", "back", "menu Save",
                 "tap Sign", "touch DrawingView 40 40 400 200", "dialog Save", "menu Save",
-                "back", "row projectMenu 1");
+                "back", "row projectMenu 1", "back");
 
             Assert.Contains("== NewRecordView \"New Record\"\n#workflowList MvxListView\n  - row 0\n    TextView \"Report a defect\"\n  - row 1\n    TextView \"Inspection\"",
                 output.After("menu New Record"));
@@ -44,7 +44,7 @@ namespace zallaLia.Tests.Android
             var details = output.After("tap #9").LastScreen();
             foreach (var field in new[] { "#1 FieldViewModelAutoCompleteTextView \"Cracked window pane\"", "#2 TextView \"Level 2 - Bedroom\"",
                 "#3 TextView \"Carpentry, Painting\"", "#5 FieldViewModelAutoCompleteTextView \"Two tiles cracked", "#6 EditText \"3\"",
-                "#7 TextView \"04/01/2025\"", "#8 TextView \"04/01/2025\"", "#8 TextView \"14:30\"", "#9 CheckBox \"\" checked" })
+                "#7 TextView \"04/01/2025\"\n      Button", "TextView \"Required\" gone\n      #8 TextView \"14:30\"\n      Button", "#9 CheckBox \"\" checked" })
                 Assert.Contains(field, details);
             Assert.Contains("== ChoiceFragmentActivity \"\"\n  #title_view TextView \"Assessment\"\nMvxListView\n  - row 0\n    TextView \"Repair required\"", output.After("menu Save", 0));
             Assert.Contains("TextView \"Field 'Specification' is invalid: Url is missing Protocol (http:// or https://).\"", output.After("menu Save", 1));
@@ -59,11 +59,13 @@ namespace zallaLia.Tests.Android
             Assert.Contains("toast: \"Signature Saved!\"", output.After("dialog Save"));
             Assert.Contains("== NewRecordView", output.After("menu Save", 4));
             Assert.Contains("#recordDisplayId TextView \"DEF-New\"", output.After("row projectMenu 1"));
+            // Back on the dashboards, the counts include the new records.
+            Assert.Contains("TextView \"Failed inspections\"\n        TextView \"2\"\n      - row 3\n        TextView \"All records\"\n        TextView \"13\"", output.LastScreen());
 
             using var database = _session.Database();
             var defect = database.ExecuteScalar<int>("SELECT ID FROM Record WHERE IsPlaceholder AND RecordDefinitionID = 1");
             Assert.Equal("1=Cracked window pane; 2=6; 3=10; 3=11; 5=Two tiles cracked beside the kitchen island, probably from a dropped tool.; 6=3; "
-                + "7=2025-04-01T00:00:00; 8=2025-04-01T14:30:00; 9=True; choice=4; 10=13; 12=2025-04-09T17:00:00; 13=2; 14=True; 15=2",
+                + "7=2025-04-01T00:00:00; 8=0001-01-01T14:30:00; 9=True; choice=4; 10=13; 12=2025-04-09T17:00:00; 13=2; 14=True; 15=2",
                 database.ExecuteScalar<string>(@"SELECT GROUP_CONCAT(IFNULL(FormFieldID, ChoiceKey) || '=' || Value, '; ') FROM (SELECT RecordFrameValue.* FROM RecordFrameValue
                     JOIN RecordFrame ON RecordFrame.ID = RecordFrameID WHERE RecordID = ? AND Value <> '' ORDER BY [Order], FormFieldID)", defect));
             Assert.Equal("https://example.com/glazing.pdf Glazing specification", database.ExecuteScalar<string>(@"SELECT Value || ' ' || HyperlinkText
@@ -102,9 +104,11 @@ namespace zallaLia.Tests.Android
                 "menu New Record", "tap Inspection",
                 "tap Add photo", "popup Take photo", "camera " + photo, "tap rotateImageButton",
                 "tap markupButton", "tap markup_btn_showTools", "tap markup_btn_pencil", "tap markup_btn_thickBold",
-                "tap markup_btn_textColor", "tap markup_btn_red", "touch DrawingView 100 100 600 900",
+                "tap markup_btn_textColor", "tap markup_btn_red", "touch DrawingView 1000 1380 1075 1435",
                 "tap markup_btn_undoDrawing", "tap markup_btn_redoDrawing", "menu Clear", "dialog No", "menu Save",
                 "tap Add photo", "popup Add photo", "camera " + _session.CameraFile("wall.jpg", 80, 40),
+                "tap Add photo", "popup Add photo", "camera " + _session.CameraFile("roof.jpg", 40, 40),
+                "touch imagePager 900 100 100 100", "touch imagePager 900 100 100 100", "tap deleteImageButton", "dialog Yes",
                 "touch imagePager 900 100 100 100", "tap deleteImageButton", "dialog Yes",
                 "tap Add video", "popup Add video", "camera " + _session.CameraFile("walk.mp4"), "tap recordDetailedEditDelete", "dialog Yes",
                 "tap Add video", "popup Take video", "camera " + _session.CameraFile("lift.mp4"),
@@ -126,9 +130,11 @@ namespace zallaLia.Tests.Android
             Assert.Contains("#txtVideosTitle TextView \"Pictures (  2 )\"", output.After("camera " + _session.CameraFile("wall.jpg", 80, 40)));
             // The pager keeps the pages beside the one shown: the new photo, then the marked-up one.
             Assert.Contains("#imagePager ViewPager\n    ImageView image=80x40\n    ImageView image=48x64+", output.After("camera " + _session.CameraFile("wall.jpg", 80, 40)));
-            Assert.Contains("#txtVideosTitle TextView \"Pictures (  1 )\"\n  Button \"Add photo\"\n  #imagePager ViewPager\n    ImageView image=48x64+", output.After("dialog Yes", 0));
+            // Deleting the last of three photos, then the last of two, leaves the marked-up one.
+            Assert.Contains("#txtVideosTitle TextView \"Pictures (  2 )\"\n  Button \"Add photo\"\n  #imagePager ViewPager\n    ImageView image=80x40\n    ImageView image=48x64+", output.After("dialog Yes", 0));
+            Assert.Contains("#txtVideosTitle TextView \"Pictures (  1 )\"\n  Button \"Add photo\"\n  #imagePager ViewPager\n    ImageView image=48x64+", output.After("dialog Yes", 1));
             Assert.Contains("#txtImagesTitle TextView \"Videos (  1 )\"", output.After("camera " + _session.CameraFile("walk.mp4")));
-            Assert.Contains("#txtImagesTitle TextView \"Videos (  0 )\"", output.After("dialog Yes", 1));
+            Assert.Contains("#txtImagesTitle TextView \"Videos (  0 )\"", output.After("dialog Yes", 2));
             Assert.Contains("toast: \"Video Saved!\"", output.After("camera " + _session.CameraFile("lift.mp4")));
             Assert.Contains("#lstDocuments ListView\n    - row 0\n      #documentNameTextView TextView \"spec.pdf\"", output.After("camera " + _session.CameraFile("spec.pdf")));
             Assert.Single(output.Split('\n'), line => line.StartsWith("> intent android.intent.action.VIEW content://") && line.EndsWith(".pdf application/pdf (shown outside the app)"));
@@ -143,10 +149,12 @@ namespace zallaLia.Tests.Android
             var thumbnail = keys[0].Split(' ')[1];
             Assert.True(File.Exists(_session.AppFile(thumbnail)), thumbnail);
             var markup = database.ExecuteScalar<string>("SELECT MarkupFile.StorageKey FROM MarkupFile JOIN RecordFile ON RecordFile.ID = RecordFileID WHERE RecordFile.StorageKey = ?", keys[0].Split(' ')[0]);
-            // The pencil's red line is in the markup file.
+            // The markup has the drawing area's size (the 48x64 photo across the screen's width), and the pencil's red line,
+            // drawn over the photo's bottom right corner, is at the markup's.
             var drawn = BitmapFactory.DecodeFile(_session.AppFile(markup));
-            Assert.Contains(Enumerable.Range(0, drawn.Width / 4 * (drawn.Height / 4)).Select(i => drawn.GetPixel(i % (drawn.Width / 4) * 4, i / (drawn.Width / 4) * 4)),
-                pixel => (pixel >> 24 & 0xff) > 0 && (pixel >> 16 & 0xff) > 200 && (pixel >> 8 & 0xff) < 60);
+            Assert.Equal((1080, 1440), (drawn.Width, drawn.Height));
+            Assert.All(new[] { drawn.GetPixel(1060, 1424), drawn.GetPixel(1030, 1402) },
+                pixel => Assert.True((pixel >> 24 & 0xff) > 0 && (pixel >> 16 & 0xff) > 200 && (pixel >> 8 & 0xff) < 60, pixel.ToString("x")));
         }
     }
 }

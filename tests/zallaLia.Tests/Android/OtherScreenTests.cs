@@ -16,6 +16,10 @@ namespace zallaLia.Tests.Android
 
         private string Run(params string[] commands) => _session.Run(HostAndServer.OpenProject.Concat(commands).ToArray());
 
+        /// <summary>Switch User, then Pat (no service menu) adds a profile, signs in and opens the project.</summary>
+        private static readonly string[] SwitchToPat = new[] { "row projectMenu 7" }.Concat(HostAndServer.AddProfile.Select(command => command.Replace("sam.field", "pat.planner").Replace("fieldwork1", "planning2")))
+            .Concat(new[] { "row profileList 1", "type EditText 1234", "dialog OK", "wait Harbour View Apartments", "row projectList 0", "wait DashboardPages" }).ToArray();
+
         [Fact]
         public void AScannedCodeOpensThePlanTheRecordOrTheRecordsOfItsValueOrSaysWhyNot()
         {
@@ -40,10 +44,15 @@ namespace zallaLia.Tests.Android
         {
             // From this month back to March 2025, a swipe to the right each.
             var months = (DateTime.Today.Year - 2025) * 12 + DateTime.Today.Month - 3;
-            var output = Run(new[] { "row projectMenu 4" }.Concat(Enumerable.Repeat("touch CalendarView 100 300 900 300", months))
+            var swipes = Enumerable.Repeat("touch CalendarView 100 300 900 300", months);
+            var output = Run(new[] { "row projectMenu 4", "tap calendarButton", "item 1" }.Concat(swipes).Concat(new[] { "tap 17 1" }).Concat(SwitchToPat).Concat(new[] { "row projectMenu 4" }).Concat(swipes)
                 .Concat(new[] { "tap 14 1", "tap DEF-2", "back", "row projectMenu 2", "row progressScheduleList 0", "tap 40% Orange" }).ToArray());
 
-            Assert.Contains($"#calendarMonthHeader TextView \"{DateTime.Today:MMMM yyyy}\"", output.After("row projectMenu 4"));
+            Assert.Contains($"#calendarButton Button \"Calendars\"\n  #calendarMonthHeader TextView \"{DateTime.Today:MMMM yyyy}\"", output.After("row projectMenu 4"));
+            // Sam picks the second calendar by name: 17 March has TASK-4's planned start. Pat, after Switch User, gets the first one.
+            Assert.Contains("-- dialog\n  ListView\n    - row 0\n      TextView \"Inspections and targets\"\n    - row 1\n      TextView \"Works programme\"", output.After("tap calendarButton"));
+            Assert.Contains("#calendarDayHeader TextView \"Monday, 17 March 2025\"\n  #calendarRecords MvxListView\n    - row 0\n      TextView \"TASK-4\"", output.After("tap 17 1"));
+            Assert.Contains("#UserName TextView \"Pat Planner\"", output.Since("row projectList 0"));
             var day = output.After("tap 14 1");
             Assert.Contains("#calendarMonthHeader TextView \"March 2025\"", day);
             Assert.Contains("#calendarDayHeader TextView \"Friday, 14 March 2025\"\n  #calendarRecords MvxListView\n    - row 0\n      TextView \"DEF-2\"\n      TextView \"Defect\"\n"
@@ -63,14 +72,17 @@ namespace zallaLia.Tests.Android
         {
             Directory.CreateDirectory(Path.Combine(_session.Device.Folder, "patches"));
             File.WriteAllText(Path.Combine(_session.Device.Folder, "patches", "fix-1.sql"), "UPDATE Plan SET Name = Name;");
-            var output = Run("row projectMenu 4", "menu Service Menu", "tap Upload debug data", "dialog OK", "menu home",
-                "menu Download Attachments", DeviceSession.StopServer, "tap Download", "wait 1 files could not be downloaded.");
+            var output = Run(new[] { "row projectMenu 4", "menu Service Menu", "tap Upload debug data", "dialog OK", "menu home" }.Concat(SwitchToPat).Concat(new[] { "menu Service Menu", "menu home",
+                "menu Download Attachments", DeviceSession.StopServer, "tap Download", "wait 1 files could not be downloaded." }).ToArray());
 
-            var menu = output.After("menu Service Menu").LastScreen();
+            var menu = output.After("menu Service Menu", 0).LastScreen();
             Assert.Contains("== ServiceMenuView \"Service Menu\"\n#serviceMenuEnabled CheckBox \"Service menu enabled\" checked disabled\nTextView \"Patch files\"\n"
                 + "#patchFiles MvxListView\n  - row 0\n    TextView \"fix-1.sql\"\n#uploadDebugData Button \"Upload debug data\"", menu);
             Assert.Contains("-- dialog\n  TextView \"Debug data uploaded.\"", output.After("tap Upload debug data"));
             Assert.Single(Directory.GetFiles(Path.Combine(_session.Device.Folder, "debug-uploads")));
+            // Pat's debug state has the menu off: no patch files, no upload.
+            Assert.Contains("#serviceMenuEnabled CheckBox \"Service menu enabled\" unchecked disabled\nTextView \"Patch files\"\n#patchFiles MvxListView\n#uploadDebugData Button \"Upload debug data\" gone",
+                output.After("menu Service Menu").LastScreen());
             Assert.Contains("== ProjectFragmentActivity", output.After("menu home"));
 
             // Analytics: a screen view for each section of the project home shown.

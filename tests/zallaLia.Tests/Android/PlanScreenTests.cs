@@ -76,21 +76,26 @@ namespace zallaLia.Tests.Android
         {
             // A device whose pin for DEF-1 was never placed: the project synced, then its plan link taken out.
             _session.Run(HostAndServer.OpenProject);
+            int pins;
             using (var database = _session.Database())
-                database.Execute("DELETE FROM PlanLink WHERE RecordID = ?", 1);
+                pins = database.ExecuteScalar<int>("SELECT COUNT(*) FROM PlanLink") - database.Execute("DELETE FROM PlanLink WHERE RecordID = ?", 1) + 1;
             var output = _session.Run(HostAndServer.SignIn.Concat(new[]
             {
-                "row projectList 0", "wait DashboardPages", "row projectMenu 1", "tap DEF-1", "menu Add Pin to Plan", "tap Level plans", "tap Level 1", "hold PlanSurfaceView 756 688"
+                "row projectList 0", "wait DashboardPages", "row projectMenu 1", "tap DEF-1", "menu Add Pin to Plan", "tap Level plans", "tap Level 1", "hold PlanSurfaceView 756 688",
+                "menu Sync", "tap sync", "wait Button1"
             }).ToArray());
 
             Assert.Contains("menu: #0 \"Continue Workflow\", #0 \"Add Pin to Plan\"", output.After("tap DEF-1"));
             Assert.Contains("== PlanGroupListActivity \"PlanGroups\"", output.After("menu Add Pin to Plan"));
             // No workflow to choose: the pin at (0.7, 0.6) goes straight to the record, and the project's home is back.
             Assert.StartsWith("== ProjectFragmentActivity \"Dashboards\"", output.After("hold PlanSurfaceView 756 688"));
+            Assert.StartsWith("1 record synced successfully", output.Since("menu Sync").DialogMessages().Single());
+            // Uploaded once, the pin comes back from the server and the other records' pins stay.
             using (var database = _session.Database())
             {
                 var link = database.Query<Link>("SELECT XLocation, YLocation, IsPlaceholder FROM PlanLink WHERE RecordID = 1").Single();
-                Assert.Equal((0.7, 0.6, true), (Math.Round(link.XLocation, 2), Math.Round(link.YLocation, 2), link.IsPlaceholder));
+                Assert.Equal((0.7, 0.6, false), (Math.Round(link.XLocation, 2), Math.Round(link.YLocation, 2), link.IsPlaceholder));
+                Assert.Equal(pins, database.ExecuteScalar<int>("SELECT COUNT(*) FROM PlanLink"));
             }
         }
 

@@ -19,7 +19,7 @@ namespace zallaLia.Tests.Android
             var output = _device.Run(HostAndServer.OpenProject.Concat(new[]
             {
                 "row projectMenu 1", "back", "row projectMenu 2", "back", "row projectMenu 3", "row projectMenu 4", "row projectMenu 5", "row projectMenu 0",
-                "row projectMenu 6", "back", "row projectMenu 7", "back", "row projectMenu 8", "wait Harbour View Apartments", "row projectList 0", "wait DashboardPages"
+                "row projectMenu 6", "back", "row projectMenu 7", "back", "row projectMenu 8", "wait Harbour View Apartments", "row projectList 0", "wait DashboardPages", "back", "back", "back"
             }).ToArray());
 
             var sync = output.After("row projectList 0", 0) + output.After("wait DashboardPages", 0);
@@ -44,6 +44,9 @@ namespace zallaLia.Tests.Android
             var again = output.After("row projectList 0") + output.After("wait DashboardPages");
             Assert.DoesNotContain("== InitialSyncView", again);
             Assert.True(again.IndexOf("== CacheConstructionView", StringComparison.Ordinal) < again.IndexOf("== ProjectFragmentActivity", StringComparison.Ordinal), again);
+            // Back from the home, opened again or first, reaches the project list under it.
+            Assert.StartsWith("== ProjectListView", output.After("back", -3));
+            Assert.StartsWith("== ProjectListView", output.After("back"));
         }
 
         [Fact]
@@ -77,13 +80,24 @@ namespace zallaLia.Tests.Android
         [Fact]
         public void AProjectResyncAsksFirstThenDownloadsTheProjectAgainAndReopensIt()
         {
-            var output = _device.Run(HostAndServer.OpenProject.Concat(new[] { "row projectMenu 6", "tap resync", "dialog OK", "wait DashboardPages" }).ToArray());
+            // Then Pat, switched to, uploads a new unit: its result shows once and the unit comes back into Pat's database.
+            var output = _device.Run(HostAndServer.OpenProject.Concat(new[]
+            {
+                "row projectMenu 6", "tap resync", "dialog OK", "wait DashboardPages", "row projectMenu 7", "tap addProfile",
+                "type email pat.planner@example.com", "type password planning2", "type server {server}", "type pin 4321", "type confirmPin 4321",
+                "tap add", "wait Pat Planner", "row profileList 1", "type EditText 4321", "dialog OK", "wait Harbour View Apartments",
+                "row projectList 0", "wait DashboardPages", "menu New Record", "tap Add a unit", "type #23 Unit 7", "type #24 3", "menu Save", "back",
+                "menu Sync", "tap sync", "wait Button1", "dialog OK", "back", "row projectMenu 1"
+            }).ToArray());
 
             Assert.Contains("TextView \"Download Harbour View Apartments again, including its files? This can take a while.\"", output.After("tap resync"));
-            var resync = output.After("dialog OK") + output.After("wait DashboardPages");
+            var resync = output.After("dialog OK", 1) + output.After("wait DashboardPages", 1);
             Assert.DoesNotContain("== InitialSyncView", resync);
             Assert.True(resync.IndexOf("== CacheConstructionView", StringComparison.Ordinal) < resync.IndexOf("== ProjectFragmentActivity", StringComparison.Ordinal), resync);
-            Assert.Contains("TextView \"All records\"\n        TextView \"11\"", output.LastScreen());
+            Assert.Contains("TextView \"All records\"\n        TextView \"11\"", resync.LastScreen());
+            Assert.Contains("TextView \"1 record synced successfully \\n\\n 0 files uploaded\"", output.After("tap sync") + output.After("wait Button1"));
+            Assert.DoesNotContain("-- dialog", output.After("dialog OK"));
+            Assert.Contains("#recordDisplayId TextView \"UNIT-3\"", output.After("row projectMenu 1"));
         }
     }
 }

@@ -59,9 +59,12 @@ namespace zallaLia.Tests.Android
         {
             var output = _device.Run(HostAndServer.OpenProject.Concat(new[]
             {
-                "row projectMenu 1", "tap DEF-2", "back", "tap DEF-1", "tab ATTACHMENTS", "menu Linked Records (1)", "tap INS-2", "back", "back", "menu Continue Workflow"
+                "row projectMenu 1", "tap UNIT-1", "back", "tap DEF-2", "back", "tap DEF-1", "tab ATTACHMENTS", "menu Linked Records (1)", "tap INS-2", "back", "back", "menu Continue Workflow",
+                "tap Close without repair", "tap #15", "item 1", "tap Sign", "touch DrawingView 40 40 400 200", "dialog Save", "menu Save"
             }).ToArray());
 
+            // A record without attachments shows its fields too.
+            Assert.Contains("TextView \"Floor\"\n    TextView \"1\"", output.After("tap UNIT-1"));
             var leak = output.After("tap DEF-2");
             Assert.Contains("tabs: *DETAILS* | ATTACHMENTS", leak);
             Assert.Contains("TextView \"Assigned to\"\n      TextView \"Pat Planner\"", leak);
@@ -80,6 +83,8 @@ namespace zallaLia.Tests.Android
             Assert.Contains("#title_view TextView \"Assessment\"", choice);
             Assert.Contains("TextView \"Repair required\"", choice);
             Assert.Contains("TextView \"Close without repair\"", choice);
+            // The saved sign-off shows in the record's rows while it stays open.
+            Assert.Contains("TextView \"Status\"\n      TextView \"Closed\"", output.After("menu Save").LastScreen());
         }
 
         [Fact]
@@ -88,7 +93,7 @@ namespace zallaLia.Tests.Android
             var output = _device.Run(HostAndServer.OpenProject.Concat(new[]
             {
                 "row projectMenu 1", "tap DEF-2", "tab ATTACHMENTS", "tap Add photo", "popup Take photo", "camera " + _device.Photo,
-                "menu Remove Unsynced Files", "dialog Cancel", "menu Remove Unsynced Files", "dialog OK", "menu Rollback Changes", "dialog OK", "back", "tap DEF-2"
+                "menu Rollback Changes", "dialog OK", "menu Remove Unsynced Files", "dialog Cancel", "menu Remove Unsynced Files", "dialog OK", "back", "tap DEF-2"
             }).ToArray());
 
             var photo = output.After("camera " + _device.Photo);
@@ -96,8 +101,11 @@ namespace zallaLia.Tests.Android
             Assert.Contains("#txtVideosTitle TextView \"Pictures (  1 )\"", photo);
             Assert.Contains("TextView \"Remove the files of this record that are not synced yet?\"", output.After("menu Remove Unsynced Files", 0));
             Assert.Contains("#txtVideosTitle TextView \"Pictures (  1 )\"", output.After("dialog Cancel"));
-            Assert.Contains("#txtVideosTitle TextView \"Pictures (  0 )\"", output.After("dialog OK", 1));
+            Assert.Contains("#txtVideosTitle TextView \"Pictures (  0 )\"", output.After("dialog OK", 2));
             Assert.Contains("TextView \"Roll back the changes made to this record?\"", output.After("menu Rollback Changes"));
+            // The open record's menu follows each action: the photo stays after the rollback, then goes.
+            Assert.Contains("menu: #0 \"Remove Unsynced Files\", #0 \"Continue Workflow\"\n", output.After("dialog OK", 1).LastScreen());
+            Assert.Contains("menu: #0 \"Continue Workflow\"\n", output.After("dialog OK", 2).LastScreen());
             // Opened again, the record is back at its step with nothing to upload.
             var again = output.After("tap DEF-2").LastScreen();
             Assert.Contains("menu: #0 \"Continue Workflow\"\n", again);

@@ -132,9 +132,9 @@ namespace zallaLia.Tests.Core
         }
 
         /// <summary>Signs in with the first profile's PIN, upgrades its database and returns the project list once refreshed.</summary>
-        public ProjectListViewModel SignIn(string pin = "1234")
+        public ProjectListViewModel SignIn()
         {
-            Answer(pin);
+            Answer("1234");
             WaitFor<UserProfileListViewModel>().Profiles[0].LoadProfileCommand.Execute(null);
             WaitFor<UserDatabaseUpgradeViewModel>().MigrateUserDatabaseIfRequired();
             var projects = WaitFor<ProjectListViewModel>();
@@ -143,10 +143,10 @@ namespace zallaLia.Tests.Core
         }
 
         /// <summary>From the start: a profile, sign-in, the server's project chosen and synced, its caches built; returns the project home.</summary>
-        public ProjectViewModel OpenProject(string email = Email, string password = Password)
+        public ProjectViewModel OpenProject()
         {
             StartToProfileList();
-            AddProfile(email: email, password: password);
+            AddProfile();
             var projects = SignIn();
             projects.SelectProjectCommand.Execute(projects.Projects.Single());
             WaitFor<InitialSyncViewModel>().OnViewLoaded();
@@ -154,16 +154,16 @@ namespace zallaLia.Tests.Core
             return WaitFor<ProjectViewModel>();
         }
 
-        /// <summary>Adds a profile for the server's user with this PIN, as the profile list's Add does, and returns the list refreshed.</summary>
-        public UserProfileListViewModel AddProfile(string pin = "1234", string email = Email, string password = Password)
+        /// <summary>Adds a profile for the server's user with PIN 1234, as the profile list's Add does, and returns the list refreshed.</summary>
+        public UserProfileListViewModel AddProfile()
         {
             var list = WaitFor<UserProfileListViewModel>();
             list.AddCommand.Execute(null);
             var add = WaitFor<AddUserProfileViewModel>();
-            add.EmailAddress = email;
-            add.Password = password;
+            add.EmailAddress = Email;
+            add.Password = Password;
             add.Server = Server;
-            add.Pin = add.ConfirmPin = pin;
+            add.Pin = add.ConfirmPin = "1234";
             add.AddCommand.Execute(null);
             WaitUntil(() => !add.BusyWithAsync);
             list.RefreshData();

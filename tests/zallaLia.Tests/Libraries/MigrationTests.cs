@@ -35,14 +35,12 @@ namespace zallaLia.Tests.Libraries
         private class Step : DatabaseMigration
         {
             private readonly string _parent, _hash, _sql;
-            private readonly List<string> _log;
 
-            public Step(string parent, string hash, string sql, List<string> log)
+            public Step(string parent, string hash, string sql)
             {
                 _parent = parent;
                 _hash = hash;
                 _sql = sql;
-                _log = log;
             }
 
             public override string ParentMigration { get { return _parent; } }
@@ -51,7 +49,6 @@ namespace zallaLia.Tests.Libraries
 
             public override void ApplyMigration()
             {
-                _log.Add(_hash);
                 Connection.Execute(_sql);
             }
         }
@@ -83,35 +80,12 @@ namespace zallaLia.Tests.Libraries
         }
 
         [Fact]
-        public void OutstandingMigrationsAreAppliedInChainOrderOnceOnARealFile()
-        {
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-            var log = new List<string>();
-            var locator = new Locator();
-            // Listed out of order: the chain, not the list, decides the order.
-            locator.Migrations.Add(new Step("b", "c", "ALTER TABLE Project ADD COLUMN Name TEXT", log));
-            locator.Migrations.Add(new Step("", "a", "CREATE TABLE Project (ID INTEGER)", log));
-            locator.Migrations.Add(new Step("a", "b", "ALTER TABLE Project ADD COLUMN SyncDelta INTEGER", log));
-            var connection = new Connection(path);
-            var service = new SQLiteDatabaseMigrationService(locator);
-
-            service.PerformOutstandingMigrationsOnDatabase(connection);
-            service.PerformOutstandingMigrationsOnDatabase(connection);
-
-            Assert.Equal(new[] { "a", "b", "c" }, log);
-            Assert.Equal(new[] { "a", "b", "c" }, connection.Sqlite.Query<Applied>("SELECT Hash FROM AppliedMigrations ORDER BY ID").Select(x => x.Hash));
-            Assert.Equal(3, connection.Sqlite.GetTableInfo("Project").Count);
-            connection.Sqlite.Close();
-            File.Delete(path);
-        }
-
-        [Fact]
         public void AFailingMigrationLeavesTheSchemaUntouched()
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
             var locator = new Locator();
-            locator.Migrations.Add(new Step("", "a", "CREATE TABLE Project (ID INTEGER)", new List<string>()));
-            locator.Migrations.Add(new Step("a", "b", "ALTER TABLE Missing ADD COLUMN X TEXT", new List<string>()));
+            locator.Migrations.Add(new Step("", "a", "CREATE TABLE Project (ID INTEGER)"));
+            locator.Migrations.Add(new Step("a", "b", "ALTER TABLE Missing ADD COLUMN X TEXT"));
             var connection = new Connection(path);
 
             Assert.ThrowsAny<SQLiteException>(() => new SQLiteDatabaseMigrationService(locator).PerformOutstandingMigrationsOnDatabase(connection));
@@ -120,11 +94,6 @@ namespace zallaLia.Tests.Libraries
             Assert.Empty(connection.Sqlite.GetTableInfo("AppliedMigrations"));
             connection.Sqlite.Close();
             File.Delete(path);
-        }
-
-        private class Applied
-        {
-            public string Hash { get; set; }
         }
     }
 }

@@ -31,9 +31,9 @@ namespace zallaLia.Mobile.Android.Services.Adapters
 			{FieldType.String, Resource.Layout.FormTextRowView },
 			{FieldType.Integer, Resource.Layout.FormNumberRowView },
 			{FieldType.Signature, Resource.Layout.FormFileRowView },
-			{FieldType.DateTime, Resource.Layout.FormDateRowView },
+			{FieldType.DateTime, Resource.Layout.FormDateTimeRowView },
 			{FieldType.Hyperlink, Resource.Layout.FormUrlRowView },
-			{FieldType.Time, Resource.Layout.FormDateRowView }
+			{FieldType.Time, Resource.Layout.FormTimeRowView }
 		};
 
 		private readonly ISessionContext _sessionContext;

@@ -164,7 +164,7 @@ namespace zallaLia.Mobile.Android.Views.Markup
             backgroundView.SetImageBitmap(_background);
 
             //for the drawing area:
-            if (_background.Width > _background.Height)
+            if ((float)_background.Width / _background.Height > (float)WindowManager.DefaultDisplay.Width / WindowManager.DefaultDisplay.Height)
             {
                 _width = WindowManager.DefaultDisplay.Width;
                 _height = (int)((float)_background.Height / ((float)_background.Width / WindowManager.DefaultDisplay.Width));

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -19,6 +20,7 @@ namespace zallaLia.Mobile.Android.Views.Project
         private TextView _monthHeader;
         private TextView _dayHeader;
         private MvxListView _records;
+        private CalendarView _calendarView;
         private DateTime _headerDate = DateTime.Now;
 
         public new CalendarViewModel ViewModel
@@ -35,12 +37,14 @@ namespace zallaLia.Mobile.Android.Views.Project
             _monthHeader = view.FindViewById<TextView>(Resource.Id.calendarMonthHeader);
             _dayHeader = view.FindViewById<TextView>(Resource.Id.calendarDayHeader);
             _records = view.FindViewById<MvxListView>(Resource.Id.calendarRecords);
+            view.FindViewById<Button>(Resource.Id.calendarButton).Click += (sender, args) => ShowCalendarsDialog();
 
             // The calendar pages need at least one calendar, so the view is only made when one
             // exists; it finds this fragment through the activity's CurrentFragment.
             if (ViewModel.CalendarsExist)
             {
-                view.FindViewById<FrameLayout>(Resource.Id.calendarContainer).AddView(new CalendarView(Activity, null));
+                _calendarView = new CalendarView(Activity, null);
+                view.FindViewById<FrameLayout>(Resource.Id.calendarContainer).AddView(_calendarView);
             }
             SetDateTimeHeader(_headerDate);
 
@@ -52,6 +56,22 @@ namespace zallaLia.Mobile.Android.Views.Project
             base.OnResume();
 
             this.Activity.ActionBar.Title = "Calendars";
+        }
+
+        /// <summary>
+        /// Lists the calendars by name; the picked one becomes active and the pages show its months.
+        /// </summary>
+        private void ShowCalendarsDialog()
+        {
+            var builder = new DialogBuilder(Activity);
+            builder.SetItems(ViewModel.Calendars.Select(calendar => calendar.Name).ToArray(), (sender, args) =>
+            {
+                ViewModel.SwitchActiveCalendar(ViewModel.Calendars[args.Which].ID);
+                _calendarView.Refresh();
+            });
+            var dialog = builder.Create();
+            dialog.Show();
+            dialog.SetCustomTheme();
         }
 
         /// <summary>

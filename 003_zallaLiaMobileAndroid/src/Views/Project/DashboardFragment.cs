@@ -49,9 +49,6 @@ namespace zallaLia.Mobile.Android.Views.Project
             // survive a rotation.
             this.RetainInstance = true;
 
-            // Refreshes before the layout is inflated and bound, so the bindings see current data.
-            ViewModel.RefreshDataIfDirty();
-
             return this.BindingInflate(Resource.Layout.fragment_dashboard, null);
         }
 
@@ -80,6 +77,8 @@ namespace zallaLia.Mobile.Android.Views.Project
                 lastSyncTV.Text = $"Latest Sync:{user.LastSynced.ToString("G")}";
             }
 
+            // Reloaded on every resume, so the counts follow records saved or synced meanwhile.
+            ViewModel.RefreshDataIfDirty();
             if (ViewModel.AllDashboards.Any() == false || ViewModel.AllDashboards.Count == 0)
             {
                 noDashboards.Visibility = ViewStates.Visible;

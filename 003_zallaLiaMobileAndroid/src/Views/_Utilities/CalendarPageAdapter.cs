@@ -32,13 +32,7 @@ namespace zallaLia.Mobile.Android.Views._Utilities
         public CalendarPageAdapter(ICalendarFragment fragment, Action<CalendarItemViewModel, DateTime> action)
         {
             _fragment = fragment;
-            // The selected calendar is static and shared. First() throws if the fragment has no
-            // calendars.
-            if (CalendarView.CurrentCalendar == null)
-            {
-                CalendarView.CurrentCalendar = _fragment.ViewModel.Calendars.First();
-            }
-            _viewModel = CalendarView.CurrentCalendar;
+            _viewModel = _fragment.ViewModel.ActiveCalendar;
             _action = action;
             _initialDate = DateTime.Now;
             // Evaluated while StartingPage and CurrernPosition are still 0, so this is the month

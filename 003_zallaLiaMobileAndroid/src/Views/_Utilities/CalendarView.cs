@@ -9,11 +9,6 @@ namespace zallaLia.Mobile.Android.Views._Utilities
 {
     public sealed class CalendarView : NestingViewPager
     {
-        /// <summary>
-        /// Static, so the chosen calendar survives recreating this view.
-        /// </summary>
-        public static CalendarItemViewModel CurrentCalendar { get; set; }
-
         public CalendarView(Context context, IAttributeSet attrs)
             : base(context, attrs)
         {

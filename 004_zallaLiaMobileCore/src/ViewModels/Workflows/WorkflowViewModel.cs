@@ -325,7 +325,11 @@ namespace zallaLia.Mobile.Core.ViewModels.Workflows
 				// Save to record file
 				Mvx.Resolve<IRepository<RecordFile>>().Save(file);
 				// The entry names the stored row, so saving the form does not store the file again.
-				foreach (var added in Images.Concat(Videos).Concat(Documents).Where(entry => entry.ID == 0 && entry.StorageKey == filename)) { added.ID = file.ID; added.RecordID = file.RecordID; }
+				foreach (var added in Images.Concat(Videos).Concat(Documents).Where(entry => entry.ID == 0 && entry.StorageKey == filename))
+				{
+					added.ID = file.ID;
+					added.RecordID = file.RecordID;
+				}
 
 				// reprocess the record
 				Mvx.Resolve<IRecordCache>().ProcessRecord(_recordService.Get(recordID));

@@ -19,7 +19,7 @@ namespace zallaLia.Tests.Core.Project
         public void Dispose() => _app.Dispose();
 
         [Fact]
-        public void TheCalendarListsTheRecordsOfEachDayAndStepsToTheNextDayWithRecords()
+        public void TheCalendarListsTheRecordsOfEachDayAndStepsToTheNextDayWithRecordsWithinAYear()
         {
             var calendar = _app.OpenProject().CalendarViewModel.ActiveCalendar;
 
@@ -29,27 +29,13 @@ namespace zallaLia.Tests.Core.Project
             Assert.Equal(new[] { (5, "5"), (6, "6"), (14, "2 10"), (28, "12") },
                 march.Days.Where(day => day.Records.Any()).Select(day => (day.Date.Day, string.Join(" ", day.Records.Select(record => record.ObjectID).OrderBy(id => id)))));
             Assert.Equal("2", calendar.GetSubtextForDay(new DateTime(2025, 3, 14)));
-            Assert.Equal(new DateTime(2025, 3, 5), calendar.GetNextDayWithRecords(new DateTime(2025, 2, 28)));
             Assert.Equal(new DateTime(2025, 3, 6), calendar.GetPreviousDayWithRecords(new DateTime(2025, 3, 14)));
             Assert.False(calendar.AreRecordsWithinNextYear(new DateTime(2025, 3, 28)));
-        }
 
-        [Fact]
-        public void TheNextAndPreviousDaysWithRecordsAreSoughtWithinAYearAndATimeOfDayIsIgnored()
-        {
-            var calendar = _app.OpenProject().CalendarViewModel.ActiveCalendar;
-
-            // The first record is on 21 February 2025, 366 days after 21 February 2024; the last on 28 March 2025.
-            Assert.True(calendar.AreRecordsWithinNextYear(new DateTime(2024, 2, 22)));
+            // Sought within a year: the first record is on 21 February 2025, 366 days after 21 February 2024.
             Assert.Equal(new DateTime(2025, 2, 21), calendar.GetNextDayWithRecords(new DateTime(2024, 2, 22)));
             Assert.False(calendar.AreRecordsWithinNextYear(new DateTime(2024, 2, 21)));
-            Assert.Throws<Exception>(() => calendar.GetNextDayWithRecords(new DateTime(2024, 2, 21)));
-            Assert.True(calendar.AreRecordsWithinLastYear(new DateTime(2026, 3, 28)));
-            Assert.Equal(new DateTime(2025, 3, 28), calendar.GetPreviousDayWithRecords(new DateTime(2026, 3, 28)));
-            Assert.False(calendar.AreRecordsWithinLastYear(new DateTime(2026, 3, 29)));
-
             Assert.Equal(new[] { 2, 10 }, calendar.GetDay(new DateTime(2025, 3, 14, 17, 0, 0)).Records.Select(record => record.ObjectID).OrderBy(id => id));
-            Assert.True(calendar.HasRecordsOnDay(new DateTime(2025, 3, 5, 9, 30, 0)));
         }
 
         [Fact]

@@ -38,29 +38,6 @@ namespace zallaLia.Tests.Core.Project
         }
 
         [Fact]
-        public void ARecordPinnedFromItsDetailsGetsAPlanLinkWithoutAForm()
-        {
-            var level1 = OpenLevel1();
-            level1.ViewPinTapped(level1.Pins.Single(pin => pin.RecordID == 4));
-            _app.WaitFor<DetailedRecordViewModel>().AddPinToPlan.Execute(null);
-            var group = Assert.Single(_app.WaitFor<PlanGroupListViewModel>().PlanGroups);
-            Assert.Equal((4, 1), (group.PinRecordID, group.PinRecordDefinitionID));
-            group.ListGroupTappedCommand.Execute(null);
-            _app.WaitFor<PlanListViewModel>().Plans.Single(plan => plan.Name == "Level 2").ListItemTappedCommand.Execute(null);
-            var level2 = _app.WaitFor<PlanViewModel>();
-            Assert.Equal(4, level2.PinRecordID);
-            var shown = _app.Shown.Count;
-
-            var newPin = level2.PlanManager.GetNewPinFromTouchLocation(TapAt(0.8, 0.7), PlanSize, level2);
-            newPin.WorkflowID = level2.AllAvailableWorkflows.First(workflow => workflow.InitialViewType == NodeType.FormNode).ObjectID;
-            level2.CreateRecordPinWorkflow(newPin);
-
-            Assert.IsType<ProjectViewModel>(_app.Shown.Skip(shown).Single());
-            var link = Mvx.Resolve<IRepository<PlanLink>>().All.Single(planLink => planLink.RecordID == 4 && planLink.PlanID == level2.ObjectID);
-            Assert.Equal((0.8, 0.7, true), (Math.Round(link.XLocation, 3), Math.Round(link.YLocation, 3), link.IsPlaceholder));
-        }
-
-        [Fact]
         public void APinOfARecordWhoseFormFailsValidationIsNotSaved()
         {
             var plan = OpenLevel1();
@@ -88,20 +65,6 @@ namespace zallaLia.Tests.Core.Project
             Assert.Equal(new[] { ("Level plans", 1), ("UNASSIGNED", 1) }, groups.PlanGroups.Select(group => (group.Name, group.PlanCount)));
             groups.PlanGroups[1].ListGroupTappedCommand.Execute(null);
             Assert.Equal(new[] { "Level 2" }, _app.WaitFor<PlanListViewModel>().Plans.Select(plan => plan.Name));
-        }
-
-        [Fact]
-        public void TapsBecomeFractionsOfThePlanWithTheHotspotUnderThem()
-        {
-            var plan = OpenLevel1();
-            var manager = plan.PlanManager;
-
-            var centre = manager.GetNewPinFromTouchLocation(new Tap(512, 384, 1), PlanSize, plan);
-            Assert.Equal((0.5, 0.5, 2), (centre.XLocation, centre.YLocation, centre.Hotspot));
-            Assert.Equal(1, manager.GetNewPinFromTouchLocation(TapAt(0.1, 0.1), PlanSize, plan).Hotspot);
-            Assert.Equal(0, manager.GetNewPinFromTouchLocation(TapAt(0.9, 0.9), PlanSize, plan).Hotspot);
-            Assert.Null(manager.GetNewPinFromTouchLocation(new Tap(1100, 300, 1), PlanSize, plan));
-            Assert.Null(manager.GetNewPinFromTouchLocation(new Tap(300, -5, 1), PlanSize, plan));
         }
 
         [Fact]

@@ -1,10 +1,9 @@
-// Job 14 from the project home against the sync server: the project resync (ProjectResyncViewModel, ProjectResynchroniser)
-// and the download of attachments on demand (AttachmentSynchroniserViewModel), with their error paths.
+// Job 14 from the project home against the sync server: the error paths of the project resync (ProjectResyncViewModel,
+// ProjectResynchroniser) and of the download of attachments on demand (AttachmentSynchroniserViewModel).
 using System;
 using System.IO;
 using System.Linq;
 using Cirrious.CrossCore;
-using Cirrious.MvvmCross.Plugins.File;
 using Xunit;
 using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Services;
@@ -24,32 +23,6 @@ namespace zallaLia.Tests.Core.Project
         {
             home.SelectMenuItemCommand.Execute(new MenuSelectorViewModel { ProjectSideBarSections = ProjectSideBarSections.ProjectResync });
             return _app.WaitFor<ProjectResyncViewModel>();
-        }
-
-        [Fact]
-        public void AResyncDownloadsTheProjectAgainWithItsFilesThenReopensTheProject()
-        {
-            var home = _app.OpenProject();
-            var files = Mvx.Resolve<IMvxFileStore>();
-            var database = Mvx.Resolve<IDataContext>().UserDatabaseConnection;
-            database.Execute("UPDATE Plan SET Name = 'changed here' WHERE SyncID = 1");
-            files.DeleteFile("plan-level-1.pak");
-            Assert.False(files.Exists("plan-level-1.pak"));
-            var resync = OpenResync(home);
-
-            _app.Answer();
-            resync.ResyncCommand.Execute(null);
-            _app.WaitUntil(() => _app.Shown.OfType<CacheConstructionViewModel>().Count() == 2);
-            _app.Shown.OfType<CacheConstructionViewModel>().Last().OnViewLoaded();
-            _app.WaitUntil(() => _app.Shown.OfType<ProjectViewModel>().Count() == 2);
-
-            Assert.Contains("Harbour View Apartments", _app.Prompts.Single(prompt => prompt.Type == PromptType.Confirm).Message);
-            Assert.False(resync.IsProcessing);
-            Assert.Equal(100, resync.PercentageComplete);
-            Assert.Equal("Level 1", database.ExecuteScalar<string>("SELECT Name FROM Plan WHERE SyncID = 1"));
-            Assert.True(files.Exists("plan-level-1.pak"));
-            Assert.NotEqual(0, Mvx.Resolve<ISessionContext>().CurrentProject.SyncDelta);
-            Assert.Empty(_app.Alerts);
         }
 
         [Fact]

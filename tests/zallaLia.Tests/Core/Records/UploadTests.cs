@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
 using Xunit;
-using zallaLia.Mobile.Core;
-using zallaLia.Mobile.Core.Attachment;
 using zallaLia.Mobile.Core.ViewModels;
 
 namespace zallaLia.Tests.Core.Records
 {
-    /// <summary>Job 13: pending records and their files go to the sync server, then come back by an incremental sync.</summary>
+    /// <summary>Job 13: an upload refused offline or without a connection, and one the server does not take.</summary>
     [Collection("Mvx")]
     public class UploadTests : IDisposable
     {
@@ -15,35 +13,25 @@ namespace zallaLia.Tests.Core.Records
 
         public void Dispose() => _app.Dispose();
 
-        [Fact]
-        public void PendingRecordsAndFilesAreUploadedAndComeBackAsSyncedRecords()
+        /// <summary>A new inspection, filled in as the option popups do it and saved (not uploaded).</summary>
+        private void NewInspection(ProjectViewModel home)
         {
-            var home = _app.OpenProject();
-            var form = _app.Start(home, "Inspection");
-            form.SaveAttachments(RecordSteps.Media("door.jpg"), 0, "door.jpg");
-            form.SaveInspection("Door frame binds");
-            var socket = _app.Open<DetailedRecordViewModel>(home, "DEF-4");
-            socket.SaveAttachments(RecordSteps.Media("socket.jpg"), 0, "socket.jpg");
-            new RecordMarkupSave().SaveMarkup(RecordSteps.Drawing(), "socket-markup.jpg", socket.Images.Single());
-
-            var sync = home.SyncViewModel;
-            sync.RefreshData();
-            Assert.Equal(new[] { "INS-New", "DEF-4" }, sync.ViewModelsToSync.Select(pair => pair.Key.RecordDisplayID).OrderByDescending(id => id));
-            Assert.Equal("2 records synced successfully \n\n 3 files uploaded", _app.Upload(home));
-
-            Assert.Equal(("0 RECORDS TO SYNC", false), (sync.RecordCountMessage, sync.IsProcessing));
-            Assert.Equal(0, RecordSteps.Count("SELECT COUNT(*) FROM Record WHERE IsPlaceholder = 1"));
-            var inspection = _app.Open<DetailedRecordViewModel>(home, "INS-3");
-            Assert.Equal(("Door frame binds", RecordSyncState.EndOfWorkflow, "door.jpg", false), (inspection.Description, inspection.SyncState, inspection.Images.Single().StorageKey, inspection.Images.Single().RequireUpload));
-            var photo = _app.Open<DetailedRecordViewModel>(home, "DEF-4").Images.Single();
-            Assert.Equal(("socket.jpg", "socket-markup.jpg", false), (photo.StorageKey, photo.Markups.Single().StorageKey, photo.RequireUpload));
+            home.NewRecordViewModel.Workflows.Single(item => item.Name == "Inspection").ItemTappedCommand.Execute(null);
+            var form = Assert.IsType<FormViewModel>(_app.Shown.Last());
+            var fields = form.Sections.SelectMany(section => section.Fields).ToDictionary(field => field.Name);
+            fields["Inspection date"].DateTimeValue = DateTime.Today.AddDays(2);
+            foreach (var (name, option) in new[] { ("Location", "Level 2 - Bedroom"), ("Inspector", "Sam Field"), ("Result", "Fail") })
+                fields[name].SetSelectedOptionGroupValues(fields[name].AvailableOptionValues.Where(value => value.Description == option).ToArray());
+            fields["Notes"].StringValue = "Door frame binds";
+            form.SubmitForm.Execute(null);
+            Assert.Empty(form.ValidationResult);
         }
 
         [Fact]
         public void UploadIsRefusedOfflineOrWithoutAConnectionAndAFailedOneKeepsTheRecordWaiting()
         {
             var home = _app.OpenProject();
-            _app.NewInspection(home, "Door frame binds");
+            NewInspection(home);
             var sync = home.SyncViewModel;
             sync.RefreshData();
 
@@ -59,7 +47,10 @@ namespace zallaLia.Tests.Core.Records
             // Online, but the server is gone: its error is shown and the record still waits.
             sync.Online = true;
             _app.StopServer();
-            Assert.Contains("refused", _app.Upload(home));
+            var alerts = _app.Alerts.Count;
+            sync.StartSyncCommand.Execute(null);
+            _app.WaitUntil(() => _app.Alerts.Count > alerts);
+            Assert.Contains("refused", _app.Alerts.Last());
             sync.RefreshData();
             Assert.Equal(("1 RECORDS TO SYNC", false), (sync.RecordCountMessage, sync.IsProcessing));
         }

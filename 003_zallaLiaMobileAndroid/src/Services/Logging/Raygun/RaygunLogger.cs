@@ -20,7 +20,7 @@ namespace zallaLia.Mobile.Android.Services.Logging.Raygun
     {
         public RaygunLogger(IAppLoggerService appLoggerService) : base(appLoggerService)
         {
-            // The base logger is told that only the Raygun report applies.
+            // The base logger is told that the crash and analytics reports apply.
             LoggerSetup.Reports = new List<LoggerReport>() { LoggerReport.Crash, LoggerReport.Analytics };
         }
 

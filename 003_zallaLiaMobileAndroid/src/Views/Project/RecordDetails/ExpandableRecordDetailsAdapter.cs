@@ -17,7 +17,7 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
     public class ExpandableRecordDetailsAdapter : BaseExpandableListAdapter
     {
         private readonly Context _context;
-        private readonly List<RecordSectionViewModel> _sections;
+        private readonly DetailedRecordViewModel _viewModel;
 
         /// <summary>
         /// Keyed by group position; true for a section none of whose fields has a value, which
@@ -28,26 +28,32 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
         public ExpandableRecordDetailsAdapter(Context context, DetailedRecordViewModel viewModel)
         {
             _context = context;
-            _sections = viewModel?.Sections?.ToList() ?? new List<RecordSectionViewModel>();
+            _viewModel = viewModel;
+            // The rows follow the view model, which reloads its sections after a saved form, a
+            // rollback or removed files.
+            if (viewModel != null)
+                viewModel.PropertyChanged += (sender, args) => NotifyDataSetChanged();
             CollapsedSection = new Dictionary<int, bool>();
-            for (var i = 0; i < _sections.Count; i++)
+            for (var i = 0; i < Sections.Count; i++)
             {
                 CollapsedSection[i] = !Fields(i).Any(field => !string.IsNullOrEmpty(field.Value)
                     || !string.IsNullOrEmpty(field.FileStorageKey) || !string.IsNullOrEmpty(field.HyperlinkText));
             }
         }
 
+        private IList<RecordSectionViewModel> Sections => (IList<RecordSectionViewModel>)_viewModel?.Sections ?? new List<RecordSectionViewModel>();
+
         private IList<RecordFieldViewModel> Fields(int groupPosition)
         {
-            return (IList<RecordFieldViewModel>)_sections[groupPosition].Fields ?? new List<RecordFieldViewModel>();
+            return (IList<RecordFieldViewModel>)Sections[groupPosition].Fields ?? new List<RecordFieldViewModel>();
         }
 
-        public override int GroupCount => _sections.Count;
+        public override int GroupCount => Sections.Count;
 
         public override int GetChildrenCount(int groupPosition) => Fields(groupPosition).Count;
 
         public override Java.Lang.Object GetGroup(int groupPosition)
-            => new JavaObjectWrapper<RecordSectionViewModel> { Obj = _sections[groupPosition] };
+            => new JavaObjectWrapper<RecordSectionViewModel> { Obj = Sections[groupPosition] };
 
         public override Java.Lang.Object GetChild(int groupPosition, int childPosition)
             => new JavaObjectWrapper<RecordFieldViewModel> { Obj = Fields(groupPosition)[childPosition] };
@@ -61,7 +67,7 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)
         {
             var view = convertView as TextView ?? new TextView(_context);
-            view.Text = _sections[groupPosition].Title;
+            view.Text = Sections[groupPosition].Title;
             return view;
         }
 

@@ -234,12 +234,6 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 			ViewPager pager = View.FindViewById<ViewPager>(Resource.Id.vpgVideos);
 			int position = pager.CurrentItem;
 
-			// GetChildAt takes a child index, not an adapter position, so the returned view is the
-			// one at that child slot.
-			Java.Lang.Object obj = pager.GetChildAt(position);
-
-			pager.Adapter.DestroyItem(pager, position, obj);
-
 			// Drops every entry whose first index equals the current position; IndexOf returns the
 			// first match, so duplicate entries are judged by their first occurrence.
 			var files = vm.Videos.Where(x => vm.Videos.IndexOf(x) != position).ToArray();
@@ -251,7 +245,8 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 				_videoAdapter.HideButtons();
 			}
 
-			// Calls OnResume so the pagers are rebuilt from the shortened list.
+			// Calls OnResume so the pagers are rebuilt from the shortened list; the new adapters
+			// make the pagers destroy every page of the old ones.
 			OnResume();
 		}
 
@@ -306,9 +301,6 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 
 			ViewPager pager = View.FindViewById<ViewPager>(Resource.Id.imagePager);
 			int position = pager.CurrentItem;
-			Java.Lang.Object obj = pager.GetChildAt(position);
-
-			pager.Adapter.DestroyItem(pager, position, obj);
 
 			// Same removal as for videos: the item at the pager's current position is dropped and
 			// the collection is replaced, not edited in place.

@@ -33,6 +33,19 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
             return ignore;
         }
 
+        /// <summary>
+        /// A fragment from the layout makes its view before the activity hands it the view model,
+        /// so the list is set up again with it.
+        /// </summary>
+        public override void OnViewModelSet()
+        {
+            if (View == null)
+                return;
+
+            ExpandableListView expandableListView = ConfigureExpandableListView(out ExpandableRecordDetailsAdapter expandableRecordDetailsAdapter, View);
+            ExpandSectionWithValues(expandableRecordDetailsAdapter, expandableListView);
+        }
+
         private ExpandableListView ConfigureExpandableListView(out ExpandableRecordDetailsAdapter expandableRecordDetailsAdapter, View view)
         {
             ExpandableListView expandableListView = view.FindViewById<ExpandableListView>(Resource.Id.expandableListViewDetails);

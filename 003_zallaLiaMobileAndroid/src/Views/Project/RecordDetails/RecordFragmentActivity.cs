@@ -106,6 +106,8 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 
             _mediaHandler = new MediaHandler(this, ViewModel);
 
+            // Rebuilds the menu after an action changed the record (rollback, removed files).
+            ViewModel.Updated += (sender, args) => InvalidateOptionsMenu();
         }
 
         protected override void OnSaveInstanceState(Bundle outState)
@@ -181,7 +183,7 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 
                 if (workflowService != null)
                 {
-                    // Both a pin workflow for this record's definition and a plan-start workflow
+                    // Both a pin workflow for this record's definition and a plan-applicable workflow
                     // must exist, or the pin option is not shown.
                     var pinWorkflow = workflowService.GetAvailableWorkflows(false)
                         .FirstOrDefault(x => x.RecordDefinitionID == ViewModel.GetRecord().RecordDefinitionID);
