@@ -33,7 +33,6 @@ namespace Android.Gms.Analytics
         internal Tracker(string trackingId) => _fields["&tid"] = trackingId;
 
         public void Set(string key, string value) => _fields[key] = value;
-        public string Get(string key) => _fields.TryGetValue(key, out var value) ? value : null;
         public void SetClientId(string clientId) => Set("&cid", clientId);
         public void SetScreenName(string screenName) => Set("&cd", screenName);
 

@@ -16,15 +16,11 @@ namespace Mindscape.Raygun4Net
         /// <summary>The attached client; a client without key until Attach is called.</summary>
         public static RaygunClient Current => _current ??= new RaygunClient(null);
 
-        public static void Attach(string apiKey) => _current = new RaygunClient(apiKey);
-
         public string ApiKey { get; }
         public RaygunIdentifierMessage UserInfo { get; set; }
 
         /// <summary>Stand-in: the messages sent so far, oldest first.</summary>
         public IReadOnlyList<RaygunMessage> Sent { get { lock (_sent) return _sent.ToArray(); } }
-
-        public void Send(Exception exception) => Send(exception, null, null);
 
         public void Send(Exception exception, IList<string> tags, IDictionary userCustomData) => Send(new RaygunMessage
         {
@@ -51,7 +47,6 @@ namespace Mindscape.Raygun4Net.Messages
 {
     public class RaygunMessage
     {
-        public DateTime OccurredOn { get; set; } = DateTime.UtcNow;
         public RaygunMessageDetails Details { get; set; }
     }
 
@@ -77,6 +72,5 @@ namespace Mindscape.Raygun4Net.Messages
         public string Email { get; set; }
         public string FirstName { get; set; }
         public string FullName { get; set; }
-        public bool IsAnonymous { get; set; }
     }
 }

@@ -16,14 +16,10 @@ namespace DK.Ostebaronen.Droid.ViewPagerIndicator
 
         public Color FillColor { get; set; }
         public Color StrokeColor { get; set; }
-        public Color PageColor { get; set; }
         public float StrokeWidth { get; set; }
 
         /// <summary>The page shown, from 0.</summary>
         public int CurrentPage { get; private set; }
-
-        /// <summary>The number of circles (pages).</summary>
-        public int PageCount => _pager?.Adapter?.Count ?? 0;
 
         public void SetViewPager(ViewPager view)
         {
@@ -32,8 +28,6 @@ namespace DK.Ostebaronen.Droid.ViewPagerIndicator
             CurrentPage = view?.CurrentItem ?? 0;
             if (view != null) view.PageSelected += OnPageSelected;
         }
-
-        public void SetCurrentItem(int item) => _pager?.SetCurrentItem(item, true);
 
         void OnPageSelected(object sender, ViewPager.PageSelectedEventArgs e) => CurrentPage = e.Position;
     }

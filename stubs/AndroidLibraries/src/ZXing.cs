@@ -20,7 +20,6 @@ namespace ZXing.Common
 {
     public class DecodingOptions
     {
-        public bool TryHarder { get; set; }
     }
 }
 

@@ -32,14 +32,10 @@ namespace AndroidX.Fragment.App
         public View View { get; private set; }
         public int Id => ContainerId;
         public string Tag { get; internal set; }
-        public Bundle Arguments { get; set; }
         public bool RetainInstance { get; set; }
         public bool IsAdded => Manager != null;
-        public bool IsResumed => State == Resumed;
         public Resources Resources => Activity?.Resources ?? Resources.System;
         public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
-        public FragmentManager FragmentManager => Manager;
-        public FragmentManager ParentFragmentManager => Manager;
         public FragmentManager ChildFragmentManager => _children ??= new FragmentManager(null, this, State);
 
         public virtual void OnAttach(Context context) { }
@@ -54,10 +50,8 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
-        public virtual void OnSaveInstanceState(Bundle outState) { }
 
         public void StartActivity(Intent intent) => Activity.StartActivity(intent);
-        public void StartActivityForResult(Intent intent, int requestCode) => Activity.StartActivityForResult(intent, requestCode);
 
         internal virtual void AfterCreateView() { }
         internal virtual void AfterStart() { }
@@ -126,7 +120,6 @@ namespace AndroidX.Fragment.App
     public class DialogFragment : Fragment
     {
         public DialogFragment() { }
-        protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Dialog Dialog { get; private set; }
         public bool Cancelable { get; set; } = true;
@@ -165,13 +158,11 @@ namespace AndroidX.Fragment.App
     {
         readonly FragmentManager _manager;
         internal readonly List<(Fragment Fragment, int ContainerId, string Tag, bool Add)> Ops = new List<(Fragment, int, string, bool)>();
-        internal string BackStackName;
         bool _toBackStack;
 
         internal FragmentTransaction(FragmentManager manager) { _manager = manager; }
 
         public FragmentTransaction Add(Fragment fragment, string tag) => Add(0, fragment, tag);
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
 
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
         {
@@ -193,23 +184,12 @@ namespace AndroidX.Fragment.App
             return this;
         }
 
-        public FragmentTransaction AddToBackStack(string name)
-        {
-            _toBackStack = true;
-            BackStackName = name;
-            return this;
-        }
-
         /// <summary>Carried out at once (Android does it on the next loop turn).</summary>
         public int Commit()
         {
             _manager.Execute(this, _toBackStack);
             return 0;
         }
-
-        public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() => Commit();
-        public void CommitNowAllowingStateLoss() => Commit();
     }
 
     /// <summary>Keeps the added fragments at the state of their host (activity or parent fragment) and runs transactions and the back stack.</summary>
@@ -236,7 +216,6 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public Fragment FindFragmentById(int id) => Added.LastOrDefault(f => f.ContainerId == id);
         public Fragment FindFragmentByTag(string tag) => Added.LastOrDefault(f => f.Tag == tag);
-        public bool ExecutePendingTransactions() => false;
 
         public void PopBackStack()
         {
@@ -245,13 +224,6 @@ namespace AndroidX.Fragment.App
             _backStack.RemoveAt(_backStack.Count - 1);
             foreach (var op in Enumerable.Reverse(transaction.Ops))
                 if (op.Add) Detach(op.Fragment); else Attach(op.Fragment, op.ContainerId, op.Tag);
-        }
-
-        public bool PopBackStackImmediate()
-        {
-            var popped = _backStack.Count > 0;
-            PopBackStack();
-            return popped;
         }
 
         /// <summary>
@@ -304,7 +276,6 @@ namespace AndroidX.Fragment.App
     public class FragmentActivity : Android.App.Activity
     {
         public FragmentActivity() { SupportFragmentManager = new FragmentManager(this, null); }
-        protected FragmentActivity(IntPtr javaReference, JniHandleOwnership transfer) : this() { }
 
         public FragmentManager SupportFragmentManager { get; }
 
@@ -389,7 +360,6 @@ namespace AndroidX.ViewPager.Widget
         readonly List<DataSetObserver> _observers = new List<DataSetObserver>();
 
         protected PagerAdapter() { }
-        protected PagerAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public abstract int Count { get; }
         public abstract bool IsViewFromObject(View view, Java.Lang.Object @object);
@@ -404,7 +374,6 @@ namespace AndroidX.ViewPager.Widget
         public virtual void FinishUpdate(ViewGroup container) { }
         public virtual int GetItemPosition(Java.Lang.Object @object) => PositionUnchanged;
 
-        public virtual void NotifyDataSetChanged() { foreach (var o in _observers.ToList()) o.OnChanged(); }
         public virtual void RegisterDataSetObserver(DataSetObserver observer) => _observers.Add(observer);
         public virtual void UnregisterDataSetObserver(DataSetObserver observer) => _observers.Remove(observer);
     }

@@ -16,8 +16,7 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        Ok = -1,
-        FirstUser = 1
+        Ok = -1
     }
 
     public enum DialogButtonType
@@ -53,7 +52,6 @@ namespace Android.App
         static Context _context;
 
         public Application() { }
-        protected Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public static Context Context { get => _context ??= new Application(); set => _context = value; }
 
@@ -77,8 +75,6 @@ namespace Android.App
         public static Action<Action> UiThreadHook { get; set; }
 
         internal static readonly HashSet<string> GrantedPermissions = new HashSet<string>();
-
-        public virtual void OnCreate() { }
     }
 
     public class Activity : Context
@@ -152,14 +148,6 @@ namespace Android.App
         public override void StartActivity(Intent intent) => StartActivityForResult(intent, -1);
 
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Start(this, intent, requestCode);
-
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
-
-        public void SetResult(Result resultCode, Intent data)
-        {
-            _resultCode = resultCode;
-            _resultData = data;
-        }
 
         public virtual void Finish()
         {
@@ -399,7 +387,6 @@ namespace Android.App
         public ActionBarNavigationMode NavigationMode { get; set; }
         public Tab SelectedTab { get; private set; }
         public int TabCount => _tabs.Count;
-        public int SelectedNavigationIndex => SelectedTab?.Position ?? -1;
         /// <summary>Stand-in: whether the up arrow (home, Android.Resource.Id.Home) is shown.</summary>
         public bool HomeAsUpEnabled { get; private set; }
 
@@ -407,7 +394,6 @@ namespace Android.App
         public void SetHomeButtonEnabled(bool enabled) { }
         public void SetDisplayShowCustomEnabled(bool showCustom) { }
         public void SetCustomView(int resId) => CustomView = LayoutInflater.From(_activity).Inflate(resId, null);
-        public void SetCustomView(View view) => CustomView = view;
 
         public Tab NewTab() => new Tab(this);
         public Tab GetTabAt(int index) => _tabs[index];
@@ -479,7 +465,6 @@ namespace Android.App
         public void SetTitle(string title) => Title = title;
         public void SetCancelable(bool flag) => Cancelable = flag;
         public void SetContentView(View view) => Window.DecorView = view;
-        public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResID, null));
         public View FindViewById(int id) => Window.DecorView?.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
@@ -556,7 +541,6 @@ namespace Android.App
 
         public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Positive, text, handler);
         public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Negative, text, handler);
-        public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton((int)DialogButtonType.Neutral, text, handler);
 
         internal void SetItems(string[] items, bool[] checkedItems, EventHandler<DialogClickEventArgs> itemHandler, EventHandler<DialogMultiChoiceClickEventArgs> multiHandler)
         {
@@ -617,7 +601,6 @@ namespace Android.App
             public virtual Builder SetTitle(Java.Lang.ICharSequence title) { _title = title?.ToString(); return this; }
             public Builder SetMessage(string message) { _message = message; return this; }
             public Builder SetView(View view) { _view = view; return this; }
-            public Builder SetCancelable(bool cancelable) { _cancelable = cancelable; return this; }
 
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
             {
@@ -636,7 +619,6 @@ namespace Android.App
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(DialogButtonType.Positive, text, handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(DialogButtonType.Negative, text, handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(DialogButtonType.Neutral, text, handler);
 
             Builder AddButton(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
             {
@@ -683,7 +665,6 @@ namespace Android.App
         }
 
         public DatePicker DatePicker { get; }
-        public void UpdateDate(int year, int month, int dayOfMonth) => DatePicker.UpdateDate(year, month, dayOfMonth);
     }
 
     /// <summary>A time dialog: the host sets the time (UpdateTime) and presses the positive button.</summary>
@@ -702,12 +683,6 @@ namespace Android.App
             SetView(_picker);
             SetButton((int)DialogButtonType.Positive, "OK", (sender, args) => listener?.OnTimeSet(_picker, _picker.Hour, _picker.Minute));
             SetButton((int)DialogButtonType.Negative, "Cancel", null);
-        }
-
-        public void UpdateTime(int hourOfDay, int minuteOfHour)
-        {
-            _picker.Hour = hourOfDay;
-            _picker.Minute = minuteOfHour;
         }
     }
 }

@@ -27,7 +27,6 @@ namespace Android.Content
         ClearTask = 0x8000,
         NewDocument = 0x80000,
         ClearTop = 0x4000000,
-        SingleTop = 0x20000000,
         NoHistory = 0x40000000,
         NewTask = 0x10000000
     }
@@ -73,7 +72,6 @@ namespace Android.Content
         public virtual Resources.Theme Theme => Resources.AppTheme;
 
         public virtual Java.IO.File FilesDir => Folder(Path.Combine(Application.DataDirectory, "files"));
-        public virtual Java.IO.File CacheDir => Folder(Path.Combine(Application.DataDirectory, "cache"));
 
         public virtual Java.IO.File GetExternalFilesDir(string type) =>
             Folder(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.Path, "Android", "data", PackageName, "files", type ?? ""));
@@ -82,8 +80,6 @@ namespace Android.Content
 
         public virtual Stream OpenFileOutput(string name, FileCreationMode mode) =>
             new FileStream(GetFileStreamPath(name).Path, mode.HasFlag(FileCreationMode.Append) ? FileMode.Append : FileMode.Create, FileAccess.Write);
-
-        public virtual Stream OpenFileInput(string name) => File.OpenRead(GetFileStreamPath(name).Path);
 
         public virtual Java.Lang.Object GetSystemService(string name) => name switch
         {
@@ -136,26 +132,12 @@ namespace Android.Content
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 
-        public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, string[] value) => Put(name, value);
         public Intent PutExtra(string name, int value) => Put(name, value);
-        public Intent PutExtra(string name, long value) => Put(name, value);
-        public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
-        public Intent PutExtras(Bundle extras)
-        {
-            foreach (var pair in extras.Values) Extras.Values[pair.Key] = pair.Value;
-            return this;
-        }
 
-        public bool HasExtra(string name) => Extras.ContainsKey(name);
-        public string GetStringExtra(string name) => Extras.Get(name) as string;
-        public string[] GetStringArrayExtra(string name) => Extras.Get(name) as string[];
         public int GetIntExtra(string name, int defaultValue) => Extras.Get(name) is int i ? i : defaultValue;
-        public long GetLongExtra(string name, long defaultValue) => Extras.Get(name) is long l ? l : defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras.Get(name) is bool b ? b : defaultValue;
         public Java.Lang.Object GetParcelableExtra(string name) => Extras.Get(name) as Java.Lang.Object;
 
         Intent Put(string name, object value) { Extras.Values[name] = value; return this; }
@@ -211,7 +193,6 @@ namespace Android.Content.Res
 {
     public enum Orientation
     {
-        Undefined = 0,
         Portrait = 1,
         Landscape = 2
     }
@@ -229,8 +210,6 @@ namespace Android.Content.Res
         /// <summary>Only the framework's actionBarSize (56dp) is known.</summary>
         public float GetDimension(int index, float defValue) =>
             index < _attrs.Length && _attrs[index] == Android.Resource.Attribute.ActionBarSize ? 56 * Resources.Screen.Density : defValue;
-
-        public void Recycle() { }
     }
 
     /// <summary>
@@ -281,7 +260,6 @@ namespace Android.Content.Res
             return index.FirstOrDefault(p => p.Value.Type == defType && p.Value.Name == name).Key;
         }
 
-        public string GetResourceTypeName(int resid) => Lookup(resid).Type;
         public string GetResourceEntryName(int resid) => Lookup(resid).Name;
 
         public float GetDimension(int id)

@@ -8,13 +8,12 @@ namespace Java.Lang
 {
     public interface ICharSequence { }
 
-    public interface IRunnable { void Run(); }
+    public interface IRunnable { }
 
     public class Object : IDisposable
     {
         public Object() { }
         protected Object(IntPtr javaReference, JniHandleOwnership transfer) { }
-        public IntPtr Handle => IntPtr.Zero;
         public virtual void Dispose() { }
         public static implicit operator Object(string value) => value == null ? null : new String(value);
     }
@@ -30,7 +29,6 @@ namespace Java.Lang
     {
         public Throwable() { }
         public Throwable(string message) : base(message) { }
-        public Throwable(string message, System.Exception cause) : base(message, cause) { }
         public virtual void PrintStackTrace() => Console.Error.WriteLine(ToString());
     }
 
@@ -38,7 +36,6 @@ namespace Java.Lang
     {
         public Exception() { }
         public Exception(string message) : base(message) { }
-        public Exception(string message, System.Exception cause) : base(message, cause) { }
     }
 
     public class RuntimeException : Exception
@@ -68,7 +65,6 @@ namespace Java.Interop
     public sealed class ExportAttribute : Attribute
     {
         public ExportAttribute() { }
-        public ExportAttribute(string name) { Name = name; }
         public string Name { get; }
     }
 }
@@ -97,9 +93,7 @@ namespace Java.IO
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string Name => System.IO.Path.GetFileName(Path);
-        public bool IsDirectory => Directory.Exists(Path);
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
-        public long Length() => System.IO.File.Exists(Path) ? new FileInfo(Path).Length : 0;
         public bool SetReadable(bool readable) => Exists();
 
         public bool Mkdirs()
@@ -181,7 +175,6 @@ namespace Java.Nio
         public abstract int Capacity();
         public int Position() => position;
         public Buffer Position(int newPosition) { position = newPosition; return this; }
-        public int Remaining() => Capacity() - position;
     }
 
     public sealed class ByteOrder : Java.Lang.Object
@@ -196,19 +189,11 @@ namespace Java.Nio
     {
         internal readonly byte[] Bytes;
         internal ByteBuffer(int capacity) { Bytes = new byte[capacity]; }
-        public static ByteBuffer Allocate(int capacity) => new ByteBuffer(capacity);
         public static ByteBuffer AllocateDirect(int capacity) => new ByteBuffer(capacity);
         public override int Capacity() => Bytes.Length;
         public ByteBuffer Order(ByteOrder order) => this;
         public FloatBuffer AsFloatBuffer() => new FloatBuffer((Bytes.Length - position) / 4);
         public ShortBuffer AsShortBuffer() => new ShortBuffer((Bytes.Length - position) / 2);
-        public byte Get(int index) => Bytes[index];
-        public ByteBuffer Put(byte[] src)
-        {
-            Array.Copy(src, 0, Bytes, position, src.Length);
-            position += src.Length;
-            return this;
-        }
     }
 
     public class MappedByteBuffer : ByteBuffer
@@ -221,7 +206,6 @@ namespace Java.Nio
         internal readonly float[] Values;
         internal FloatBuffer(int capacity) { Values = new float[capacity]; }
         public override int Capacity() => Values.Length;
-        public float Get(int index) => Values[index];
         public FloatBuffer Put(float[] src)
         {
             Array.Copy(src, 0, Values, position, src.Length);
@@ -235,7 +219,6 @@ namespace Java.Nio
         internal readonly short[] Values;
         internal ShortBuffer(int capacity) { Values = new short[capacity]; }
         public override int Capacity() => Values.Length;
-        public short Get(int index) => Values[index];
         public ShortBuffer Put(short[] src)
         {
             Array.Copy(src, 0, Values, position, src.Length);
@@ -255,7 +238,6 @@ namespace Java.Nio.Channels
         public sealed class MapMode : Java.Lang.Object
         {
             MapMode() { }
-            public static MapMode ReadOnly { get; } = new MapMode();
             public static MapMode ReadWrite { get; } = new MapMode();
         }
 

@@ -11,7 +11,6 @@ namespace Android.Opengl
 {
     public class GLException : Java.Lang.RuntimeException
     {
-        public GLException(int error) : base("OpenGL error " + error) { }
     }
 
     public enum Rendermode
@@ -25,12 +24,10 @@ namespace Android.Opengl
         public const int GlBlend = 3042;
         public const int GlClampToEdge = 33071;
         public const int GlColorBufferBit = 16384;
-        public const int GlCompileStatus = 35713;
         public const int GlDepthTest = 2929;
         public const int GlFloat = 5126;
         public const int GlFragmentShader = 35632;
         public const int GlLines = 1;
-        public const int GlLinkStatus = 35714;
         public const int GlNearest = 9728;
         public const int GlOne = 1;
         public const int GlOneMinusSrcAlpha = 771;
@@ -52,10 +49,6 @@ namespace Android.Opengl
         public static int GlCreateShader(int type) => NextName();
         public static void GlShaderSource(int shader, string source) { }
         public static void GlCompileShader(int shader) { }
-        public static void GlDeleteShader(int shader) { }
-        /// <summary>Every shader compiles and every program links (status 1).</summary>
-        public static void GlGetShaderiv(int shader, int pname, int[] @params, int offset) => @params[offset] = 1;
-        public static void GlGetProgramiv(int program, int pname, int[] @params, int offset) => @params[offset] = 1;
         public static void GlAttachShader(int program, int shader) { }
         public static void GlLinkProgram(int program) { }
         public static void GlUseProgram(int program) { }
@@ -76,7 +69,6 @@ namespace Android.Opengl
             for (var i = 0; i < n; i++) textures[offset + i] = NextName();
         }
 
-        public static void GlDeleteTextures(int n, int[] textures, int offset) { }
         public static void GlBlendFunc(int sfactor, int dfactor) { }
         public static void GlEnable(int cap) { }
         public static void GlDisable(int cap) { }
@@ -84,7 +76,6 @@ namespace Android.Opengl
         public static void GlClear(int mask) { }
         public static void GlClearColor(float red, float green, float blue, float alpha) { }
         public static void GlViewport(int x, int y, int width, int height) { }
-        public static int GlGetError() => 0;
     }
 
     public static class GLUtils
@@ -118,8 +109,6 @@ namespace Android.Opengl
         public void SetEGLContextClientVersion(int version) { }
         public void SetEGLConfigChooser(int redSize, int greenSize, int blueSize, int alphaSize, int depthSize, int stencilSize) { }
         public void SetRenderer(IRenderer renderer) => _renderer = renderer;
-        public void OnPause() { }
-        public void OnResume() { }
 
         public void QueueEvent(Action r)
         {
@@ -201,14 +190,6 @@ namespace Android.Opengl
                     r[j * 4 + i] = sum;
                 }
             Array.Copy(r, 0, result, resultOffset, 16);
-        }
-
-        public static void MultiplyMV(float[] resultVec, int resultVecOffset, float[] lhsMat, int lhsMatOffset, float[] rhsVec, int rhsVecOffset)
-        {
-            var r = new float[4];
-            for (var i = 0; i < 4; i++)
-                for (var k = 0; k < 4; k++) r[i] += lhsMat[lhsMatOffset + k * 4 + i] * rhsVec[rhsVecOffset + k];
-            Array.Copy(r, 0, resultVec, resultVecOffset, 4);
         }
 
         public static void OrthoM(float[] m, int mOffset, float left, float right, float bottom, float top, float near, float far)

@@ -37,7 +37,6 @@ namespace Android
             public const int Content = 16908290;
             public const int Button1 = 16908313;
             public const int Button2 = 16908314;
-            public const int Button3 = 16908315;
         }
 
         public sealed class Layout
@@ -51,9 +50,6 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor)]
@@ -80,21 +76,11 @@ namespace Android.OS
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         public Bundle() { }
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-        public ICollection<string> KeySet() => Values.Keys;
         public object Get(string key) => Values.TryGetValue(key, out var v) ? v : null;
-        public void PutString(string key, string value) => Values[key] = value;
-        public string GetString(string key) => Get(key) as string;
-        public void PutInt(string key, int value) => Values[key] = value;
-        public int GetInt(string key) => Get(key) is int i ? i : 0;
-        public void PutBoolean(string key, bool value) => Values[key] = value;
-        public bool GetBoolean(string key) => Get(key) is bool b && b;
-        public void Remove(string key) => Values.Remove(key);
     }
 
     public enum BuildVersionCodes
     {
-        Tiramisu = 33,
         UpsideDownCake = 34
     }
 
@@ -148,9 +134,6 @@ namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
         string GetAttributeValue(string namespaceUri, string name);
     }
 
@@ -178,9 +161,7 @@ namespace Android.Net
         readonly string _text;
         Uri(string text) { _text = text; }
         public static Uri Parse(string uriString) => new Uri(uriString);
-        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
         public string Scheme => _text.Contains(':') ? _text.Substring(0, _text.IndexOf(':')) : null;
-        public string Authority => Scheme == null ? null : _text.Substring(Scheme.Length + 3).Split('/')[0];
         public string Path
         {
             get
@@ -204,7 +185,6 @@ namespace Android.Database
     {
         int Count { get; }
         bool MoveToFirst();
-        bool MoveToNext();
         int GetColumnIndex(string columnName);
         int GetInt(int columnIndex);
         string GetString(int columnIndex);
@@ -220,7 +200,6 @@ namespace Android.Database
         public void AddRow(object[] columnValues) => _rows.Add(columnValues);
         public int Count => _rows.Count;
         public bool MoveToFirst() { _position = 0; return _rows.Count > 0; }
-        public bool MoveToNext() { _position++; return _position < _rows.Count; }
         public int GetColumnIndex(string columnName) => Array.IndexOf(_columns, columnName);
         public int GetInt(int columnIndex) => Convert.ToInt32(_rows[_position][columnIndex] ?? 0);
         public string GetString(int columnIndex) => _rows[_position][columnIndex]?.ToString();
@@ -231,7 +210,6 @@ namespace Android.Database
     public class DataSetObserver : Java.Lang.Object
     {
         public virtual void OnChanged() { }
-        public virtual void OnInvalidated() { }
     }
 }
 
@@ -289,9 +267,7 @@ namespace Android.Provider
 {
     public enum ThumbnailKind
     {
-        MiniKind = 1,
-        FullScreenKind = 2,
-        MicroKind = 3
+        FullScreenKind = 2
     }
 
     public static class MediaStore
@@ -313,7 +289,6 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges
     {
-        Keyboard = 16,
         KeyboardHidden = 32,
         Orientation = 128,
         ScreenSize = 1024
@@ -321,8 +296,6 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 }
@@ -333,7 +306,6 @@ namespace Android.Media
     {
         Undefined = 0,
         Normal = 1,
-        FlipHorizontal = 2,
         Rotate180 = 3,
         FlipVertical = 4,
         Transpose = 5,

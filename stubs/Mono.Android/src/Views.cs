@@ -24,14 +24,10 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        CenterHorizontal = 1,
         Left = 3,
         Right = 5,
-        CenterVertical = 16,
         Center = 17,
-        Top = 48,
-        Bottom = 80
+        Top = 48
     }
 
     [Flags]
@@ -46,10 +42,7 @@ namespace Android.Views
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
-        StateHidden = 2,
-        StateVisible = 4,
-        AdjustResize = 16
+        StateVisible = 4
     }
 
     [Flags]
@@ -64,7 +57,6 @@ namespace Android.Views
         Up = 1,
         Move = 2,
         Cancel = 3,
-        PointerDown = 5,
         PointerUp = 6
     }
 
@@ -114,10 +106,8 @@ namespace Android.Views
         public Context Context { get; }
         public Resources Resources => Context?.Resources ?? Resources.System;
         public int Id { get; set; } = -1;
-        public Java.Lang.Object Tag { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
-        public bool LongClickable { get; set; }
         public Drawable Background { get; set; }
         public IViewParent Parent { get; internal set; }
         public IBinder WindowToken => Token;
@@ -159,16 +149,8 @@ namespace Android.Views
             remove { _click -= value; }
         }
 
-        public event EventHandler<LongClickEventArgs> LongClick
-        {
-            add { _longClick += value; LongClickable = true; }
-            remove { _longClick -= value; }
-        }
-
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
-
-        public bool HasOnClickListeners => _click != null;
 
         public virtual bool PerformClick()
         {
@@ -216,8 +198,6 @@ namespace Android.Views
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
         public void SetBackgroundResource(int resid) => Background = null;
 
-        /// <summary>Draws the view (OnDraw) onto a canvas.</summary>
-        public void Draw(Canvas canvas) => OnDraw(canvas);
         protected virtual void OnDraw(Canvas canvas) { }
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
@@ -243,7 +223,6 @@ namespace Android.Views
     {
         public class LayoutParams : Java.Lang.Object
         {
-            public const int FillParent = -1;
             public const int MatchParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
@@ -288,20 +267,12 @@ namespace Android.Views
             RequestLayout();
         }
 
-        public virtual void AddView(View child, LayoutParams @params)
-        {
-            child.LayoutParameters = @params;
-            AddView(child, -1);
-        }
-
         public virtual void RemoveView(View view)
         {
             if (!_children.Remove(view)) return;
             view.Parent = null;
             RequestLayout();
         }
-
-        public virtual void RemoveViewAt(int index) => RemoveView(GetChildAt(index));
 
         public virtual void RemoveAllViews()
         {
@@ -469,16 +440,12 @@ namespace Android.Views
     public interface IMenuItem
     {
         int ItemId { get; }
-        int GroupId { get; }
         Java.Lang.ICharSequence TitleFormatted { get; }
         View ActionView { get; }
         bool IsVisible { get; }
         bool IsEnabled { get; }
         IMenuItem SetTitle(string title);
         IMenuItem SetIcon(int iconRes);
-        IMenuItem SetActionView(View view);
-        IMenuItem SetVisible(bool visible);
-        IMenuItem SetEnabled(bool enabled);
         void SetShowAsAction(ShowAsAction actionEnum);
     }
 
@@ -489,7 +456,6 @@ namespace Android.Views
         IMenuItem FindItem(int id);
         IMenuItem GetItem(int index);
         int Size();
-        void RemoveItem(int id);
         void Clear();
     }
 
@@ -537,7 +503,6 @@ namespace Android.Views
         public IMenuItem FindItem(int id) => _items.FirstOrDefault(i => i.ItemId == id);
         public IMenuItem GetItem(int index) => _items[index];
         public int Size() => _items.Count;
-        public void RemoveItem(int id) => _items.RemoveAll(i => i.ItemId == id);
         public void Clear() => _items.Clear();
 
         /// <summary>Chooses an item: its android:onClick method on the context when it has one, else the callback.</summary>
@@ -597,10 +562,6 @@ namespace Android.Views
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
             new MotionEvent(downTime, eventTime, action, new[] { x }, new[] { y });
 
-        /// <summary>Stand-in: an event with several fingers (x[i], y[i] for finger i), for pinches.</summary>
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float[] x, float[] y) =>
-            new MotionEvent(downTime, eventTime, action, x, y);
-
         public MotionEventActions Action { get; }
         public long DownTime { get; }
         public long EventTime { get; }
@@ -611,7 +572,6 @@ namespace Android.Views
         public float GetY() => _y[0];
         public float GetX(int pointerIndex) => _x[pointerIndex];
         public float GetY(int pointerIndex) => _y[pointerIndex];
-        public void Recycle() { }
     }
 
     /// <summary>Finds taps, scrolls and flings in single-finger touch events.</summary>
@@ -621,9 +581,7 @@ namespace Android.Views
         {
             bool OnDown(MotionEvent e);
             bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
-            void OnLongPress(MotionEvent e);
             bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
-            void OnShowPress(MotionEvent e);
             bool OnSingleTapUp(MotionEvent e);
         }
 
@@ -717,11 +675,8 @@ namespace Android.Views.InputMethods
 {
     public enum ImeAction
     {
-        Unspecified = 0,
         None = 1,
         Go = 2,
-        Search = 3,
-        Send = 4,
         Next = 5,
         Done = 6
     }
@@ -729,16 +684,13 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum ShowFlags
     {
-        Implicit = 1,
         Forced = 2
     }
 
     [Flags]
     public enum HideSoftInputFlags
     {
-        None = 0,
-        ImplicitOnly = 1,
-        NotAlways = 2
+        None = 0
     }
 
     /// <summary>Keeps only whether the soft keyboard would be up.</summary>

@@ -34,7 +34,6 @@ namespace Android.Widget
             BufferType() { }
             public static BufferType Normal { get; } = new BufferType();
             public static BufferType Spannable { get; } = new BufferType();
-            public static BufferType Editable { get; } = new BufferType();
         }
 
         public class EditorActionEventArgs : EventArgs
@@ -81,9 +80,6 @@ namespace Android.Widget
         }
 
         public void SetTextColor(Color color) => CurrentTextColor = color;
-
-        /// <summary>What the keyboard's action key does (e.g. Done).</summary>
-        public virtual void OnEditorAction(ImeAction actionCode) => EditorAction?.Invoke(this, new EditorActionEventArgs(true, actionCode));
     }
 
     public class EditText : TextView
@@ -140,7 +136,6 @@ namespace Android.Widget
             ScaleType() { }
             public static ScaleType CenterCrop { get; } = new ScaleType();
             public static ScaleType FitCenter { get; } = new ScaleType();
-            public static ScaleType FitXy { get; } = new ScaleType();
         }
 
         public ImageView(Context context) : base(context) { }
@@ -272,12 +267,10 @@ namespace Android.Widget
 
     public interface IListAdapter : IAdapter
     {
-        bool IsEnabled(int position);
     }
 
     public interface ISpinnerAdapter : IAdapter
     {
-        View GetDropDownView(int position, View convertView, ViewGroup parent);
     }
 
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
@@ -285,20 +278,15 @@ namespace Android.Widget
         readonly List<DataSetObserver> _observers = new List<DataSetObserver>();
 
         protected BaseAdapter() { }
-        protected BaseAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
-        public virtual bool IsEnabled(int position) => true;
-        public virtual bool HasStableIds => false;
 
         public virtual void RegisterDataSetObserver(DataSetObserver observer) => _observers.Add(observer);
         public virtual void UnregisterDataSetObserver(DataSetObserver observer) => _observers.Remove(observer);
         public virtual void NotifyDataSetChanged() { foreach (var o in _observers.ToList()) o.OnChanged(); }
-        public virtual void NotifyDataSetInvalidated() { foreach (var o in _observers.ToList()) o.OnInvalidated(); }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -347,17 +335,11 @@ namespace Android.Widget
             public bool Handled { get; set; }
         }
 
-        public class ItemSelectedEventArgs : ItemClickEventArgs
-        {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { }
-        }
-
         sealed class Observer : DataSetObserver
         {
             readonly AdapterView _view;
             public Observer(AdapterView view) { _view = view; }
             public override void OnChanged() => _view.Refresh();
-            public override void OnInvalidated() => _view.Refresh();
         }
 
         readonly Observer _observer;
@@ -369,10 +351,8 @@ namespace Android.Widget
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
-        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
         public int Count => _adapter?.Count ?? 0;
-        public int SelectedItemPosition { get; private set; } = -1;
 
         internal IAdapter RawAdapter
         {
@@ -385,8 +365,6 @@ namespace Android.Widget
                 Refresh();
             }
         }
-
-        public Java.Lang.Object GetItemAtPosition(int position) => _adapter?.GetItem(position);
 
         /// <summary>What a tap on row <paramref name="position"/> does.</summary>
         public virtual bool PerformItemClick(View view, int position, long id)
@@ -404,12 +382,6 @@ namespace Android.Widget
             var args = new ItemLongClickEventArgs(true, this, view, position, id);
             handler(this, args);
             return args.Handled;
-        }
-
-        public virtual void SetSelection(int position)
-        {
-            SelectedItemPosition = position;
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, _adapter?.GetItemId(position) ?? position));
         }
 
         /// <summary>Makes the row views again from the adapter.</summary>
@@ -446,43 +418,13 @@ namespace Android.Widget
         protected ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
-    public class GridView : AbsListView
-    {
-        public GridView(Context context) : base(context) { }
-        public GridView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected GridView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public int NumColumns { get; set; } = 1;
-    }
-
-    public class AbsSpinner : AdapterView
-    {
-        public AbsSpinner(Context context) : base(context) { }
-        public AbsSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AbsSpinner(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public virtual ISpinnerAdapter Adapter { get => (ISpinnerAdapter)RawAdapter; set => RawAdapter = value; }
-    }
-
-    public class Spinner : AbsSpinner
-    {
-        public Spinner(Context context) : base(context) { }
-        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected Spinner(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-    }
-
     public interface IExpandableListAdapter
     {
         int GroupCount { get; }
         int GetChildrenCount(int groupPosition);
-        Java.Lang.Object GetGroup(int groupPosition);
-        Java.Lang.Object GetChild(int groupPosition, int childPosition);
-        long GetGroupId(int groupPosition);
-        long GetChildId(int groupPosition, int childPosition);
-        bool HasStableIds { get; }
         View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent);
         View GetChildView(int groupPosition, int childPosition, bool isLastChild, View convertView, ViewGroup parent);
-        bool IsChildSelectable(int groupPosition, int childPosition);
         void RegisterDataSetObserver(DataSetObserver observer);
-        void UnregisterDataSetObserver(DataSetObserver observer);
     }
 
     public abstract class BaseExpandableListAdapter : Java.Lang.Object, IExpandableListAdapter
@@ -499,7 +441,6 @@ namespace Android.Widget
         public abstract View GetChildView(int groupPosition, int childPosition, bool isLastChild, View convertView, ViewGroup parent);
         public abstract bool IsChildSelectable(int groupPosition, int childPosition);
         public virtual void RegisterDataSetObserver(DataSetObserver observer) => _observers.Add(observer);
-        public virtual void UnregisterDataSetObserver(DataSetObserver observer) => _observers.Remove(observer);
         public virtual void NotifyDataSetChanged() { foreach (var o in _observers.ToList()) o.OnChanged(); }
     }
 
@@ -519,8 +460,6 @@ namespace Android.Widget
 
         public ExpandableListView(Context context) : base(context) { }
         public ExpandableListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-        public IExpandableListAdapter ExpandableListAdapter => _expandableAdapter;
 
         public void SetAdapter(IExpandableListAdapter adapter)
         {
@@ -573,7 +512,6 @@ namespace Android.Widget
         protected AutoCompleteTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public IListAdapter Adapter { get; set; }
-        public int Threshold { get; set; } = 2;
         public bool IsPopupShowing { get; private set; }
 
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;

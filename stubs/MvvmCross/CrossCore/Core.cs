@@ -40,7 +40,6 @@ namespace Cirrious.CrossCore.Platform
     {
         string SerializeObject(object toSerialise);
         T DeserializeObject<T>(string inputText);
-        object DeserializeObject(Type type, string inputText);
     }
 }
 
@@ -48,18 +47,9 @@ namespace Cirrious.CrossCore.UI
 {
     public class MvxColor
     {
-        public MvxColor(int red, int green, int blue, int alpha = 255)
-        {
-            R = red;
-            G = green;
-            B = blue;
-            A = alpha;
-        }
-
         public int R { get; private set; }
         public int G { get; private set; }
         public int B { get; private set; }
         public int A { get; private set; }
-        public int ARGB => (A << 24) | (R << 16) | (G << 8) | B;
     }
 }

@@ -13,9 +13,7 @@ namespace Cirrious.CrossCore
         private static readonly MvxSimpleIoCContainer Container = new MvxSimpleIoCContainer();
 
         public static T Resolve<T>() where T : class => (T)Container.Resolve(typeof(T));
-        public static object Resolve(Type type) => Container.Resolve(type);
         public static bool CanResolve<T>() where T : class => Container.CanResolve(typeof(T));
-        public static bool CanResolve(Type type) => Container.CanResolve(type);
 
         public static bool TryResolve<T>(out T resolved) where T : class
         {
@@ -29,17 +27,12 @@ namespace Cirrious.CrossCore
         public static void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom
             => Container.RegisterType(typeof(TFrom), typeof(TTo));
         public static void RegisterType(Type from, Type to) => Container.RegisterType(from, to);
-        public static void RegisterType<TInterface>(Func<TInterface> constructor) where TInterface : class
-            => Container.Register(typeof(TInterface), () => constructor(), false);
 
         public static void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class
             => Container.Register(typeof(TInterface), () => instance, true);
         public static void RegisterSingleton<TInterface>(Func<TInterface> constructor) where TInterface : class
             => Container.Register(typeof(TInterface), () => constructor(), true);
-        public static void RegisterSingleton(Type type, object instance) => Container.Register(type, () => instance, true);
 
-        public static void ConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
-            => RegisterSingleton<TInterface>(IocConstruct<TType>());
         public static void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
             => RegisterSingleton<TInterface>(() => IocConstruct<TType>());
 

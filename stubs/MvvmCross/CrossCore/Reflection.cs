@@ -14,8 +14,7 @@ namespace Cirrious.CrossCore
         Instance = 4,
         Static = 8,
         Public = 16,
-        NonPublic = 32,
-        FlattenHierarchy = 64
+        NonPublic = 32
     }
 
     public static class ReflectionExtensions

@@ -10,7 +10,6 @@ namespace Cirrious.MvvmCross.Plugins.File
 {
     public interface IMvxFileStore
     {
-        bool TryReadTextFile(string path, out string contents);
         bool TryReadBinaryFile(string path, out byte[] contents);
         bool TryReadBinaryFile(string path, Func<Stream, bool> readMethod);
         void WriteFile(string path, string contents);
@@ -40,19 +39,6 @@ namespace Cirrious.MvvmCross.Plugins.File
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "zallaLia");
 
         protected virtual string FullPath(string path) => Path.Combine(BasePath, path ?? "");
-
-        public bool TryReadTextFile(string path, out string contents)
-        {
-            string text = null;
-            var result = TryReadBinaryFile(path, stream =>
-            {
-                using (var reader = new StreamReader(stream))
-                    text = reader.ReadToEnd();
-                return true;
-            });
-            contents = text;
-            return result;
-        }
 
         public bool TryReadBinaryFile(string path, out byte[] contents)
         {

@@ -19,8 +19,6 @@ namespace Cirrious.MvvmCross.Plugins.Json
         public string SerializeObject(object toSerialise) => JsonConvert.SerializeObject(toSerialise, Formatting.None, Settings);
 
         public T DeserializeObject<T>(string inputText) => JsonConvert.DeserializeObject<T>(inputText, Settings);
-
-        public object DeserializeObject(Type type, string inputText) => JsonConvert.DeserializeObject(inputText, type, Settings);
     }
 
     public class PluginLoader : MvxPluginLoader

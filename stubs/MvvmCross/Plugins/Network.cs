@@ -35,7 +35,6 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
 {
     public interface IMvxAbortable
     {
-        void Abort();
     }
 
     public class MvxRestRequest
@@ -221,8 +220,6 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
             private readonly CancellationTokenSource _source = new CancellationTokenSource();
 
             public CancellationToken Token => _source.Token;
-
-            public void Abort() => _source.Cancel();
         }
     }
 

@@ -70,11 +70,6 @@ namespace Cirrious.MvvmCross.ViewModels
         {
             Mvx.RegisterSingleton<IMvxAppStart>(new MvxAppStart<TViewModel>());
         }
-
-        protected void RegisterAppStart(IMvxAppStart appStart)
-        {
-            Mvx.RegisterSingleton(appStart);
-        }
     }
 
     public class MvxAppStart<TViewModel> : MvxNavigatingObject, IMvxAppStart where TViewModel : IMvxViewModel

@@ -10,8 +10,6 @@ namespace Cirrious.MvvmCross.ViewModels
     public interface IMvxBundle
     {
         IDictionary<string, string> Data { get; }
-        void Write(object toStore);
-        T Read<T>() where T : new();
         object Read(Type type);
     }
 
@@ -27,15 +25,6 @@ namespace Cirrious.MvvmCross.ViewModels
         }
 
         public IDictionary<string, string> Data { get; private set; }
-
-        /// <summary>Stores the object's readable public properties as strings.</summary>
-        public void Write(object toStore)
-        {
-            foreach (var pair in MvxBundleValues.ToDictionary(toStore))
-                Data[pair.Key] = pair.Value;
-        }
-
-        public T Read<T>() where T : new() => (T)Read(typeof(T));
 
         /// <summary>Creates the type and fills its settable public properties from the bundle.</summary>
         public object Read(Type type)

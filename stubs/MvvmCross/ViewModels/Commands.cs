@@ -7,9 +7,6 @@ namespace Cirrious.MvvmCross.ViewModels
 {
     public interface IMvxCommand : ICommand
     {
-        void RaiseCanExecuteChanged();
-        void Execute();
-        bool CanExecute();
     }
 
     public class MvxCommand : IMvxCommand
@@ -26,7 +23,6 @@ namespace Cirrious.MvvmCross.ViewModels
         public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute();
-        public bool CanExecute() => CanExecute(null);
 
         public void Execute(object parameter)
         {
@@ -35,8 +31,6 @@ namespace Cirrious.MvvmCross.ViewModels
         }
 
         public void Execute() => Execute(null);
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class MvxCommand<T> : IMvxCommand
@@ -53,17 +47,12 @@ namespace Cirrious.MvvmCross.ViewModels
         public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter == null ? default(T) : (T)parameter);
-        public bool CanExecute() => CanExecute(null);
 
         public void Execute(object parameter)
         {
             if (CanExecute(parameter))
                 _execute(parameter == null ? default(T) : (T)parameter);
         }
-
-        public void Execute() => Execute(null);
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public interface IMvxInteraction<T>

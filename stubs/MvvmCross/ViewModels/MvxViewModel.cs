@@ -15,7 +15,6 @@ namespace Cirrious.MvvmCross.ViewModels
         void Init(IMvxBundle parameters);
         void ReloadState(IMvxBundle state);
         void Start();
-        void SaveState(IMvxBundle state);
     }
 
     public abstract class MvxMainThreadDispatchingObject
@@ -103,11 +102,6 @@ namespace Cirrious.MvvmCross.ViewModels
         {
         }
 
-        public void SaveState(IMvxBundle state)
-        {
-            SaveStateToBundle(state);
-        }
-
         /// <summary>Calls the view model's public Init methods with arguments from the bundle.</summary>
         protected virtual void InitFromBundle(IMvxBundle parameters)
         {
@@ -117,10 +111,6 @@ namespace Cirrious.MvvmCross.ViewModels
         protected virtual void ReloadFromBundle(IMvxBundle state)
         {
             MvxBundleValues.CallBundleMethods(this, "ReloadState", state);
-        }
-
-        protected virtual void SaveStateToBundle(IMvxBundle bundle)
-        {
         }
 
         protected bool Close(IMvxViewModel viewModel)

@@ -10,14 +10,12 @@ namespace Cirrious.MvvmCross.ViewModels
     {
         Unknown,
         Bookmark,
-        UserAction,
-        Other
+        UserAction
     }
 
     public class MvxRequestedBy
     {
         public static readonly MvxRequestedBy Unknown = new MvxRequestedBy(MvxRequestedByType.Unknown);
-        public static readonly MvxRequestedBy Bookmark = new MvxRequestedBy(MvxRequestedByType.Bookmark);
         public static readonly MvxRequestedBy UserAction = new MvxRequestedBy(MvxRequestedByType.UserAction);
 
         public MvxRequestedBy() : this(MvxRequestedByType.Unknown)
@@ -58,14 +56,6 @@ namespace Cirrious.MvvmCross.ViewModels
 
         public static MvxViewModelRequest GetDefaultRequest(Type viewModelType)
             => new MvxViewModelRequest(viewModelType, null, null, MvxRequestedBy.Unknown);
-    }
-
-    public class MvxViewModelRequest<TViewModel> : MvxViewModelRequest where TViewModel : IMvxViewModel
-    {
-        public MvxViewModelRequest(IMvxBundle parameterBundle, IMvxBundle presentationBundle, MvxRequestedBy requestedBy)
-            : base(typeof(TViewModel), parameterBundle, presentationBundle, requestedBy)
-        {
-        }
     }
 
     /// <summary>A request for a view model that already exists.</summary>

@@ -180,7 +180,6 @@ namespace Cirrious.MvvmCross.Droid.FullFragging.Fragments
     /// <summary>A fragment with a binding context (MvxFragment, MvxDialogFragment).</summary>
     public interface IMvxFragmentView : IMvxBindingContextOwner
     {
-        object DataContext { get; set; }
         IMvxViewModel ViewModel { get; set; }
     }
 }

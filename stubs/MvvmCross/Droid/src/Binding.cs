@@ -155,7 +155,6 @@ namespace Cirrious.MvvmCross.Binding
                 _target.ValueChanged += OnTargetValueChanged;
         }
 
-        public IMvxTargetBinding Target => _target;
         public MvxBindingDescription Description => _description;
 
         private MvxBindingMode Mode => _description.Mode == MvxBindingMode.Default ? _target.DefaultMode : _description.Mode;
@@ -303,7 +302,6 @@ namespace Cirrious.MvvmCross.Binding.Binders
 {
     public interface IMvxValueConverterRegistry
     {
-        void AddOrOverwrite(string name, IMvxValueConverter converter);
     }
 
     public interface IMvxValueConverterLookup
@@ -588,9 +586,6 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target.Construction
 
     public static class MvxTargetBindingFactoryRegistryExtensions
     {
-        public static void RegisterFactory(this IMvxTargetBindingFactoryRegistry registry, IMvxPluginTargetBindingFactory factory)
-            => registry.AddOrOverwrite(factory);
-
         public static void RegisterCustomBindingFactory<TView>(this IMvxTargetBindingFactoryRegistry registry, string customName,
             Func<TView, IMvxTargetBinding> creator) where TView : class
             => registry.AddOrOverwrite(new MvxCustomBindingFactory<TView>(customName, creator));

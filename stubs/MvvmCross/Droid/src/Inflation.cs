@@ -26,7 +26,6 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
     public interface IMvxBindingContext
     {
         object DataContext { get; set; }
-        event EventHandler DataContextChanged;
         void RegisterBinding(MvxFullBinding binding);
         void ClearAllBindings();
     }
@@ -48,8 +47,6 @@ namespace Cirrious.MvvmCross.Binding.BindingContext
         }
 
         public event EventHandler DataContextChanged;
-
-        public IReadOnlyList<MvxFullBinding> Bindings => _bindings;
 
         public object DataContext
         {
@@ -83,7 +80,6 @@ namespace Cirrious.MvvmCross.Binding.Droid.BindingContext
     public interface IMvxAndroidBindingContext : IMvxBindingContext
     {
         LayoutInflater LayoutInflater { get; }
-        View BindingInflate(int resourceId, ViewGroup viewGroup);
         View BindingInflate(int resourceId, ViewGroup viewGroup, bool attachToRoot);
     }
 
@@ -132,14 +128,10 @@ namespace Cirrious.MvvmCross.Binding.Droid.Binders
 
         public XElement Element { get; }
 
-        public int AttributeCount => Element.Attributes().Count();
-
         /// <summary>The value of the attribute with that local name (any namespace, the android one first).</summary>
         public string GetValue(string localName)
             => (Element.Attribute(MvxAndroidLayouts.AndroidNs + localName) ?? Element.Attributes().FirstOrDefault(a => a.Name.LocalName == localName))?.Value;
 
-        public string GetAttributeName(int index) => Element.Attributes().ElementAt(index).Name.LocalName;
-        public string GetAttributeValue(int index) => Element.Attributes().ElementAt(index).Value;
         public string GetAttributeValue(string namespaceUri, string name) => Element.Attribute(XName.Get(name, namespaceUri ?? ""))?.Value;
     }
 

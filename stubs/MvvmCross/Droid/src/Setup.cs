@@ -23,8 +23,6 @@ namespace Cirrious.MvvmCross.Droid.Platform
 {
     public interface IMvxAndroidGlobals
     {
-        string ExecutableNamespace { get; }
-        Assembly ExecutableAssembly { get; }
         Context ApplicationContext { get; }
     }
 
@@ -45,7 +43,6 @@ namespace Cirrious.MvvmCross.Droid.Platform
         }
 
         public Context ApplicationContext { get; }
-        public virtual string ExecutableNamespace => GetType().Namespace;
         public virtual Assembly ExecutableAssembly => GetType().Assembly;
         public bool IsInitialized { get; private set; }
 
@@ -148,8 +145,6 @@ namespace Cirrious.MvvmCross.Droid.Platform
         private static readonly object Lock = new object();
         private static MvxAndroidSetup _instance;
 
-        public static MvxAndroidSetup EnsureSingletonAvailable(Context applicationContext) => EnsureSingletonAvailable(applicationContext, null);
-
         /// <summary>As above, looking for the Setup class in appAssembly (the calling activity's) first.</summary>
         public static MvxAndroidSetup EnsureSingletonAvailable(Context applicationContext, Assembly appAssembly)
         {
@@ -165,13 +160,6 @@ namespace Cirrious.MvvmCross.Droid.Platform
                     return null;
                 return _instance = (MvxAndroidSetup)Activator.CreateInstance(setupType, applicationContext);
             }
-        }
-
-        /// <summary>Forgets the Setup (with Mvx.ClearAll, a fresh start for another run of the app in the same process).</summary>
-        public static void ClearSingleton()
-        {
-            lock (Lock)
-                _instance = null;
         }
     }
 }
@@ -216,7 +204,6 @@ namespace Cirrious.MvvmCross.Droid.Views
     public interface IMvxAndroidViewModelRequestTranslator
     {
         Intent GetIntentFor(MvxViewModelRequest request);
-        Tuple<Intent, int> GetIntentWithKeyFor(IMvxViewModel existingViewModelToUse);
     }
 
     public interface IMvxAndroidViewModelLoader
@@ -258,9 +245,6 @@ namespace Cirrious.MvvmCross.Droid.Views
         }
 
         public Intent GetIntentFor(MvxViewModelRequest request) => GetIntentWithKeyFor(request).Item1;
-
-        public Tuple<Intent, int> GetIntentWithKeyFor(IMvxViewModel existingViewModelToUse)
-            => GetIntentWithKeyFor(new MvxViewModelInstanceRequest(existingViewModelToUse));
 
         private Tuple<Intent, int> GetIntentWithKeyFor(MvxViewModelRequest request)
         {

@@ -190,12 +190,6 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
             set => Adapter.ItemsSource = value;
         }
 
-        public int ItemTemplateId
-        {
-            get => Adapter.ItemTemplateId;
-            set => Adapter.ItemTemplateId = value;
-        }
-
         public new ICommand ItemClick { get; set; }
         public new ICommand ItemLongClick { get; set; }
 
@@ -250,12 +244,6 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
         {
             get => Adapter.ItemsSource;
             set => Adapter.ItemsSource = value;
-        }
-
-        public int ItemTemplateId
-        {
-            get => Adapter.ItemTemplateId;
-            set => Adapter.ItemTemplateId = value;
         }
 
         private void OnDataSetChanged(object sender, NotifyCollectionChangedEventArgs e) => Refill();
@@ -331,12 +319,6 @@ namespace Cirrious.MvvmCross.Binding.Droid.Views
         {
             get => Adapter.ItemsSource;
             set => Adapter.ItemsSource = value;
-        }
-
-        public int ItemTemplateId
-        {
-            get => Adapter.ItemTemplateId;
-            set => Adapter.ItemTemplateId = value;
         }
 
         public string PartialText => Adapter.PartialText;
