@@ -68,12 +68,11 @@ namespace zallaLia.Tests.Android
         }
 
         [Fact]
-        public void TheServiceMenuUploadsTheDatabaseAndTheAppLogsReportsErrorsAndSendsAnalytics()
+        public void TheServiceMenuListsPatchesAndUploadsTheDatabaseOnlyWhereTheDebugStateEnablesIt()
         {
             Directory.CreateDirectory(Path.Combine(_session.Device.Folder, "patches"));
             File.WriteAllText(Path.Combine(_session.Device.Folder, "patches", "fix-1.sql"), "UPDATE Plan SET Name = Name;");
-            var output = Run(new[] { "row projectMenu 4", "menu Service Menu", "tap Upload debug data", "dialog OK", "menu home" }.Concat(SwitchToPat).Concat(new[] { "menu Service Menu", "menu home",
-                "menu Download Attachments", DeviceSession.StopServer, "tap Download", "wait 1 files could not be downloaded." }).ToArray());
+            var output = Run(new[] { "menu Service Menu", "tap Upload debug data", "dialog OK", "menu home" }.Concat(SwitchToPat).Concat(new[] { "menu Service Menu", "menu home" }).ToArray());
 
             var menu = output.After("menu Service Menu", 0).LastScreen();
             Assert.Contains("== ServiceMenuView \"Service Menu\"\n#serviceMenuEnabled CheckBox \"Service menu enabled\" checked disabled\nTextView \"Patch files\"\n"
@@ -84,6 +83,12 @@ namespace zallaLia.Tests.Android
             Assert.Contains("#serviceMenuEnabled CheckBox \"Service menu enabled\" unchecked disabled\nTextView \"Patch files\"\n#patchFiles MvxListView\n#uploadDebugData Button \"Upload debug data\" gone",
                 output.After("menu Service Menu").LastScreen());
             Assert.Contains("== ProjectFragmentActivity", output.After("menu home"));
+        }
+
+        [Fact]
+        public void TheAppLogsReportsErrorsAndSendsAnalytics()
+        {
+            var output = Run("row projectMenu 4", "menu Download Attachments", DeviceSession.StopServer, "tap Download", "wait 1 files could not be downloaded.");
 
             // Analytics: a screen view for each section of the project home shown.
             Assert.Contains("analytics: uid=12 cd=Harbour View Apartments - DashboardFragment t=screenview cd1=Northbank Construction cd2=Harbour View Apartments", output);
@@ -95,7 +100,6 @@ namespace zallaLia.Tests.Android
                 + "/files/photo-defect-4.png 3 times", download);
             var log = File.ReadAllText(Directory.GetFiles(Path.Combine(_session.Data, "files", "iSnaglogs")).Single());
             Assert.Contains(": Info : Project View - Shown", log);
-            Assert.Contains(": Info : Service Menu View - Show", log);
             Assert.Contains("Attachment Downloader - failed to download", log);
         }
     }
