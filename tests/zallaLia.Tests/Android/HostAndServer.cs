@@ -30,6 +30,10 @@ namespace zallaLia.Tests.Android
         /// <summary>From the start: the profile, the sign-in, the project's initial sync and cache, its home.</summary>
         public static readonly string[] OpenProject = AddProfile.Concat(SignIn).Concat(new[] { "row projectList 0", "wait DashboardPages" }).ToArray();
 
+        /// <summary>From the project home: Switch User, then Pat (no service menu) adds a profile, signs in and opens the project.</summary>
+        public static readonly string[] SwitchToPat = new[] { "row projectMenu 7" }.Concat(AddProfile.Select(command => command.Replace("sam.field", "pat.planner").Replace("fieldwork1", "planning2")))
+            .Concat(new[] { "row profileList 1", "type EditText 1234", "dialog OK", "wait Harbour View Apartments", "row projectList 0", "wait DashboardPages" }).ToArray();
+
         public HostAndServer()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

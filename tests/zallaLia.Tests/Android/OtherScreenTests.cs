@@ -16,10 +16,6 @@ namespace zallaLia.Tests.Android
 
         private string Run(params string[] commands) => _session.Run(HostAndServer.OpenProject.Concat(commands).ToArray());
 
-        /// <summary>Switch User, then Pat (no service menu) adds a profile, signs in and opens the project.</summary>
-        private static readonly string[] SwitchToPat = new[] { "row projectMenu 7" }.Concat(HostAndServer.AddProfile.Select(command => command.Replace("sam.field", "pat.planner").Replace("fieldwork1", "planning2")))
-            .Concat(new[] { "row profileList 1", "type EditText 1234", "dialog OK", "wait Harbour View Apartments", "row projectList 0", "wait DashboardPages" }).ToArray();
-
         [Fact]
         public void AScannedCodeOpensThePlanTheRecordOrTheRecordsOfItsValueOrSaysWhyNot()
         {
@@ -45,7 +41,7 @@ namespace zallaLia.Tests.Android
             // From this month back to March 2025, a swipe to the right each.
             var months = (DateTime.Today.Year - 2025) * 12 + DateTime.Today.Month - 3;
             var swipes = Enumerable.Repeat("touch CalendarView 100 300 900 300", months);
-            var output = Run(new[] { "row projectMenu 4", "tap calendarButton", "item 1" }.Concat(swipes).Concat(new[] { "tap 17 1" }).Concat(SwitchToPat).Concat(new[] { "row projectMenu 4" }).Concat(swipes)
+            var output = Run(new[] { "row projectMenu 4", "tap calendarButton", "item 1" }.Concat(swipes).Concat(new[] { "tap 17 1" }).Concat(HostAndServer.SwitchToPat).Concat(new[] { "row projectMenu 4" }).Concat(swipes)
                 .Concat(new[] { "tap 14 1", "tap DEF-2", "back", "row projectMenu 2", "row progressScheduleList 0", "tap 40% Orange" }).ToArray());
 
             Assert.Contains($"#calendarButton Button \"Calendars\"\n  #calendarMonthHeader TextView \"{DateTime.Today:MMMM yyyy}\"", output.After("row projectMenu 4"));
@@ -72,7 +68,7 @@ namespace zallaLia.Tests.Android
         {
             Directory.CreateDirectory(Path.Combine(_session.Device.Folder, "patches"));
             File.WriteAllText(Path.Combine(_session.Device.Folder, "patches", "fix-1.sql"), "UPDATE Plan SET Name = Name;");
-            var output = Run(new[] { "menu Service Menu", "tap Upload debug data", "dialog OK", "menu home" }.Concat(SwitchToPat).Concat(new[] { "menu Service Menu", "menu home" }).ToArray());
+            var output = Run(new[] { "menu Service Menu", "tap Upload debug data", "dialog OK", "menu home" }.Concat(HostAndServer.SwitchToPat).Concat(new[] { "menu Service Menu", "menu home" }).ToArray());
 
             var menu = output.After("menu Service Menu", 0).LastScreen();
             Assert.Contains("== ServiceMenuView \"Service Menu\"\n#serviceMenuEnabled CheckBox \"Service menu enabled\" checked disabled\nTextView \"Patch files\"\n"

@@ -81,12 +81,9 @@ namespace zallaLia.Tests.Android
         public void AProjectResyncAsksFirstThenDownloadsTheProjectAgainAndReopensIt()
         {
             // Then Pat, switched to, uploads a new unit: its result shows once and the unit comes back into Pat's database.
-            var output = _device.Run(HostAndServer.OpenProject.Concat(new[]
+            var output = _device.Run(HostAndServer.OpenProject.Concat(new[] { "row projectMenu 6", "tap resync", "dialog OK", "wait DashboardPages" }).Concat(HostAndServer.SwitchToPat).Concat(new[]
             {
-                "row projectMenu 6", "tap resync", "dialog OK", "wait DashboardPages", "row projectMenu 7", "tap addProfile",
-                "type email pat.planner@example.com", "type password planning2", "type server {server}", "type pin 4321", "type confirmPin 4321",
-                "tap add", "wait Pat Planner", "row profileList 1", "type EditText 4321", "dialog OK", "wait Harbour View Apartments",
-                "row projectList 0", "wait DashboardPages", "menu New Record", "tap Add a unit", "type #23 Unit 7", "type #24 3", "menu Save", "back",
+                "menu New Record", "tap Add a unit", "type #23 Unit 7", "type #24 3", "menu Save", "back",
                 "menu Sync", "tap sync", "wait Button1", "dialog OK", "back", "row projectMenu 1"
             }).ToArray());
 
