@@ -302,15 +302,18 @@ namespace SyncServer
 
         long FileSize(string key) => File.Exists(FilePath(key)) ? new FileInfo(FilePath(key)).Length : 0;
 
-        /// <summary>The record's fields as the JSON array of RecordField the app unpacks after the stream, with
+        /// <summary>The record's fields as the JSON array of RecordField the app unpacks after the stream, one per field
+        /// definition of the record's definition (empty where the data holds no value), with
         /// option values, associated records and signatures inside each field, cross references by SyncGuid.</summary>
         JArray RecordBody(ProjectData p, SyncObj record, string baseUrl)
         {
             var body = new JArray();
-            foreach (var kv in record.F.OrderBy(kv => kv.Key))
+            var recordDefinition = p.Rel(record, "RecordDefinition");
+            var fields = p.All("RecordFieldDefinition").Where(d => p.Rel(d, "RecordDefinition") == recordDefinition)
+                .ToDictionary(d => d.Id, d => record.F.GetValueOrDefault(d.Id) ?? new FieldValue());
+            foreach (var kv in fields.OrderBy(kv => kv.Key))
             {
                 var definition = p.Get("RecordFieldDefinition", kv.Key);
-                if (definition == null) continue;
                 var v = kv.Value;
                 int fieldId = record.Id * 1000 + kv.Key;
                 var options = new JArray();

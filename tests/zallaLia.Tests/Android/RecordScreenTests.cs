@@ -1,6 +1,8 @@
 // Jobs 8-10 on the app's screens through stubs/AndroidHost against stubs/SyncServer: dashboards, the record list, record details.
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -60,7 +62,8 @@ namespace zallaLia.Tests.Android
             var output = _device.Run(HostAndServer.OpenProject.Concat(new[]
             {
                 "row projectMenu 1", "tap UNIT-1", "back", "tap DEF-2", "back", "tap DEF-1", "tab ATTACHMENTS", "menu Linked Records (1)", "tap INS-2", "back", "back", "menu Continue Workflow",
-                "tap Close without repair", "tap #15", "item 1", "tap Sign", "touch DrawingView 40 40 400 200", "dialog Save", "menu Save"
+                "tap Repair required", "tap #10", "item 2", "menu Save", "tap #15", "item 1", "tap Sign", "touch DrawingView 40 40 400 200", "dialog Save", "menu Save",
+                "back", "back", "menu Sync", "tap sync", "wait Button1"
             }).ToArray());
 
             // A record without attachments shows its fields too.
@@ -83,8 +86,18 @@ namespace zallaLia.Tests.Android
             Assert.Contains("#title_view TextView \"Assessment\"", choice);
             Assert.Contains("TextView \"Repair required\"", choice);
             Assert.Contains("TextView \"Close without repair\"", choice);
-            // The saved sign-off shows in the record's rows while it stays open.
-            Assert.Contains("TextView \"Status\"\n      TextView \"Closed\"", output.After("menu Save").LastScreen());
+            // The downloaded defect has a field per definition, so the repair form opens; the assignee and the signature show in its rows.
+            Assert.Contains("TextView \"Repair\"", output.After("tap Repair required"));
+            var signedOff = output.After("menu Save").LastScreen();
+            Assert.Contains("TextView \"Assigned to\"\n      TextView \"Sam Field\"", signedOff);
+            Assert.Contains("TextView \"Sign-off\"\n      MvxImageView", signedOff);
+            Assert.StartsWith("1 record synced successfully", output.Since("menu Sync").DialogMessages().Single());
+            // The server holds the assignee (user 12, Sam), the status Closed (option 3) and the signature's file.
+            using var state = JsonDocument.Parse(File.ReadAllText(Path.Combine(_device.Folder, "state.json")));
+            var fields = state.RootElement.GetProperty("Projects")[0].GetProperty("Objects").EnumerateArray()
+                .Single(o => o.GetProperty("T").GetString() == "Record" && o.GetProperty("Id").GetInt32() == 1).GetProperty("F");
+            Assert.Equal((12, 3), (fields.GetProperty("10").GetProperty("O")[0].GetInt32(), fields.GetProperty("7").GetProperty("O")[0].GetInt32()));
+            Assert.True(File.Exists(Path.Combine(_device.Folder, "files", fields.GetProperty("12").GetProperty("Sig").GetString())));
         }
 
         [Fact]
