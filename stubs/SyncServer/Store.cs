@@ -309,13 +309,10 @@ namespace SyncServer
         {
             var body = new JArray();
             var recordDefinition = p.Rel(record, "RecordDefinition");
-            var fields = p.All("RecordFieldDefinition").Where(d => p.Rel(d, "RecordDefinition") == recordDefinition)
-                .ToDictionary(d => d.Id, d => record.F.GetValueOrDefault(d.Id) ?? new FieldValue());
-            foreach (var kv in fields.OrderBy(kv => kv.Key))
+            foreach (var definition in p.All("RecordFieldDefinition").Where(d => p.Rel(d, "RecordDefinition") == recordDefinition).OrderBy(d => d.Id))
             {
-                var definition = p.Get("RecordFieldDefinition", kv.Key);
-                var v = kv.Value;
-                int fieldId = record.Id * 1000 + kv.Key;
+                var v = record.F.GetValueOrDefault(definition.Id) ?? new FieldValue();
+                int fieldId = record.Id * 1000 + definition.Id;
                 var options = new JArray();
                 var group = p.Rel(definition, "OptionGroup");
                 var groupType = group?.D.GetValueOrDefault("OptionGroupTypeID") ?? "1";
@@ -324,26 +321,26 @@ namespace SyncServer
                     var value = groupType == "1" ? p.Get("OptionGroupValue", option) : null;
                     options.Add(new JObject
                     {
-                        ["SyncGuid"] = DerivedGuid($"{p.ProjectID}:{record.Key}:{kv.Key}:o{i}"), ["SyncID"] = fieldId * 20 + i,
+                        ["SyncGuid"] = DerivedGuid($"{p.ProjectID}:{record.Key}:{definition.Id}:o{i}"), ["SyncID"] = fieldId * 20 + i,
                         ["ObjectID"] = option, ["OptionGroupValueSyncGuid"] = value?.G
                     });
                 }
                 var associated = new JArray((v.A ?? new List<int>()).Select(id => p.Get("Record", id)).Where(r => r != null).Select((r, i) => new JObject
                 {
-                    ["SyncGuid"] = DerivedGuid($"{p.ProjectID}:{record.Key}:{kv.Key}:a{i}"), ["SyncID"] = fieldId * 20 + i,
+                    ["SyncGuid"] = DerivedGuid($"{p.ProjectID}:{record.Key}:{definition.Id}:a{i}"), ["SyncID"] = fieldId * 20 + i,
                     ["RecordSyncGuid"] = r.G
                 }));
                 var signatures = new JArray();
                 if (v.Sig != null)
                     signatures.Add(new JObject
                     {
-                        ["SyncGuid"] = DerivedGuid($"{p.ProjectID}:{record.Key}:{kv.Key}:s"), ["SyncID"] = fieldId,
+                        ["SyncGuid"] = DerivedGuid($"{p.ProjectID}:{record.Key}:{definition.Id}:s"), ["SyncID"] = fieldId,
                         ["StorageKey"] = v.Sig, ["Url"] = FileUrl(baseUrl, v.Sig), ["FileSize"] = FileSize(v.Sig),
                         ["DateTime"] = v.SigDate ?? record.D.GetValueOrDefault("LastUpdated")?.Replace(' ', 'T'), ["UserSyncID"] = v.SigUser
                     });
                 body.Add(new JObject
                 {
-                    ["SyncGuid"] = DerivedGuid($"{p.ProjectID}:{record.Key}:{kv.Key}"), ["SyncID"] = fieldId,
+                    ["SyncGuid"] = DerivedGuid($"{p.ProjectID}:{record.Key}:{definition.Id}"), ["SyncID"] = fieldId,
                     ["RecordFieldDefinitionSyncGuid"] = definition.G,
                     ["StringState"] = v.S, ["IntState"] = v.I, ["BoolState"] = v.B, ["DateState"] = v.D, ["UrlState"] = v.U,
                     ["Disabled"] = false, ["OptionValues"] = options, ["AssociatedRecords"] = associated, ["Signatures"] = signatures
