@@ -70,14 +70,16 @@ namespace NorteNix.Pak
             AssertValidHeader();
 
             var block = new byte[ChunkSize];
-            while (_stream.Read(block, 0, ChunkSize) != 0)
+            int read;
+            while ((read = _stream.Read(block, 0, ChunkSize)) != 0)
             {
                 var stop = false;
 
-                // The whole block is scanned even when Read returned fewer bytes, so stale bytes
-                // from a previous chunk can be parsed after a short read.
-                foreach (var b in block)
+                // Only the bytes returned by this Read are scanned, so a short read never
+                // exposes stale bytes from a previous chunk.
+                for (var i = 0; i < read; i++)
                 {
+                    var b = block[i];
                     // Counted before the marker check so the closing marker is included; a body at
                     // table offset 0 then starts at _headerSize.
                     _headerSize++;
