@@ -45,11 +45,14 @@ namespace NorteNix.Pak
                 throw new PakException(string.Format("Failed to open {0} - {1}", filename, e.Message), e);
             }
 
-            var fileInfo = PakHeaderParser.GetInfo(inputStream);
-            // ToDictionary throws if two entries share a key, which happens when packed paths end
-            // in the same file name.
-            _entries = fileInfo.Entries.ToDictionary(entry => entry.Key);
-            _headerSize = fileInfo.HeaderSize;
+            using (inputStream)
+            {
+                var fileInfo = PakHeaderParser.GetInfo(inputStream);
+                // ToDictionary throws if two entries share a key, which happens when packed paths end
+                // in the same file name.
+                _entries = fileInfo.Entries.ToDictionary(entry => entry.Key);
+                _headerSize = fileInfo.HeaderSize;
+            }
         }
 
         /// <summary>
