@@ -38,7 +38,12 @@ namespace NorteNix.Pak
                 {
                     var fileStream = _fileAdapter.OpenFile(filename);
                     inputStreams.Add(fileStream);
-                    fileInfos.Add(new PakEntry { Key = SanitiseKey(filename), Offset = offset, Size = fileStream.Length });
+                    var key = SanitiseKey(filename);
+                    if (fileInfos.Any(e => e.Key == key))
+                    {
+                        throw new ArgumentException("More than one file would be stored under the name '" + key + "'.", "files");
+                    }
+                    fileInfos.Add(new PakEntry { Key = key, Offset = offset, Size = fileStream.Length });
                     offset += fileStream.Length;
                 }
 
