@@ -57,7 +57,8 @@ namespace zallaLia.Mobile.Android.Services
 			var maxSize = MobileConstants.Thumbnails.GetLongestAllowedSideForSize(size);
 			
 			byte[] originalData;
-			fileStore.TryReadBinaryFile(originalKey, out originalData);
+			if (!fileStore.TryReadBinaryFile(originalKey, out originalData) || originalData == null)
+				return;
 
 			var options = new BitmapFactory.Options();
 			options.InJustDecodeBounds = true;
