@@ -23,9 +23,9 @@ namespace zallaLia.Mobile.Android.Services.Logging
             {
                 Directory.CreateDirectory(logDirectory);
             }
-            // OpenOrCreate does not truncate, so writes start at offset 0 and overwrite an
-            // existing file's start.
-            var file = File.Open(Path.Combine(logDirectory, filename), FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read);
+            // Append opens or creates the file and starts writing at its end, so an
+            // existing file's content is kept.
+            var file = File.Open(Path.Combine(logDirectory, filename), FileMode.Append, FileAccess.Write, FileShare.Read);
             _writer = new StreamWriter(file);
         }
 
