@@ -126,7 +126,13 @@ namespace zallaLia.Mobile.Android.Services
 						{
 							cursor.MoveToFirst();
 							var orientation = cursor.GetInt(0);
-							image = RotateBitmap((Orientation) orientation, image);
+							image = RotateBitmap(orientation switch
+							{
+								90 => Orientation.Rotate90,
+								180 => Orientation.Rotate180,
+								270 => Orientation.Rotate270,
+								_ => Orientation.Normal
+							}, image);
 						}
 
 						var decodedPictureName = DecodePicture(image);
@@ -211,9 +217,9 @@ namespace zallaLia.Mobile.Android.Services
 
 			//Remove temp pictures/videos
 			var storageDir = GetOrCreateMediaDirectory(MediaAction.None);
-			// ListFiles returns null when the directory could not be created or read, and the loop
-			// would then throw.
-			foreach (var pic in storageDir.ListFiles()!)
+			// ListFiles returns null when the directory could not be created or read, and nothing
+			// is then deleted.
+			foreach (var pic in storageDir?.ListFiles() ?? Array.Empty<Java.IO.File>())
 				pic.Delete();
 		}
 
