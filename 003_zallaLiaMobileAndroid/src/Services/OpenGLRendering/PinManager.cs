@@ -166,9 +166,14 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
                 var detailedPin = _viewModel.PlanManager.GetDetailedPins(new[] { pinGroup.First() }).FirstOrDefault();
                 if (detailedPin != null)
                 {
-                    // Dictionary.Add throws if two colour/icon groups resolve to the same
-                    // definition name. A group whose first pin has no detail is dropped.
-                    PinsByDefinition.Add(detailedPin.RecordViewModel.RecordDefinitionName, pinGroup.ToArray());
+                    // A second colour/icon group for the same definition name is stored under a key
+                    // extended with its colour and icon. A group whose first pin has no detail is dropped.
+                    var key = detailedPin.RecordViewModel.RecordDefinitionName;
+                    if (PinsByDefinition.ContainsKey(key))
+                    {
+                        key = key + "|" + pinGroup.Key.X0 + "|" + pinGroup.Key.X1;
+                    }
+                    PinsByDefinition.Add(key, pinGroup.ToArray());
                 }
             }
         }
@@ -238,8 +243,8 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
             // one starts its own single-pin group.
             if (detailedPin != null && PinsByDefinition != null && (PinsByDefinition.Any() && PinsByDefinition.ContainsKey(detailedPin.RecordViewModel.RecordDefinitionName)))
             {
-                // If no colour/icon group matches, the pin is added only to All and is never drawn
-                // in a batch.
+                // If no colour/icon group matches, the pin starts its own single-pin group.
+                var matched = false;
                 for (int i = 0; i < AllGrouped.Count; i++)
                 {
                     var group = AllGrouped[i];
@@ -253,8 +258,14 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
                         var masterList = AllGrouped[i].ToList();
                         masterList.Add(pin);
                         AllGrouped[i] = masterList.ToArray();
+                        matched = true;
                         break;
                     }
+                }
+                if (!matched)
+                {
+                    Drawable.Add(new[] { pin });
+                    AllGrouped.Add(new[] { pin });
                 }
             }
             else
