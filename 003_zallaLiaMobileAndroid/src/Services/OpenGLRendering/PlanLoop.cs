@@ -37,6 +37,8 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
 		private DateTime _last = DateTime.Now;
 		private float _scaleTowardsX;
 		private float _scaleTowardsY;
+		private float _pendingScrollX;
+		private float _pendingScrollY;
 		private readonly int _initialWidth = ImageHelper.DisplayMetrics.WidthPixels;
 		private readonly int _initialHeight = ImageHelper.DisplayMetrics.HeightPixels;
 		private readonly PakTileLoader _pakTileLayer;
@@ -71,7 +73,7 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
 		public void Render()
 		{
 			GLES20.GlClear(GLES20.GlColorBufferBit);
-			GLES20.GlClearColor(185, 204, 204, 128);
+			GLES20.GlClearColor(185 / 255f, 204 / 255f, 204 / 255f, 128 / 255f);
 			Matrix.SetLookAtM(Camera.ViewMatrix, 0, 0, 0f, 4f, 0f, 0f, 0f, 0f, 1.0f, 0.0f);
 			Matrix.TranslateM(Camera.ViewMatrix, 0, Camera.XLocation, -Camera.YLocation, 0);
 			Matrix.ScaleM(Camera.ViewMatrix, 0, 1, -1, 1);
@@ -230,7 +232,7 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
 			GLES20.GlDisable(GLES20.GlDepthTest);
 			GLES20.GlLineWidth(8);
 			GLES20.GlClear(GLES20.GlColorBufferBit);
-			GLES20.GlClearColor(185, 204, 204, 128);
+			GLES20.GlClearColor(185 / 255f, 204 / 255f, 204 / 255f, 128 / 255f);
 		}
 
 		public void OnLongPress(float rawX, float rawY, Action<float, float> afterPressAction)
@@ -268,15 +270,19 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
 		public void OnScroll(float distanceX, float distanceY)
 		{
 			_start = DateTime.Now;
-			// Scroll events closer than 1/120 s to the previous one are dropped. _last is updated
-			// even for dropped events, so a steady stream faster than that is ignored.
+			// Scroll events closer than 1/120 s to the last applied one are held back, and their
+			// distance is added to the next applied scroll.
+			_pendingScrollX += distanceX;
+			_pendingScrollY += distanceY;
 			if (_start > _last + TimeSpan.FromSeconds(1.0 / 120))
 			{
-				Camera.Scroll(distanceX / _origionalWidth, distanceY / _origionalHeight);
-				PlanLayer.OnScroll(distanceX / _glSurfaceView.Width, distanceY / _glSurfaceView.Height);
+				Camera.Scroll(_pendingScrollX / _origionalWidth, _pendingScrollY / _origionalHeight);
+				PlanLayer.OnScroll(_pendingScrollX / _glSurfaceView.Width, _pendingScrollY / _glSurfaceView.Height);
 				_glSurfaceView.RequestRender();
+				_pendingScrollX = 0;
+				_pendingScrollY = 0;
+				_last = _start;
 			}
-			_last = DateTime.Now;
 		}
 
 		/// <summary>
@@ -286,9 +292,8 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
 		private void FindPositionRatio(float xTap, float yTap, out float scaledX, out float scaledY)
 		{
 			var scaledXtap = xTap * Camera.XScaleRatio / _glSurfaceView.Width;
-			// Y is divided by the display height, while SetScalePiviot divides by the surface
-			// height.
-			var scaledYtap = yTap * Camera.YScaleRatio / _context.Resources.DisplayMetrics.HeightPixels;
+			// Y is divided by the surface height, as in SetScalePiviot.
+			var scaledYtap = yTap * Camera.YScaleRatio / _glSurfaceView.Height;
 
 			scaledX = (scaledXtap - Camera.XLocation) / (PlanLayer.Width * (Camera.Scale - TileLayer.CurrentZoomLevel + 1));
 			scaledY = (scaledYtap - Camera.YLocation) / (PlanLayer.Height * (Camera.Scale - TileLayer.CurrentZoomLevel + 1));
