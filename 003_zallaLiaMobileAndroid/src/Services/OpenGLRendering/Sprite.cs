@@ -63,6 +63,7 @@ namespace zallaLia.Mobile.Android.Services.OpenGLRendering
             Bottom = yPosition + height;
 
             FloatBuffer = floatBuffer;
+            VertexBuffer = floatBuffer;
             TextureDataHandle = bitmapId;
             Bitmap = bitmap;
             Loaded = true;
