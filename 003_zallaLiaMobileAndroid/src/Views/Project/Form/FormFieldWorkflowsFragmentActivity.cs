@@ -72,7 +72,8 @@ namespace zallaLia.Mobile.Android.Views.Project.Form
             var workflow = _sessionContext.FormFieldWorkflowInformation;
             // Any menu selection first marks the workflow ended for its parent, then closes, so
             // the session no longer reports this workflow as active.
-            _sessionContext.SetFormFieldWorkflowEnded(workflow.ParentIdentifier);
+            if (workflow != null)
+                _sessionContext.SetFormFieldWorkflowEnded(workflow.ParentIdentifier);
             ViewModel.Close();
             return base.OnMenuItemSelected(featureId, item);
         }
