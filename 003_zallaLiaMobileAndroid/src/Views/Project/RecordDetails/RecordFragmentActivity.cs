@@ -40,6 +40,7 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
         private IMenu _menu;
         private RecordDetailsFragment _recordDetails;
         private RecordAttachmentsFragment _recordAttachments;
+        private bool _updatedHandlerAttached;
         
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -144,19 +145,23 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
                 IMenuItem trashButton = menu.Add("Remove Unsynced Files");
                 trashButton.SetShowAsAction(ShowAsAction.Never);
 
-                // A new Updated handler is attached on every rebuild while unsynced files exist,
-                // so one Updated event can run the refresh several times.
-                ViewModel.Updated += (sender, args) =>
+                // The Updated handler is attached once, on the first rebuild while unsynced files
+                // exist.
+                if (!_updatedHandlerAttached)
                 {
-                    //This magically causes binding in the RecordAttachmentList View to refresh i guess
-                    _adapter?.Refresh();
+                    _updatedHandlerAttached = true;
+                    ViewModel.Updated += (sender, args) =>
+                    {
+                        //This magically causes binding in the RecordAttachmentList View to refresh i guess
+                        _adapter?.Refresh();
 
-                    if (_recordAttachments != null && !ViewModel.DisableAttachments)
-                        _recordAttachments.CreatePagers();
+                        if (_recordAttachments != null && !ViewModel.DisableAttachments)
+                            _recordAttachments.CreatePagers();
 
-                    //Updates the binding on the ViewModel
-                    ViewModel.UpdateAfterAction();
-                };
+                        //Updates the binding on the ViewModel
+                        ViewModel.UpdateAfterAction();
+                    };
+                }
 
                 // The menu item itself is the dictionary key. Entries from earlier rebuilds are
                 // never removed, so stale items stay in the map.
