@@ -55,6 +55,7 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                     builder.SetMessage(prompt.Message ?? "");
 
                     global::Android.Widget.EditText textInput = null;
+                    AlertDialog dialog = null;
                     // Alert, Confirm and AccountManagment prompts show only the message, and
                     // textInput stays null for them.
                     if (prompt.Type != PromptType.Alert && prompt.Type != PromptType.Confirm && prompt.Type != PromptType.AccountManagment)
@@ -65,6 +66,7 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                             if (args.ActionId == global::Android.Views.InputMethods.ImeAction.Done)
                             {
                                 SubmitPrompt(prompt, textInput);
+                                dialog?.Dismiss();
                             }
                         };
                         if (prompt.Type == PromptType.PasswordInput)
@@ -137,7 +139,7 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                             });
                     }
 
-                    AlertDialog dialog = dialogBuilder.Create();
+                    dialog = dialogBuilder.Create();
                     dialog.Show();
                     // Applied after Show, because the dialog's buttons exist only once it has been
                     // shown.
