@@ -20,10 +20,10 @@ using ZXing.Common;
 namespace zallaLia.Mobile.Android.Views._Utilities
 {
     /// <summary>
-    /// Handling screen-size changes here keeps the activity, and any open prompt, from being
+    /// Handling orientation and screen-size changes here keeps the activity, and any open prompt, from being
     /// recreated on rotation.
     /// </summary>
-    [Activity(ConfigurationChanges = ConfigChanges.ScreenSize)]
+    [Activity(ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class BaseMvxActivity : MvxActivity
     {
         private BaseActivitiy _baseActivity;
