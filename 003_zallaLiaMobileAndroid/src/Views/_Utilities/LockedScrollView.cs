@@ -27,9 +27,9 @@ namespace zallaLia.Mobile.Android.Views._Utilities
 
         public override bool OnInterceptTouchEvent(MotionEvent ev)
         {
-            // While scrolling is on, every touch is taken from the children; while it is off,
+            // While scrolling is on, drags are taken from the children as usual; while it is off,
             // children keep all touches.
-            return ScrollEnabled;
+            return ScrollEnabled && base.OnInterceptTouchEvent(ev);
         }
 
 
