@@ -187,6 +187,11 @@ namespace Android.Widget
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
+    public class HorizontalScrollView : FrameLayout
+    {
+        public HorizontalScrollView(Context context) : base(context) { }
+    }
+
     public class LinearLayout : ViewGroup
     {
         public new class LayoutParams : MarginLayoutParams
