@@ -562,6 +562,12 @@ namespace Android.Views
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
             new MotionEvent(downTime, eventTime, action, new[] { x }, new[] { y });
 
+        public static MotionEvent Obtain(MotionEvent other) =>
+            new MotionEvent(other.DownTime, other.EventTime, other.Action, (float[])other._x.Clone(), (float[])other._y.Clone());
+
+        /// <summary>Events are not pooled here, so there is nothing to hand back.</summary>
+        public void Recycle() { }
+
         public MotionEventActions Action { get; }
         public long DownTime { get; }
         public long EventTime { get; }

@@ -242,6 +242,7 @@ namespace zallaLia.Mobile.Android.Views._Utilities
             {
                 var builder = new DialogBuilder(Context);
                 builder.SetTitle("Choose Workflow");
+                _workflowList = _workflowList ?? _planViewModel.AvailableWorkflowsForPinCreation;
                 builder.SetItems(_workflowList.Select(vm => vm.ButtonText).ToArray(), (object sender, DialogClickEventArgs args) =>
                 {
                     // The temporary marker is removed before the pin is created; the new pin is
@@ -344,18 +345,20 @@ namespace zallaLia.Mobile.Android.Views._Utilities
                             // Polls on a worker thread until 0.75 s have passed or _fingerDown is
                             // cleared by Up, scroll, tap or pinch. OnLongPress therefore runs off
                             // the UI thread.
+                            var pressEvent = MotionEvent.Obtain(e);
                             Task.Factory.StartNew(() =>
                             {
                                 do
                                 {
                                     if (DateTime.Now - _timeOfPress > TimeSpan.FromSeconds(.75))
                                     {
-                                        OnLongPress(e);
+                                        OnLongPress(pressEvent);
                                         _fingerDown = false;
                                         RequestRender();
                                     }
                                 }
                                 while (_fingerDown);
+                                pressEvent.Recycle();
                             });
                         }
 
