@@ -23,6 +23,11 @@ namespace zallaLia.Mobile.Android.Views._Utilities
     {
         private readonly FormFieldViewModel _field;
 
+        public TimePickerDialogFragment()
+        {
+            RetainInstance = true;
+        }
+
         public TimePickerDialogFragment(FormFieldViewModel field) 
         {
             RetainInstance = true;
@@ -42,6 +47,10 @@ namespace zallaLia.Mobile.Android.Views._Utilities
 
         public void OnTimeSet(TimePicker view, int hourOfDay, int minute)
         {
+            // A fragment recreated by the system has no field to update.
+            if (_field == null)
+                return;
+
             // Only the time is replaced; an existing date is kept and seconds are set to 0.
             if (_field.DateTimeValue != null)
             {
