@@ -72,7 +72,8 @@ namespace zallaLia.Mobile.Core.Caching
 
         /// <summary>
         /// System administrators, and any user holding a role with AllRecords, get every text field
-        /// definition in the current project. Everyone else gets the ids that their roles list.
+        /// definition in the current project. Everyone else gets the text field definitions of the
+        /// record definitions that their roles list.
         /// </summary>
         IEnumerable<int> GetRecordFieldDefinitionsForUserAndProject()
         {
@@ -93,7 +94,15 @@ namespace zallaLia.Mobile.Core.Caching
                 {
                     if (!role.AllRecords)
                     {
-                        recordFieldDefinitionIds.AddRange(role.RoleRecordDefinitions.Select(r => r.RecordDefinitionID));
+                        foreach (var recordDefinitionId in role.RoleRecordDefinitions.Select(r => r.RecordDefinitionID))
+                        {
+                            recordFieldDefinitionIds.AddRange(_dataContext.UserDatabaseConnection
+                                .Query<RecordFieldDefinition>(@"
+                                    Select * From RecordFieldDefinition 
+                                    where Type = 0 AND RecordDefinitionId = ? 
+                                    order by Id; ", recordDefinitionId)
+                                .Select(v => v.ID));
+                        }
                     }
                     else
                     {
