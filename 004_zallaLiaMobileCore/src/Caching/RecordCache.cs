@@ -667,7 +667,7 @@ namespace zallaLia.Mobile.Core.Caching
                         FROM    RecordDefinition
                         JOIN    Record ON Record.RecordDefinitionID = RecordDefinition.ID
                         WHERE   RecordDefinition.ID IN ({0})
-                                AND Record.ID NOT IN (SELECT Record.ID FROM RecordRoles)
+                                AND Record.ID NOT IN (SELECT RecordRoles.ID FROM RecordRoles)
                     ", rolePlaceholders2);
             _dataContext.UserDatabaseConnection.Execute(recordCommand, roleRecordDefinitionIds.OfType<object>().ToArray());
         }
