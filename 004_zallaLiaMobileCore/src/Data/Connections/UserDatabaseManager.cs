@@ -123,7 +123,10 @@ namespace zallaLia.Mobile.Core.Data.Connections
         public void CloseUserDatabaseConnection()
         {
             if (_connection != null)
+            {
                 _connection.Close();
+                _connection = null;
+            }
         }
 
         public void DeleteUserDatabase(string userDatabaseKey)
@@ -148,19 +151,18 @@ namespace zallaLia.Mobile.Core.Data.Connections
         //attempts to delete all .sqlite3 databases for projects, any associated with the given profile
         public void DeleteAllProjectDatabasesForUser(string userDatabaseKey)
         {
-            // Unanchored pattern, so a key of "1" also matches files for profiles "12" or "1x";
-            // for project 7 and key "abc" the file name contains "project7-profileabc".
-            var projectFileRegEx = new Regex("project\\d+-profile" + userDatabaseKey);
+            // The pattern finds the project id; the whole file name is then compared with the name
+            // built for this key, so for project 7 and key "abc" only "project7-profileabc" matches.
+            var projectFileRegEx = new Regex("project(\\d+)-profile");
             // An empty key resolves to the database directory itself.
             var databaseDirectoryPath = _factory.GetFullDatabasePath("", UseSideLoadFolder);
             var filesInDatabaseDirectory = _filestore.GetFilesIn(databaseDirectoryPath);
 
-            var projectFilesForUser = filesInDatabaseDirectory.Where(file => projectFileRegEx.IsMatch(file));
+            var projectFilesForUser = filesInDatabaseDirectory.Where(file => IsProjectFileForUser(file, projectFileRegEx, userDatabaseKey));
             foreach (var file in projectFilesForUser)
             {
-                // Throws when no connection has been opened yet, because _connection is read
-                // without a null check.
-                if (_connection.DatabasePath == file)
+                // The open connection, if any, is closed before its file is deleted.
+                if (_connection?.DatabasePath == file)
                     CloseUserDatabaseConnection();
                 _filestore.DeleteFile(file);
             }
@@ -408,6 +410,17 @@ namespace zallaLia.Mobile.Core.Data.Connections
             {
                 DeleteFile(file.StorageKey);
             }
+        }
+
+        private bool IsProjectFileForUser(string file, Regex projectFileRegEx, string userDatabaseKey)
+        {
+            var fileName = Path.GetFileName(file);
+            var match = projectFileRegEx.Match(fileName);
+            int projectID;
+            if (!match.Success || !int.TryParse(match.Groups[1].Value, out projectID))
+                return false;
+            var expectedPath = _factory.GetFullDatabasePath(GetProjectDatabaseKey(userDatabaseKey, projectID), UseSideLoadFolder);
+            return fileName == Path.GetFileName(expectedPath);
         }
 
         private void DeleteFile(string fileName)
