@@ -16,11 +16,13 @@ namespace zallaLia.Mobile.Core.Data
     internal abstract class LazyLoader
     {
         /// <summary>
-        /// Keyed by record type and filled on first use; it is a plain Dictionary with no locking,
-        /// so concurrent first calls for the same type may each build and store the list.
+        /// Keyed by record type and filled on first use; access is guarded by a lock, but
+        /// concurrent first calls for the same type may each build and store the list.
         /// </summary>
         protected static Dictionary<Type, List<LazyRelation>> LazyLoadingPropertyCache =
             new Dictionary<Type, List<LazyRelation>>();
+
+        private static readonly object LazyLoadingPropertyCacheLock = new object();
 
         #region Statics
         /// <summary>
@@ -32,9 +34,12 @@ namespace zallaLia.Mobile.Core.Data
             List<LazyRelation> list;
             // Reflection runs once per type; later calls reuse the cached relation list, including
             // an empty one.
-            if (LazyLoadingPropertyCache.TryGetValue(type, out list))
+            lock (LazyLoadingPropertyCacheLock)
             {
-                return list;
+                if (LazyLoadingPropertyCache.TryGetValue(type, out list))
+                {
+                    return list;
+                }
             }
 
             // A relation is a generic collection property whose element type implements IRecord
@@ -68,7 +73,10 @@ namespace zallaLia.Mobile.Core.Data
 
             // An empty list is cached as well, so types without relations skip the reflection on
             // later calls.
-            LazyLoadingPropertyCache[type] = list;
+            lock (LazyLoadingPropertyCacheLock)
+            {
+                LazyLoadingPropertyCache[type] = list;
+            }
             return list;
         }
 
