@@ -92,15 +92,20 @@ namespace zallaLia.Mobile.Core.Data
             while (++i != x.Length && char.IsDigit(x[i])) { }
             while (++j != y.Length && char.IsDigit(y[j])) { }
 
-            // int.Parse throws on a run too big for int, and runs like "01" and "1" compare equal
-            // and move on.
-            int valueX = int.Parse(x.Substring(startingIdxX, i - startingIdxX));
-            int valueY = int.Parse(y.Substring(startingIdxY, j - startingIdxY));
+            // Leading zeros are dropped and runs compare by length, then digit by digit, so runs
+            // of any size work, and runs like "01" and "1" compare equal and move on.
+            string valueX = x.Substring(startingIdxX, i - startingIdxX).TrimStart('0');
+            string valueY = y.Substring(startingIdxY, j - startingIdxY).TrimStart('0');
 
-            if (valueX == valueY)
+            if (valueX.Length != valueY.Length)
+                return valueX.Length > valueY.Length ? 1 : -1;
+
+            int digitComparison = string.CompareOrdinal(valueX, valueY);
+
+            if (digitComparison == 0)
                 return 0;
 
-            if (valueX > valueY)
+            if (digitComparison > 0)
                 return 1;
 
             return -1;
