@@ -63,7 +63,7 @@ namespace zallaLia.Mobile.Core.Data.Records
                     ID = 2,
                     Name = "User",
                     CanBeDynamic = true,
-                    TitleSelector = value => string.Format("{0} {1}", value.ProjectUser.FirstName, value.ProjectUser.LastName),
+                    TitleSelector = value => value.ProjectUser == null ? null : string.Format("{0} {1}", value.ProjectUser.FirstName, value.ProjectUser.LastName),
                     IDSelector = value => value.ProjectUser == null ? 0 : value.ProjectUser.UserSyncID,
                     GetViewModels = GetUserViewModels,
                     TitleForField = (group, id) =>
@@ -86,7 +86,7 @@ namespace zallaLia.Mobile.Core.Data.Records
                     ID = 3,
                     Name = "Role",
                     CanBeDynamic = true,
-                    TitleSelector = value => value.Role.Name,
+                    TitleSelector = value => value.Role == null ? null : value.Role.Name,
                     IDSelector = value => value.Role == null ? 0 : value.Role.SyncID,
                     CanBeBulkImported = false,
                     GetViewModels = GetRoleViewModels,
