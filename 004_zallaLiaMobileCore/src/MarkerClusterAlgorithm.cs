@@ -11,8 +11,8 @@ namespace zallaLia.Mobile.Core
         
         private List<ClusterPointHolder> _points = new List<ClusterPointHolder>();
         /// <summary>
-        /// Buckets are never cleared, so a second Run on the same instance keeps the previous
-        /// buckets as well.
+        /// Buckets are cleared at the start of each clustering pass, so every Run starts from
+        /// an empty list.
         /// </summary>
         private readonly List<Bucket> _buckets = new List<Bucket>();
 
@@ -38,6 +38,7 @@ namespace zallaLia.Mobile.Core
         {
             var itemCount = _points.Count;
             var clusterCenter = _points[0];
+            _buckets.Clear();
             var bucket = new Bucket { Centroid = clusterCenter };
             _buckets.Add(bucket);
 
