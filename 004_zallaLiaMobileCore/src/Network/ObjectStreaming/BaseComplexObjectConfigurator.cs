@@ -83,20 +83,12 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
                             // An empty or null sync guid leaves the foreign key as deserialized.
                             if (!string.IsNullOrEmpty(foreignKeyIDGuid))
                             {
-                                if (!PropLookup.ContainsKey(foreignKeyIDGuid))
-                                {
-                                    // A guid with no matching row yields 0, and that 0 is cached
-                                    // like a real ID.
-                                    int id = DataContext.UserDatabaseConnection.ExecuteScalar<int>("SELECT ID from '" + keyValuePair.Key.Name +
-                                                                            "' WHERE SyncGuid = ?",
-                                                                            foreignKeyIDGuid);
-                                    // The lookup is static and keyed only by guid, so it is shared
-                                    // across all configurators and lasts for the process; a guid
-                                    // found in one table is reused for another.
-                                    PropLookup.Add(foreignKeyIDGuid, id);
-                                }
-
-                                foreignKeyPropInfo.SetValue(prop, PropLookup[foreignKeyIDGuid]);
+                                // The ID is read for each child, so a guid with no matching
+                                // row yields 0 for this child only.
+                                int id = DataContext.UserDatabaseConnection.ExecuteScalar<int>("SELECT ID from '" + keyValuePair.Key.Name +
+                                                                        "' WHERE SyncGuid = ?",
+                                                                        foreignKeyIDGuid);
+                                foreignKeyPropInfo.SetValue(prop, id);
                             }
                         }
 
@@ -120,7 +112,6 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
         public event ComplexObjectWrittenEvent ObjectWritten;
 
         protected abstract IEnumerable<IEnumerable<TObject>> GetRootObjects();
-        static readonly Dictionary<string, int> PropLookup = new Dictionary<string, int>();
         protected abstract IList GetSubTypes(TObject rootObject, IComplexChildObjectConfiguration childObjectConfig);
     }
 }
