@@ -78,8 +78,8 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
         {
             var savePoint = DataContext.UserDatabaseConnection.SaveTransactionPoint();
 
-            // Clears bodies across the whole table, not only the current project's rows.
-            string query = string.Format("UPDATE '{0}' SET Body = null WHERE Body is not null;", _typeName);
+            // Clears bodies of the rows matched by the select statement only.
+            string query = string.Format("UPDATE '{0}' SET Body = null WHERE ID in (SELECT '{0}'.ID FROM {0} {1}) AND Body is not null;", _typeName, _selectStatement);
 
             DataContext.UserDatabaseConnection.Execute(query);
 
