@@ -54,11 +54,12 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
 
             _remoteApi.GetProjectBinaryState(projectID, result =>
                 {
-                    // A failed call with no Exception subscriber falls through to the else branch
-                    // and reads the response anyway.
-                    if (result.ConnectionState != ApiConnectionState.Completed && Exception != null)
+                    // A failed call is reported only when an Exception subscriber is attached; the
+                    // response is never read.
+                    if (result.ConnectionState != ApiConnectionState.Completed)
                     {
-                        Exception(this, new BinaryExceptionEventArgs(projectID, result.ErrorMessage));
+                        if (Exception != null)
+                            Exception(this, new BinaryExceptionEventArgs(projectID, result.ErrorMessage));
                     }
                     else
                     {
@@ -192,7 +193,8 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
 
             // Overwrites any existing target, so a completed file always replaces whatever is at
             // that path.
-            _fileStore.TryMove(tempZipFilePath, targetPath, true);
+            if (!_fileStore.TryMove(tempZipFilePath, targetPath, true))
+                throw new IOException("Zip download could not be moved into the cache folder.");
 
             _eventDispatcher.Raise(new FileWritten
                 {
