@@ -109,8 +109,8 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
         }
 
         /// <summary>
-        /// Any object still buffered here never received its related record. Each unresolved
-        /// relation target is deleted by SyncID, and the object is then removed from the buffer.
+        /// Any object still buffered here never received its related record. The object's own
+        /// row is deleted by SyncGuid, and the object is then removed from the buffer.
         /// </summary>
         public void CheckBuffer() {
             if (_objectBuffer.Count > 0) {
@@ -123,7 +123,8 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
                             RecordName = relation.RecordName
                         };
                         Type syncType = ResolveType(relation.RecordName);
-                        DeleteObjectInternal(syncObject, syncType);
+                        _connection.Execute(string.Format("DELETE FROM \"{0}\" WHERE SyncGuid = ?;", bufferedObject.SyncType.Name),
+                            bufferedObject.SyncGuid);
 
                         _appLoggerService?.TrackAppEvent("Deleted buffered orphaned sync object - Record Name: " + syncObject.RecordName + ", " +
                             string.Format("Transaction ID: {0}, ", syncObject.TransactionID) +
@@ -158,6 +159,8 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
             _objectBuffer.Clear();
             _objectBuffer = new HashSet<BufferedSyncObject>();
             _connection.Rollback();
+            _guidCache.Clear();
+            _bufferCache.Clear();
             ClearCaches();
         }
 
@@ -294,7 +297,7 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
                 Type relationType = ResolveType(relation.RecordName);
                 PropertyInfo propertyInfo
                     = GetRelatedProperty(syncType, relationType, relation.RelationName, instance.SyncGuid);
-                properties[relation.SyncGuid.ToString()] = propertyInfo;
+                properties[RelationKey(relation)] = propertyInfo;
             }
 
             // Stored in a field, not a local, although no other method reads it.
@@ -304,7 +307,7 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
             {
                 // The local is named backwards: unresolved becomes false as soon as any relation
                 // fails. In that case the buffered object is returned for buffering.
-                if (!TryFillRelation(relation, instance.SyncGuid, bufferedObject.PropertyInfo[relation.SyncGuid.ToString()], syncType))
+                if (!TryFillRelation(relation, instance.SyncGuid, bufferedObject.PropertyInfo[RelationKey(relation)], syncType))
                 {
                     unresolved = false;
                     bufferedObject.UnresolvedRelations.Add(relation);
@@ -373,7 +376,7 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
                 DeBufferRelation(dependentSyncObject, dependentRelation);
 
                 if (!TryFillRelation(dependentRelation, dependentSyncObject.SyncGuid,
-                    dependentSyncObject.PropertyInfo[dependentRelation.SyncGuid.ToString()],
+                    dependentSyncObject.PropertyInfo[RelationKey(dependentRelation)],
                     dependentSyncObject.SyncType))
                 {
                     var message = "Sync relation unresolvable - Record Name: " 
@@ -425,6 +428,11 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
             result = candidates.First();
             RelatedPropertyCache[cacheKey] = result;
             return result;
+        }
+
+        private static string RelationKey(SyncObjectRelation relation)
+        {
+            return relation.SyncGuid.ToString() + "|" + relation.RelationName;
         }
 
         private Type ResolveType(string name)
