@@ -146,13 +146,13 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
         /// </summary>
         private TimeSpan _getTimeTaken(DateTime? startTime, DateTime? endTime)
         {
-            if (!startTime.HasValue)
+            if (!startTime.HasValue || startTime.Value == DateTime.MinValue)
             {
                 return TimeSpan.Zero;
             }
             // If only one download has been finished so far...
             //     download will be complete, install still in progress
-            if (!endTime.HasValue)
+            if (!endTime.HasValue || endTime.Value == DateTime.MinValue)
             {
                 endTime = DateTime.Now;
             }
