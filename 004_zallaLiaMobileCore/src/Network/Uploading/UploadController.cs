@@ -178,8 +178,8 @@ namespace zallaLia.Mobile.Core.Network.Uploading
 
         private void MoveNext()
         {
-            // An empty queue triggers the follow-up sync. If starting it throws, control falls
-            // through to Dequeue on an empty queue, which throws InvalidOperationException.
+            // An empty queue triggers the follow-up sync. If starting it throws, the error is
+            // reported and nothing further is dequeued.
             if (!this._queue.Any())
             {
                 try
@@ -190,7 +190,8 @@ namespace zallaLia.Mobile.Core.Network.Uploading
                 }
                 catch (Exception ex)
                 {
-                    _ = ex.Message;
+                    this.HandleError(ex.Message, ex);
+                    return;
                 }
             }
 
@@ -459,6 +460,8 @@ namespace zallaLia.Mobile.Core.Network.Uploading
 
             // Clears the total so the next EnqueueUpload starts counting from zero.
             this._queueCount = 0;
+
+            _idleTimer.Enable();
         }
     }
 }
