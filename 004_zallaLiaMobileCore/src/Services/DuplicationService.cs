@@ -197,9 +197,9 @@ namespace zallaLia.Mobile.Core.Services
 
         public void ApplyFrameToForm(RecordFrame recordFrame, FormViewModel form)
         {
-            // Cleared per frame, so the first option value of a group within this frame replaces
-            // what the group held, and later values in the same frame add to it. A later frame
-            // clears the group again and replaces it.
+            // Cleared per frame, so the first option value of a field within this frame replaces
+            // what the field held, and later values in the same frame add to it. A later frame
+            // clears the field again and replaces it.
             _clearedOptionGroups.Clear();
 
             // Only SetFrameValues fills Values, and only for frames that have value rows. A frame
@@ -322,10 +322,10 @@ namespace zallaLia.Mobile.Core.Services
 
         private void AddOptionGroupValueFromFrame(RecordFrameValue value, FormFieldViewModel formFieldViewModel)
         {
-            if (!_clearedOptionGroups.Contains(formFieldViewModel.OptionGroupViewModel.OptionGroup.ID))
+            if (!_clearedOptionGroups.Contains(formFieldViewModel.ID))
             {
                 formFieldViewModel.OptionValues.Clear();
-                _clearedOptionGroups.Add(formFieldViewModel.OptionGroupViewModel.OptionGroup.ID);
+                _clearedOptionGroups.Add(formFieldViewModel.ID);
             }
 
             // Only values from the group's ViewModelValues whose ObjectID equals the stored
