@@ -32,6 +32,9 @@ namespace zallaLia.Mobile.Core.Services.Logging
 
 		// Current Logger Env Type
 		private LoggerEnv LoggerEnvType { get; set; }
+
+		// True while LoggerError is stopping the loggers
+		private bool _loggerErrorActive;
 		
 		#endregion
 
@@ -450,6 +453,11 @@ namespace zallaLia.Mobile.Core.Services.Logging
 		/// </summary>
 		private void LoggerError(Exception ex)
 		{
+			if (_loggerErrorActive)
+			{
+				return;
+			}
+			_loggerErrorActive = true;
 			try
 			{
 				// Stop Logger
@@ -458,6 +466,10 @@ namespace zallaLia.Mobile.Core.Services.Logging
 				throw new Exception("App Logger Service Error", ex);
 			}
 			catch { }
+			finally
+			{
+				_loggerErrorActive = false;
+			}
 		}
 
 		/// <summary>
