@@ -89,20 +89,17 @@ namespace zallaLia.Mobile.Core.Services
                 throw new InvalidOperationException("Mappings are only available for string type option groups.");
             }
 
-            // Each value can sit on either side of a mapping, so both sides are joined and the
-            // CASE picks the side that is not the field's own value. DISTINCT keeps each group ID
-            // once.
+            // Each value can sit on either side of a mapping, so a mapping is joined on either side
+            // and the CASE picks the side that is not the field's own value. DISTINCT keeps each
+            // group ID once.
             string query = $@"
                 SELECT DISTINCT
-                    CASE WHEN Value1.ID <> OptionGroupValue.ID THEN Value1.OptionGroupID
-                    WHEN Value2.ID <> OptionGroupValue.ID THEN Value2.OptionGroupID END AS GroupID
+                    Value1.OptionGroupID AS GroupID
                 FROM RecordFieldDefinition
                 JOIN OptionGroup ON RecordFieldDefinition.OptionGroupID = OptionGroup.ID
                 JOIN OptionGroupValue ON OptionGroupValue.OptionGroupID = OptionGroup.ID
-                LEFT JOIN OptionGroupValueMapping AS Mapping1 ON Mapping1.OptionGroupValue1ID = OptionGroupValue.ID
-                LEFT JOIN OptionGroupValueMapping AS Mapping2 ON Mapping2.OptionGroupValue2ID = OptionGroupValue.ID
-                LEFT JOIN OptionGroupValue AS Value1 ON Mapping1.OptionGroupValue2ID = Value1.ID
-                LEFT JOIN OptionGroupValue AS Value2 ON Mapping2.OptionGroupValue1ID = Value2.ID
+                LEFT JOIN OptionGroupValueMapping AS Mapping1 ON (Mapping1.OptionGroupValue1ID = OptionGroupValue.ID OR Mapping1.OptionGroupValue2ID = OptionGroupValue.ID)
+                LEFT JOIN OptionGroupValue AS Value1 ON Value1.ID = CASE WHEN Mapping1.OptionGroupValue1ID = OptionGroupValue.ID THEN Mapping1.OptionGroupValue2ID ELSE Mapping1.OptionGroupValue1ID END
                 WHERE RecordFielddefinition.ID = {field.RecordFieldDefinitionID}
                 ";
 
