@@ -237,6 +237,11 @@ namespace zallaLia.Mobile.Core.Services
         {
             var pin = GetBasicPin(recordID);
 
+            if (pin == null)
+            {
+                return null;
+            }
+
             // This returns null when the record's pin yields no detailed pin.
             return GetDetailedPins(new[] { pin }).FirstOrDefault();
         }
