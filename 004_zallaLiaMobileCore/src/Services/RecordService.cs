@@ -1068,9 +1068,9 @@ namespace zallaLia.Mobile.Core.Services
                         viewModel.ListFields.Add(field);
                     }
                 }
-                // AllFields is built from every definition in fieldsByID, with "" for a definition
-                // that has no value.
-                foreach (var fieldDefinition in fieldsByID.Values)
+                // AllFields is built from every definition in fieldsByID that belongs to the
+                // record's definition, with "" for a definition that has no value.
+                foreach (var fieldDefinition in fieldsByID.Values.Where(d => d.RecordDefinitionID == viewModel.RecordDefinitionID))
                 {
                     var field = GetFieldViewModel(fieldDefinitionToField, fieldsByID, fieldDefinition.ID);
                     viewModel.AllFields.Add(field);
