@@ -116,7 +116,7 @@ namespace zallaLia.Mobile.Core.Services
             // If we are staying at the same node just moved backwards or forwards then we will have already
             // called move next and set up the view model. We need to check this before we setup the next view
             // model below.
-            if (!MoveNext())
+            if (!MoveNext() && ActiveViewModels.ContainsKey((NodeType) CurrentNode.NodeTypeID))
             {
                 CurrentViewModel = GetNextViewModel();
             }
