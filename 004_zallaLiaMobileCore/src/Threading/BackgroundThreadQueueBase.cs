@@ -50,6 +50,7 @@ namespace zallaLia.Mobile.Core.Threading
                 if (count == 0) {
                     // If there's nothing on the queue, we're done running
                     if (_stopWhenReady) {
+                        IsRunning = false;
                         break;
                     }
 
@@ -111,7 +112,9 @@ namespace zallaLia.Mobile.Core.Threading
 
         public void Clear ()
         {
-            _queue.Clear ();
+            lock (_lock) {
+                _queue.Clear ();
+            }
         }
     }
 }
