@@ -63,8 +63,21 @@ namespace zallaLia.Mobile.Core.ViewModels.Filtering
 
         public void ClearFilter()
         {
+            CancelPending();
+            foreach (var definition in Items.Where(def => def.Selected).ToList())
+            {
+                ToggleSelection(definition);
+            }
+            foreach (var field in FilterFields.AllFields)
+            {
+                foreach (var value in field.Items.Where(item => item.Selected).ToList())
+                {
+                    field.ToggleSelection(value);
+                }
+                field.CommitPending();
+            }
+            CommitPending();
             SelectedItems.Clear();
-            FilterFields.CancelPendingSelections();
         }
 
         public override void CommitPending()
