@@ -63,13 +63,13 @@ namespace zallaLia.Mobile.Core.ViewModels.Plans
         }
 
         /// <summary>
-        /// Replays the stored bundle when there is one, so the pin filter survives a refresh;
+        /// Replays the stored bundle when it carries a pin record, so the pin filter survives a refresh;
         /// otherwise loads every group.
         /// </summary>
         public void RefreshViewModel()
         {
             PlanGroups.Clear();
-            if (parameters != null)
+            if (parameters != null && parameters.Data.ContainsKey(ViewModelLocator.PinRecordID))
                 InitFromBundle(parameters);
             else
                 PlanGroups.AddRange(_planService.GetAllPlanGroups());
