@@ -123,7 +123,10 @@ namespace zallaLia.Mobile.Core.ViewModels.Plans
         {
             Plans.Clear();
             if (parameters != null)
+            {
+                Plans.AddRange(_planService.GetAllPlanListItemsViewModels());
                 InitFromBundle(parameters);
+            }
             else
 				Plans.AddRange(_planService.GetAllPlanListItemsViewModels());
         }
