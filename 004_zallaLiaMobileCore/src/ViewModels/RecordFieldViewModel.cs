@@ -99,9 +99,10 @@ namespace zallaLia.Mobile.Core.ViewModels
         public void OpenLink()
         {
             _webBrowser = Mvx.Resolve<IMvxWebBrowserTask>();
-            if (!string.IsNullOrWhiteSpace(HyperlinkText))
+            // Value holds the link's address and HyperlinkText its shown text; a link without an
+            // address opens nothing.
+            if (!string.IsNullOrWhiteSpace(HyperlinkText) && Value != null)
             {
-                // Throws if HyperlinkText is set but Value is null.
                 if (Value.ToLower().StartsWith("http://") || Value.ToLower().StartsWith("https://"))
                 {
                     _webBrowser.ShowWebPage(Value.Trim());

@@ -61,7 +61,7 @@ namespace zallaLia.Tests.Android
         {
             var output = _device.Run(HostAndServer.OpenProject.Concat(new[]
             {
-                "row projectMenu 1", "tap UNIT-1", "back", "tap DEF-2", "back", "tap DEF-1", "tab ATTACHMENTS", "menu Linked Records (1)", "tap INS-2", "back", "back", "menu Continue Workflow",
+                "row projectMenu 1", "tap UNIT-1", "back", "tap DEF-2", "tap Tapware specification", "back", "tap DEF-1", "tab ATTACHMENTS", "menu Linked Records (1)", "tap INS-2", "back", "back", "menu Continue Workflow",
                 "tap Repair required", "tap #10", "item 2", "menu Save", "tap #15", "item 1", "tap Sign", "touch DrawingView 40 40 400 200", "dialog Save", "menu Save",
                 "back", "back", "menu Sync", "tap sync", "wait Button1"
             }).ToArray());
@@ -72,6 +72,8 @@ namespace zallaLia.Tests.Android
             Assert.Contains("tabs: *DETAILS* | ATTACHMENTS", leak);
             Assert.Contains("TextView \"Assigned to\"\n      TextView \"Pat Planner\"", leak);
             Assert.Contains("TextView \"Tapware specification\"", leak);
+            // The link opens its address, not its shown text.
+            Assert.Contains("> intent android.intent.action.VIEW https://example.com/specs/tapware.pdf", output.Since("tap Tapware specification"));
             var tile = output.After("tap DEF-1");
             Assert.Contains("menu: #0 \"Continue Workflow\", LinkedRecordsMenuButton \"Linked Records (1)\"", tile);
             Assert.Contains("TextView \"Title\"\n      TextView \"Cracked floor tile\"", tile);
