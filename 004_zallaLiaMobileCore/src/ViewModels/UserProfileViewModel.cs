@@ -221,6 +221,7 @@ namespace zallaLia.Mobile.Core.ViewModels
         /// </summary>
         public void DeleteProjectFiles()
         {
+            _databaseManager.SwitchToUserProfileDatabase(UserDatabaseKey);
             if (_projectRepo.TableExists)
             {
                 var projects = _projectRepo.All.Where(project => project.UserProfileID == Profile.ID).ToArray();
