@@ -44,8 +44,8 @@ namespace zallaLia.Mobile.Migration.Services
         }
 
         /// <summary>
-        /// Applies any located migration whose hash is absent from the tracking table, without
-        /// recording it, so these run again on every call.
+        /// Applies any located migration whose hash is absent from the tracking table, and
+        /// records it so it is not applied again.
         /// </summary>
         private void CheckIfAllMigrationApplied()
         {
@@ -61,6 +61,7 @@ namespace zallaLia.Mobile.Migration.Services
                 {
                     databaseMigration.SetMigrationConnection(_migrationConnection);
                     databaseMigration.ApplyMigration();
+                    _migrationConnection.Execute(Queries.AddMigrationToAppliedMigrationsTable, databaseMigration.Hash);
                 }
             }
         }
