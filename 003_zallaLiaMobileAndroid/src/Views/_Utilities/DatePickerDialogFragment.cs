@@ -30,6 +30,11 @@ namespace zallaLia.Mobile.Android.Views._Utilities
         
         private readonly FormFieldViewModel _field;
 
+        public DatePickerDialogFragment()
+        {
+            RetainInstance = true;
+        }
+
         public DatePickerDialogFragment(FormFieldViewModel field)
         {
             RetainInstance = true;
@@ -46,7 +51,7 @@ namespace zallaLia.Mobile.Android.Views._Utilities
             int selectedMonth= calendar.Get(CalendarField.Month);
             int selectedDay = calendar.Get(CalendarField.DayOfMonth);
 
-            if (_field.DateTimeValue != null)
+            if (_field?.DateTimeValue != null)
             {
                 selectedYear = _field.DateTimeValue.Value.Year;
                 // Moves the .NET month to Java numbering: March, 3 in .NET, becomes 2.
@@ -61,6 +66,10 @@ namespace zallaLia.Mobile.Android.Views._Utilities
 
         public void OnDateSet(DatePicker view, int year, int month, int day)
         {
+            // A fragment recreated by the system has no field to update.
+            if (_field == null)
+                return;
+
             // Back to .NET numbering: the picker's 2 is March, 3.
             month = month + 1;
             if (_field.DateTimeValue != null)
