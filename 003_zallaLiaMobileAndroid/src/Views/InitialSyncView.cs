@@ -13,7 +13,7 @@ using zallaLia.Mobile.Core.ViewModels;
 
 namespace zallaLia.Mobile.Android.Views
 {
-    [Activity(Label = "Sync Data", NoHistory = true, ConfigurationChanges = global::Android.Content.PM.ConfigChanges.ScreenSize)]
+    [Activity(Label = "Sync Data", NoHistory = true, ConfigurationChanges = global::Android.Content.PM.ConfigChanges.Orientation | global::Android.Content.PM.ConfigChanges.ScreenSize)]
     public class InitialSyncView : BaseMvxActivity
     {
         public new InitialSyncViewModel ViewModel
