@@ -1,4 +1,4 @@
-// A device for the screen tests of issue 12: the app run from the launcher through stubs/AndroidHost against HostAndServer's
+// A device for the screen tests: the app run from the launcher through stubs/AndroidHost against HostAndServer's
 // server, with its data folder kept until the test ends (to read the files and database the app wrote), the server stopped
 // where the commands say, and the camera's files made at test time.
 using System;
