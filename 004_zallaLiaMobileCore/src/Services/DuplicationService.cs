@@ -18,7 +18,7 @@ namespace zallaLia.Mobile.Core.Services
         private readonly IRepository<Plan> _planRepository;
         private readonly IDataContext _dataContext;
         private readonly IRecordRepository _recordRepository;
-        private readonly List<Int32> _clearedOptionGroups = new List<Int32>();
+        private readonly List<Int32> _clearedOptionFields = new List<Int32>();
 
         public DuplicationService(IRepository<PlanHotspot> hotspotRepository, IRepository<Plan> planRepository, IDataContext dataContext, IRecordRepository recordRepository)
         {
@@ -200,7 +200,7 @@ namespace zallaLia.Mobile.Core.Services
             // Cleared per frame, so the first option value of a field within this frame replaces
             // what the field held, and later values in the same frame add to it. A later frame
             // clears the field again and replaces it.
-            _clearedOptionGroups.Clear();
+            _clearedOptionFields.Clear();
 
             // Only SetFrameValues fills Values, and only for frames that have value rows. A frame
             // with no rows keeps Values unset and contributes nothing.
@@ -322,10 +322,10 @@ namespace zallaLia.Mobile.Core.Services
 
         private void AddOptionGroupValueFromFrame(RecordFrameValue value, FormFieldViewModel formFieldViewModel)
         {
-            if (!_clearedOptionGroups.Contains(formFieldViewModel.ID))
+            if (!_clearedOptionFields.Contains(formFieldViewModel.ID))
             {
                 formFieldViewModel.OptionValues.Clear();
-                _clearedOptionGroups.Add(formFieldViewModel.ID);
+                _clearedOptionFields.Add(formFieldViewModel.ID);
             }
 
             // Only values from the group's ViewModelValues whose ObjectID equals the stored
