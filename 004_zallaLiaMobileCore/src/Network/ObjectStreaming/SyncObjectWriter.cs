@@ -116,6 +116,9 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
             if (_objectBuffer.Count > 0) {
                 // Iterates over a copy because DebufferObject removes items from _objectBuffer.
                 foreach (var bufferedObject in _objectBuffer.ToArray()) {
+                    // Deleted once, however many of its relations stayed unresolved.
+                    _connection.Execute(string.Format("DELETE FROM \"{0}\" WHERE SyncGuid = ?;", bufferedObject.SyncType.Name),
+                        bufferedObject.SyncGuid);
                     foreach (var relation in bufferedObject.UnresolvedRelations) {
                         var syncObject = new SyncObject() {
                             SyncGuid = relation.SyncGuid,
@@ -123,8 +126,6 @@ namespace zallaLia.Mobile.Core.Network.ObjectStreaming
                             RecordName = relation.RecordName
                         };
                         Type syncType = ResolveType(relation.RecordName);
-                        _connection.Execute(string.Format("DELETE FROM \"{0}\" WHERE SyncGuid = ?;", bufferedObject.SyncType.Name),
-                            bufferedObject.SyncGuid);
 
                         _appLoggerService?.TrackAppEvent("Deleted buffered orphaned sync object - Record Name: " + syncObject.RecordName + ", " +
                             string.Format("Transaction ID: {0}, ", syncObject.TransactionID) +

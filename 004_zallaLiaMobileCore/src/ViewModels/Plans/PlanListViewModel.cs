@@ -117,18 +117,15 @@ namespace zallaLia.Mobile.Core.ViewModels.Plans
         }
 
         /// <summary>
-        /// Replays the stored bundle so the filter survives; with no bundle, shows every plan.
+        /// Loads every plan, then replays the stored bundle, so a group or option value filter
+        /// survives and a bundle with only pin parameters keeps every plan.
         /// </summary>
         public void RefreshViewModel ()
         {
             Plans.Clear();
+            Plans.AddRange(_planService.GetAllPlanListItemsViewModels());
             if (parameters != null)
-            {
-                Plans.AddRange(_planService.GetAllPlanListItemsViewModels());
                 InitFromBundle(parameters);
-            }
-            else
-				Plans.AddRange(_planService.GetAllPlanListItemsViewModels());
         }
 
 		public void GoBack()
