@@ -72,6 +72,7 @@ namespace Android.Content
         public virtual Resources.Theme Theme => Resources.AppTheme;
 
         public virtual Java.IO.File FilesDir => Folder(Path.Combine(Application.DataDirectory, "files"));
+        public virtual Java.IO.File CacheDir => Folder(Path.Combine(Application.DataDirectory, "cache"));
 
         public virtual Java.IO.File GetExternalFilesDir(string type) =>
             Folder(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.Path, "Android", "data", PackageName, "files", type ?? ""));

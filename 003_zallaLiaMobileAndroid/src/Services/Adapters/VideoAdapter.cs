@@ -184,8 +184,8 @@ namespace zallaLia.Mobile.Android.Services.Adapters
         }
 
         /// <summary>
-        /// The private file is copied to a public folder and shared through the FileProvider,
-        /// because the video app cannot read the app's private storage.
+        /// The private file is copied to the app's cache folder and shared through the
+        /// FileProvider, because the video app cannot read the app's private storage.
         /// </summary>
         private void OnVideoViewClick(string filePath)
         {
@@ -206,9 +206,9 @@ namespace zallaLia.Mobile.Android.Services.Adapters
             try
             {
                 var inStream = new FileInputStream(inputFilePath);
-                // A new GUID file name on every tap, so each play leaves another copy in
-                // Downloads.
-                outputFilePath = System.IO.Path.Combine(CreateOrGetSharedDownloadDirectory().Path, $"{Guid.NewGuid()}.mp4");
+                // The copy keeps the video's file name, so playing it again overwrites its one
+                // copy.
+                outputFilePath = System.IO.Path.Combine(CreateOrGetSharedDownloadDirectory().Path, System.IO.Path.GetFileName(inputFilePath));
                 var outStream = new FileOutputStream(outputFilePath);
                 JavaStreamCopy(inStream, outStream);
                 inStream.Close();
@@ -218,7 +218,7 @@ namespace zallaLia.Mobile.Android.Services.Adapters
             {
                 // Wraps any failure with the target path, or "Null" if it failed before the path
                 // was built.
-                throw new System.Exception($"{GetType().Name} : CreateTemporaryImage() : Could not create a public copy of the video for the Video app at {outputFilePath ?? "Null"} : {ex.Message}", ex);
+                throw new System.Exception($"{GetType().Name} : CreateTemporaryImage() : Could not create a shared copy of the video for the Video app at {outputFilePath ?? "Null"} : {ex.Message}", ex);
             }
 
             return new Java.IO.File(outputFilePath);
@@ -238,13 +238,13 @@ namespace zallaLia.Mobile.Android.Services.Adapters
 
         private Java.IO.File CreateOrGetSharedDownloadDirectory()
         {
-            var externalStoragePath = global::Android.OS.Environment.GetExternalStoragePublicDirectory(global::Android.OS.Environment.DirectoryDownloads);
+            var cacheStoragePath = _activity.CacheDir;
             var zallaLiaAppCachePath = "zallaLia";
-            var zallaLiaAppCachePublic = new Java.IO.File(externalStoragePath.Path, zallaLiaAppCachePath);
-            if (zallaLiaAppCachePublic.Exists() == false)
-                zallaLiaAppCachePublic.Mkdirs();
+            var zallaLiaAppCacheFolder = new Java.IO.File(cacheStoragePath.Path, zallaLiaAppCachePath);
+            if (zallaLiaAppCacheFolder.Exists() == false)
+                zallaLiaAppCacheFolder.Mkdirs();
 
-            return zallaLiaAppCachePublic;
+            return zallaLiaAppCacheFolder;
         }
 
         /// <summary>
