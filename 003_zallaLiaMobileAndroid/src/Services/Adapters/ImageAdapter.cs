@@ -194,9 +194,9 @@ namespace zallaLia.Mobile.Android.Services.Adapters
 
 						// The photo and its latest markup are rotated and saved together so the
 						// overlay stays aligned with the photo. Both files are overwritten in
-						// storage, not just on screen.
+						// storage from their full-size decodes, not from the screen-scaled copies.
 						bitmap1 = bitmap1.Rotate(AttachmentRotationDirection.Right);
-						ImageHelper.SaveImage(_files[position].StorageKey, bitmap1);
+						ImageHelper.SaveImage(_files[position].StorageKey, BitmapFactory.DecodeFile(_activity.GetFileStreamPath(_files[position].StorageKey).ToString()).Rotate(AttachmentRotationDirection.Right));
 
 						var drawables = new List<Drawable> { new BitmapDrawable(bitmap1) };
 
@@ -205,7 +205,8 @@ namespace zallaLia.Mobile.Android.Services.Adapters
 							bitmap2 = bitmap2.Rotate(AttachmentRotationDirection.Right);
 							// This targets the same markup that CreateScaledLayer put in layer 1:
 							// the last one by DateAdded.
-							ImageHelper.SaveImage(_files[position].Markups.OrderBy(mu => mu.DateAdded).Last().StorageKey, bitmap2);
+							var markupKey = _files[position].Markups.OrderBy(mu => mu.DateAdded).Last().StorageKey;
+							ImageHelper.SaveImage(markupKey, BitmapFactory.DecodeFile(_activity.GetFileStreamPath(markupKey).ToString()).Rotate(AttachmentRotationDirection.Right));
 							drawables.Add(new BitmapDrawable(bitmap2));
 						}
 
