@@ -49,7 +49,7 @@ namespace zallaLia.Mobile.Android.Services
 		/// <summary>
 		/// Computes a target whose longest side is maxSize. For example, 4000x3000 with maxSize
 		/// 1000 gives ratio 4 and a target of 1000x750. Because force is false, the target only
-		/// picks the sample size, so the saved JPEG is the original size or half of it.
+		/// picks the sample size, so the saved JPEG is under twice the target on each side.
 		/// </summary>
 		public static void ResizeAndSaveImage(ThumbnailSize size, string originalKey, string newKey) {
 			var fileStore = Mvx.Resolve<IMvxFileStore>();
@@ -197,8 +197,8 @@ namespace zallaLia.Mobile.Android.Services
 		    }
 
 		    /// <summary>
-		    /// Returns only 1 or 2. For example, 4000x3000 requested at 1000x750 gives 2, which
-		    /// decodes to 2000x1500.
+		    /// The largest power of two that keeps both sides at or above the request. For example,
+		    /// 4000x3000 requested at 1000x750 gives 4, which decodes to 1000x750.
 		    /// </summary>
 		    private static int CalculateInSampleSize(BitmapFactory.Options options, int reqWidth, int reqHeight)
 		    {
@@ -209,7 +209,8 @@ namespace zallaLia.Mobile.Android.Services
 
 		        if (height > reqHeight || width > reqWidth)
 		        {
-		            inSampleSize = 2;
+		            while (height / 2 / inSampleSize >= reqHeight && width / 2 / inSampleSize >= reqWidth)
+		                inSampleSize *= 2;
 		        }
 
 		        return inSampleSize;
