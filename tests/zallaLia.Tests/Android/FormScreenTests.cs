@@ -156,5 +156,40 @@ namespace zallaLia.Tests.Android
             Assert.All(new[] { drawn.GetPixel(1060, 1424), drawn.GetPixel(1030, 1402) },
                 pixel => Assert.True((pixel >> 24 & 0xff) > 0 && (pixel >> 16 & 0xff) > 200 && (pixel >> 8 & 0xff) < 60, pixel.ToString("x")));
         }
+
+        [Fact]
+        public void AWidePhotoKeepsItsSizeWhenRotatedAndOpenedFilesStayWithTheAppWhenSharedStorageFails()
+        {
+            // Shared storage can't be written: a file stands where the app's Download folder would be.
+            Directory.CreateDirectory(System.IO.Path.Combine(_session.Data, "sdcard", "Download"));
+            File.WriteAllText(System.IO.Path.Combine(_session.Data, "sdcard", "Download", "zallaLia"), "");
+            var output = Run(
+                "menu New Record", "tap Inspection",
+                "tap Add photo", "popup Add photo", "camera " + _session.CameraFile("panorama.jpg", 4000, 1000), "tap rotateImageButton",
+                "tap Add video", "popup Add video", "camera " + _session.CameraFile("walk.mp4"), "tap ImageView 1", "cancel",
+                "tap Add document", "popup Add document", "camera " + _session.CameraFile("spec.pdf"), "row lstDocuments 0",
+                "tap #17", "dialog OK", "tap #18", "item 4", "tap #19", "item 2", "tap #20", "item 1", "menu Save");
+
+            // The pager shows the photo at half size; the file is rotated at its full size.
+            Assert.Contains("#imagePager ViewPager\n    ImageView image=2000x500", output.After("camera " + _session.CameraFile("panorama.jpg", 4000, 1000)));
+            Assert.Contains("> intent android.intent.action.VIEW video/*", output.Since("tap ImageView 1"));
+            Assert.Contains("toast: \"Unable to open the file, please try again.\"", output.After("row lstDocuments 0"));
+            Assert.Contains("== NewRecordView", output.After("menu Save").LastScreen());
+
+            using var database = _session.Database();
+            var photo = database.QueryScalars<string>("SELECT StorageKey || ' ' || ThumbnailUrl FROM RecordFile WHERE StorageKey LIKE '%.jpg'").Single().Split(' ');
+            Assert.Equal((1000, 4000), Size(photo[0]));
+            // The thumbnail's longest side is under twice the standard 100.
+            Assert.Equal((31, 125), Size(photo[1]));
+            // The played video was copied for the player into the app's cache, not into shared storage.
+            var copy = Assert.Single(Directory.GetFiles(System.IO.Path.Combine(_session.Data, "cache"), "*.mp4", SearchOption.AllDirectories));
+            Assert.Equal(System.IO.Path.GetFileName(copy), database.ExecuteScalar<string>("SELECT StorageKey FROM RecordFile WHERE StorageKey LIKE '%.mp4'"));
+        }
+
+        private (int, int) Size(string key)
+        {
+            var bitmap = BitmapFactory.DecodeFile(_session.AppFile(key));
+            return (bitmap.Width, bitmap.Height);
+        }
     }
 }

@@ -124,39 +124,45 @@ namespace zallaLia.Mobile.Android.Views.Project.RecordDetails
 						break;
 				}
 
-				// Read the document bytes from local storage
-				byte[] documentBytes = System.IO.File.ReadAllBytes(path);
-
-				// Save the document to the shared location
-				string sharedDownloadsPath = CreateOrGetSharedDownloadDirectory().Path;
-				string sharedFilePath = System.IO.Path.Combine(sharedDownloadsPath, System.IO.Path.GetFileName(path));
-				// Overwrites any earlier copy with the same file name, so opening the same
-				// document twice leaves a single copy.
-				System.IO.File.WriteAllBytes(sharedFilePath, documentBytes);
-
-				// Make the shared file readable
-				Java.IO.File downloadsDir = new Java.IO.File(sharedFilePath);
-				downloadsDir.SetReadable(true);
-
-				// The file is shared through a content URI from the app's FileProvider, whose
-				// authority must be the package name plus ".fileprovider"; the folder must be one
-				// that provider exposes.
-				var apkURI = FileProvider.GetUriForFile(Activity.ApplicationContext, $"{Activity.ApplicationContext.PackageName}" + ".fileprovider", downloadsDir);
-				// Launch an intent to open the file
-				Intent intent = new Intent(Intent.ActionView);
-				// GrantReadUriPermission lets the receiving app read the content URI; NewTask is
-				// needed because the intent is launched with a flag meant for starting a separate
-				// task.
-				intent.AddFlags(ActivityFlags.GrantReadUriPermission
-								 | ActivityFlags.NewDocument
-								 | ActivityFlags.NewTask);
-				intent.SetDataAndType(apkURI, mediaType);
-
-				// StartActivity throws when no installed app handles the media type, which is
+				// A copy that cannot be written, as when shared storage is denied or unavailable, is
 				// caught below and shown as a toast.
 				try
 				{
+					// Read the document bytes from local storage
+					byte[] documentBytes = System.IO.File.ReadAllBytes(path);
+
+					// Save the document to the shared location
+					string sharedDownloadsPath = CreateOrGetSharedDownloadDirectory().Path;
+					string sharedFilePath = System.IO.Path.Combine(sharedDownloadsPath, System.IO.Path.GetFileName(path));
+					// Overwrites any earlier copy with the same file name, so opening the same
+					// document twice leaves a single copy.
+					System.IO.File.WriteAllBytes(sharedFilePath, documentBytes);
+
+					// Make the shared file readable
+					Java.IO.File downloadsDir = new Java.IO.File(sharedFilePath);
+					downloadsDir.SetReadable(true);
+
+					// The file is shared through a content URI from the app's FileProvider, whose
+					// authority must be the package name plus ".fileprovider"; the folder must be one
+					// that provider exposes.
+					var apkURI = FileProvider.GetUriForFile(Activity.ApplicationContext, $"{Activity.ApplicationContext.PackageName}" + ".fileprovider", downloadsDir);
+					// Launch an intent to open the file
+					Intent intent = new Intent(Intent.ActionView);
+					// GrantReadUriPermission lets the receiving app read the content URI; NewTask is
+					// needed because the intent is launched with a flag meant for starting a separate
+					// task.
+					intent.AddFlags(ActivityFlags.GrantReadUriPermission
+									 | ActivityFlags.NewDocument
+									 | ActivityFlags.NewTask);
+					intent.SetDataAndType(apkURI, mediaType);
+
+					// StartActivity throws when no installed app handles the media type, which is
+					// caught below and shown as a toast.
 					this.StartActivity(intent);
+				}
+				catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
+				{
+					Toast.MakeText(Activity, "Unable to open the file, please try again.", ToastLength.Short).Show();
 				}
 				catch (Exception)
 				{
