@@ -9,6 +9,8 @@ using Xunit;
 using zallaLia.Mobile.Core.Data;
 using zallaLia.Mobile.Core.Data.Connections;
 using zallaLia.Mobile.Core.Data.Local;
+using zallaLia.Mobile.Core.Data.Migration.Connection;
+using zallaLia.Mobile.Core.Data.Migration.Migrations;
 using zallaLia.Mobile.Core.Database;
 using zallaLia.Mobile.Core.DomainEvents;
 using zallaLia.Mobile.Core.DomainEvents.Database;
@@ -107,6 +109,13 @@ namespace zallaLia.Tests.Core
             // Up to date: a second pass applies nothing.
             manager.MigrateUserDatabaseIfRequired();
             Assert.Equal(38, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM AppliedMigrations"));
+
+            // Migration 24 run over a database that holds records leaves RecordRoles empty, for the record cache to fill.
+            connection.Execute("INSERT INTO Record (RecordID) VALUES (1)");
+            var recordRoles = chain.Single(migration => migration is _24_AddUniqueMobileKeyToRecord);
+            recordRoles.SetMigrationConnection(new MigrationConnection(connection));
+            recordRoles.ApplyMigration();
+            Assert.Equal(0, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM RecordRoles"));
         }
 
         private class OpenedRecording : IRegisterPlatformDomainEventHandlers

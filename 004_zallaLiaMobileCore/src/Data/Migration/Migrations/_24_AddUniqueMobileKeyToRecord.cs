@@ -20,11 +20,12 @@ namespace zallaLia.Mobile.Core.Data.Migration.Migrations
         public override void ApplyMigration()
         {
 
-            // RecordRoles is thrown away on every run, so any data it held is lost.
+            // RecordRoles is thrown away on every run; the record cache fills it again.
             Connection.Execute("DROP TABLE IF EXISTS RecordRoles;");
-            // CREATE TABLE AS copies at most one row. The table gets Record's columns, but without
-            // constraints or a primary key.
+            // "LIMIT 1" followed by DELETE copies Record's column layout into an empty RecordRoles,
+            // as the record cache does; the table has no constraints or primary key.
             Connection.Execute("CREATE TABLE RecordRoles AS SELECT Record.* FROM Record LIMIT 1");
+            Connection.Execute("DELETE FROM RecordRoles");
 
             if (!ColumnExists("Record", "UniqueMobileKey"))
             {
