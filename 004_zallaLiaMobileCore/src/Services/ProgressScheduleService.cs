@@ -118,17 +118,17 @@ namespace zallaLia.Mobile.Core.Services
                     .Select(srf => srf.ID)
                     .ToList());
 
-            // Only the first completion information of each type supplies indicators, and those
-            // indicators are applied to every step of that type.
-            var progressTaskCompletionDefinition = recordDefinitionCompletionInformations.FirstOrDefault(rdci => rdci.CompletionType == TaskCompletionType.Progress);
-            var milestoneTaskCompletionDefinition = recordDefinitionCompletionInformations.FirstOrDefault(rdci => rdci.CompletionType == TaskCompletionType.Milestone);
+            // Every completion information of each type supplies its indicators, and each step
+            // is coloured by those of its own record definition.
+            var progressTaskCompletionDefinitions = recordDefinitionCompletionInformations.Where(rdci => rdci.CompletionType == TaskCompletionType.Progress);
+            var milestoneTaskCompletionDefinitions = recordDefinitionCompletionInformations.Where(rdci => rdci.CompletionType == TaskCompletionType.Milestone);
 
-            var progressTaskCompletionIndicators =   progressTaskCompletionDefinition != null
-                ? _progressScheduleRepository.GetProgressTaskCompletionIndicators(progressTaskCompletionDefinition.ID)
-                : Enumerable.Empty<ProgressTaskCompletionIndicator>().ToList();
-            var milestoneTaskCompletionIndicators = milestoneTaskCompletionDefinition != null
-                ? _progressScheduleRepository.GetMilestoneTaskCompletionIndicators(milestoneTaskCompletionDefinition.ID)
-                : Enumerable.Empty<MilestoneTaskCompletionIndicator>().ToList();
+            var progressTaskCompletionIndicators = progressTaskCompletionDefinitions
+                .SelectMany(rdci => _progressScheduleRepository.GetProgressTaskCompletionIndicators(rdci.ID))
+                .ToList();
+            var milestoneTaskCompletionIndicators = milestoneTaskCompletionDefinitions
+                .SelectMany(rdci => _progressScheduleRepository.GetMilestoneTaskCompletionIndicators(rdci.ID))
+                .ToList();
             // Time ranges are queried only when milestone indicators exist, which avoids a query
             // with an empty ID list.
             var milestoneCompletionTimeRanges = milestoneTaskCompletionIndicators.Any()
@@ -263,8 +263,8 @@ namespace zallaLia.Mobile.Core.Services
             var progressScheduleRowViewModels = rowRecords
                 .Select(rr =>
                 {
-                    // A row record with no matching fields still gets a row, holding only its
-                    // Record ID cell.
+                    // A row record with no matching fields still gets a row, holding its Record
+                    // ID cell and an empty cell per field column.
                     var rowRecordFields = rowRecordFieldsDictionary.ContainsKey(rr.ID)
                         ? rowRecordFieldsDictionary[rr.ID]
                         : new List<RecordField>();
@@ -289,6 +289,11 @@ namespace zallaLia.Mobile.Core.Services
                             Value = GetRecordFieldValue(rrf, recordFieldOptionValue)
                         };
                     }).OrderBy(psicvm => psicvm.Order).ToList();
+                    // A field the record lacks gets an empty cell, so each cell's index stays its
+                    // column's Order.
+                    for (var order = 1; order <= progressScheduleRecordFieldDefinitions.Count; order++)
+                        if (psrvm.InfoCells.Count < order || psrvm.InfoCells[order - 1].Order != order)
+                            psrvm.InfoCells.Insert(order - 1, new ProgressScheduleInfoCellViewModel { Order = order });
 
                     var progressScheduleRecordIdInfoCell = new ProgressScheduleInfoCellViewModel
                     {
@@ -338,8 +343,8 @@ namespace zallaLia.Mobile.Core.Services
                                 ActualStartDate =
                                     stepRecordFields.SingleOrDefault(_ => _.RecordFieldDefinitionID == recordDefinitionView.ActualStartDateFieldID)?.DateState?.ToString(_progressScheduleDateFormat),
                                 CompletionColour = recordDefinitionCompletionInformation.CompletionType == TaskCompletionType.Progress
-                                    ? GetProgressCompletionColour(stepCompletionStatus, recordDefinitionCompletionInformation.HasTargetDate, plannedFinishDate, now, progressTaskCompletionIndicators)
-                                    : GetMilestoneCompletionColour(stepCompletionRecordFieldOptionValue?.OptionGroupValueID, recordDefinitionCompletionInformation.HasTargetDate, plannedFinishDate, now, milestoneTaskCompletionIndicators, milestoneCompletionTimeRanges),
+                                    ? GetProgressCompletionColour(stepCompletionStatus, recordDefinitionCompletionInformation.HasTargetDate, plannedFinishDate, now, progressTaskCompletionIndicators.Where(_ => _.RecordDefinitionCompletionInformationID == recordDefinitionCompletionInformation.ID).ToList())
+                                    : GetMilestoneCompletionColour(stepCompletionRecordFieldOptionValue?.OptionGroupValueID, recordDefinitionCompletionInformation.HasTargetDate, plannedFinishDate, now, milestoneTaskCompletionIndicators.Where(_ => _.RecordDefinitionCompletionInformationID == recordDefinitionCompletionInformation.ID).ToList(), milestoneCompletionTimeRanges),
                                 CompletionStatus = stepCompletionStatus,
                                 Order = progressScheduleStepDefinitions.IndexOf(progressScheduleStepDefinition),
                                 PlannedFinishDate = plannedFinishDate?.ToString(_progressScheduleDateFormat),
@@ -578,10 +583,10 @@ namespace zallaLia.Mobile.Core.Services
                     {
                         var recordId = psrvm.InfoCells[0].Value;
 
-                        // Cell 0 always holds "FieldPrefix-RecordID", so the text after the first
-                        // '-' is parsed as an integer. This makes the Record ID column sort
-                        // numerically (9 before 10) rather than as text.
-                        return int.Parse(recordId.Substring(recordId.IndexOf('-') + 1));
+                        // Cell 0 always holds "FieldPrefix-RecordID", so the text after the last
+                        // '-' (a prefix may hold one too) is parsed as an integer. This makes the
+                        // Record ID column sort numerically (9 before 10) rather than as text.
+                        return int.Parse(recordId.Substring(recordId.LastIndexOf('-') + 1));
                     }); // Sorting by Record ID
 
             if (sortedInfoColumnSortDirection == ProgressScheduleInfoColumnSortDirection.Ascending)

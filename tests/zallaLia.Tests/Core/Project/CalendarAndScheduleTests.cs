@@ -5,6 +5,7 @@ using Cirrious.CrossCore;
 using Xunit;
 using zallaLia.Mobile.Core;
 using zallaLia.Mobile.Core.Data;
+using zallaLia.Mobile.Core.Data.Records;
 using zallaLia.Mobile.Core.Services;
 using zallaLia.Mobile.Core.ViewModels;
 using zallaLia.Mobile.Core.ViewModels.ProgressSchedules;
@@ -48,6 +49,39 @@ namespace zallaLia.Tests.Core.Project
 
             Assert.Equal(new[] { 2, 2 }, rows.Select(row => row.StepCells.Count));
             Assert.Equal(new[] { "UNIT-2" }, rows.Where(row => row.StepCells.All(cell => cell == null)).Select(row => row.InfoCells[0].Value));
+        }
+
+        [Fact]
+        public void ARowLackingAFieldKeepsItsCellsUnderTheirColumnsAndRowsSortByRecordIdBehindAHyphenatedPrefix()
+        {
+            _app.OpenProject();
+            var database = Mvx.Resolve<IDataContext>().UserDatabaseConnection;
+            database.Execute("UPDATE RecordDefinition SET FieldPrefix = 'UNIT-B' WHERE ID = 3");
+            database.Execute("UPDATE Record SET RecordID = 10 WHERE ID = 8");
+            database.Execute("DELETE FROM RecordField WHERE RecordID = 7 AND RecordFieldDefinitionID = (SELECT ID FROM RecordFieldDefinition WHERE Name = 'Unit')");
+
+            var rows = Mvx.Resolve<IProgressScheduleService>().Get(1).Rows;
+
+            Assert.Equal(new[] { "UNIT-B-1", "UNIT-B-10" }, rows.Select(row => row.InfoCells[0].Value));
+            Assert.Equal(new[] { (null, "1"), ("Apartment 102", "1") }, rows.Select(row => (row.InfoCells[1].Value, row.InfoCells[2].Value)));
+        }
+
+        [Fact]
+        public void EachStepIsColouredByTheIndicatorsOfItsOwnRecordDefinition()
+        {
+            _app.OpenProject();
+            var database = Mvx.Resolve<IDataContext>().UserDatabaseConnection;
+            // Tiling is fulfilled by Units from now on, whose progress indicator paints every status purple.
+            database.Execute("UPDATE StepDefinition SET FulfillingRecordDefinitionID = 3 WHERE Title = 'Tiling'");
+            database.Execute("UPDATE Record SET RecordDefinitionID = 3 WHERE ID IN (10, 12)");
+            database.Execute(@"INSERT INTO RecordDefinitionCompletionInformation (RecordDefinitionID, CompletionFieldID, CompletionType, HasTargetDate)
+                SELECT 3, CompletionFieldID, CompletionType, HasTargetDate FROM RecordDefinitionCompletionInformation");
+            database.Execute(@"INSERT INTO ProgressTaskCompletionIndicator (RecordDefinitionCompletionInformationID, BarStart, BarEnd, BarColour)
+                SELECT ID, 0, 100, 5 FROM RecordDefinitionCompletionInformation WHERE RecordDefinitionID = 3");
+
+            var rows = Mvx.Resolve<IProgressScheduleService>().Get(1).Rows;
+
+            Assert.Equal(new[] { (Colour.Green, Colour.Purple), (Colour.Orange, Colour.Purple) }, rows.Select(row => (row.StepCells[0].CompletionColour, row.StepCells[1].CompletionColour)));
         }
     }
 }
